@@ -1,0 +1,49 @@
+using ESRI.ArcGIS.Framework;
+using ESRI.ArcGIS.ArcMapUI;
+using ESRI.ArcGIS.esriSystem;
+using ESRI.ArcGIS.Desktop.AddIns;
+using System.Windows.Forms;
+using LANRATEC.DBTopo.EditorArcGIS.Finestre;
+using ESRI.ArcGIS.Carto;
+using ESRI.ArcGIS.Catalog;
+
+namespace LANRATEC.DBTopo.EditorArcGIS
+{
+    /// <summary>
+    /// WMS list button; keeps the panel's selection in step when a WMS layer is removed from the
+    /// map.
+    /// </summary>
+    public class AddInButton_CaricaWmsWfs : ESRI.ArcGIS.Desktop.AddIns.Button
+    {
+        private AddInExtension_EditorDBTopo estensione;
+        IDockableWindow _DockWindow;
+        AddInDock_WmsWfsList.AddinImpl dockableWindow;
+        IActiveViewEvents_Event m_events;
+
+        private void m_events_ItemDeleted(object Item)
+        {
+            // Only WMS map layers update the list, and only while the panel is visible.
+            if (dockableWindow != null && _DockWindow != null && _DockWindow.IsVisible())
+            {
+                if (Item is WMSMapLayerClass)
+                {
+                    string nomeWMS = ((WMSMapLayerClass)Item).Name;
+                    dockableWindow.updateWmsListSelection(nomeWMS);
+                }
+            }
+        }
+
+        protected override void OnUpdate()
+        {
+            Enabled = estensione.State == ExtensionState.Enabled;
+            // The null check is on the add-in instance while the call is on the window.
+            Checked = dockableWindow != null && _DockWindow.IsVisible() && Enabled;
+        }
+
+        public new bool Checked
+        {
+            get { return base.Checked; }
+            set { base.Checked = value; }
+        }
+    }
+}

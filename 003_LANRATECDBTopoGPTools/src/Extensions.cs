@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using ESRI.ArcGIS.Geodatabase;
+using System.Collections;
+
+namespace LANRATEC.DBTopo.GPTools
+{
+    public static class Extensions
+    {
+        #region metodi di search modificati
+        /// <summary>
+        /// Lazy wrapper over a search cursor. The cursor is released only when enumeration runs to
+        /// the end. A consumer that stops early, with break or an exception, leaves it open.
+        /// </summary>
+        public static IEnumerable<IFeature> SearchIter(this IFeatureClass featureClass, IQueryFilter queryFilter, bool recycling)
+        {
+            IFeatureCursor cursor;
+            try
+            {
+                // Only the Search call is wrapped. Any failure here, not just bad query syntax, is
+                // reported as a syntax message and the original exception is lost.
+                cursor = featureClass.Search(queryFilter, recycling);   
+            }
+            catch(Exception )
+            {
+                throw new Exception("Controllare che la sintassi della query sia corretta");
+            }
+            
+            IFeature feat;
+            while ((feat = cursor.NextFeature()) != null)
+                yield return feat;
+            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cursor);
+            // A full collection after each search, so tight loops of searches pay its cost every
+            // time.
+            GC.Collect();
+        }
+
+        public static IEnumerable<IRow> SearchIter(this ITable table, IQueryFilter queryFilter, bool recycling)
+        {
+            ICursor cursor;
+            try
+            {
+                cursor = table.Search(queryFilter, recycling);
+            }
+            catch (Exception)
+            {
+                throw new Exception("Controllare che la sintassi della query sia corretta");
+            }
+
+            IRow row;
+            while ((row = cursor.NextRow()) != null)
+                yield return row;
+            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cursor);
+            GC.Collect();
+
+        }
+        #endregion
+    }
+}
