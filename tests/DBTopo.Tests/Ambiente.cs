@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace DBTopo.Tests
+{
+    /// <summary>
+    /// The machine the tests run on: a registry (Mono keeps it under MONO_REGISTRY_PATH) and a
+    /// user's home of their own, set before anything in the test process reads the registry, and
+    /// handed on to the programs the tests start.
+    /// </summary>
+    static class Ambiente
+    {
+        public static readonly string Radice = Path.Combine(Path.GetTempPath(), "DBTopo.Tests." + Process.GetCurrentProcess().Id);
+        public static readonly string Home = Path.Combine(Radice, "home");
+        public static readonly string CartellaTest = Path.GetDirectoryName(typeof(Ambiente).Assembly.Location);
+
+        static Ambiente()
+        {
+            Directory.CreateDirectory(Home);
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Radice, "registry"));
+            Environment.SetEnvironmentVariable("HOME", Home);
+            // ArcGIS Desktop 10.8 is on this machine: its setup records the release
+            Esegui(Path.Combine(CartellaTest, "ArcGISSetup.exe"), "10.8.1");
+        }
+
+        public static string NuovaCartella(string nome)
+        {
+            string cartella = Path.Combine(Radice, nome + "." + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(cartella);
+            return cartella;
+        }
+
+        /// <summary>Runs a program of this machine as a user would, and returns what it printed.</summary>
+        public static string Esegui(string programma, string argomenti)
+        {
+            var info = new ProcessStartInfo(programma, argomenti) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            using (Process p = Process.Start(info))
+            {
+                string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                if (p.ExitCode != 0) throw new InvalidOperationException(Path.GetFileName(programma) + " " + argomenti + ": " + output);
+                return output;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Answers the modal message boxes that the code under test shows on this thread, in order,
+    /// pressing the button with the given text; keeps the caption of each box it answered.
+    /// </summary>
+    sealed class Risposte : IDisposable
+    {
+        readonly Timer timer = new Timer { Interval = 100 };
+        readonly Queue<string> bottoni;
+        public readonly List<string> Titoli = new List<string>();
+
+        public Risposte(params string[] bottoni)
+        {
+            this.bottoni = new Queue<string>(bottoni);
+            timer.Tick += Rispondi;
+            timer.Start();
+        }
+
+        void Rispondi(object sender, EventArgs e)
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+            {
+                string testo = bottoni.Count > 0 ? bottoni.Peek() : "OK";
+                Button bottone = Controlli(form).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == testo);
+                if (bottone == null) continue;
+                Titoli.Add(form.Text);
+                if (bottoni.Count > 0) bottoni.Dequeue();
+                bottone.PerformClick();
+            }
+        }
+
+        static IEnumerable<Control> Controlli(Control padre)
+        {
+            foreach (Control figlio in padre.Controls)
+            {
+                yield return figlio;
+                foreach (Control nipote in Controlli(figlio)) yield return nipote;
+            }
+        }
+
+        public void Dispose()
+        {
+            timer.Dispose();
+        }
+    }
+}
