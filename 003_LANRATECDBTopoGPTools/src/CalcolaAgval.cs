@@ -404,7 +404,7 @@ namespace LANRATEC.DBTopo.GPTools
                                 {
                                     // The cursor is released after each feature, so one table
                                     // cursor per input feature does not build up during the loop.
-                                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(decodeTableCursor);
+                                    ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(decodeTableCursor);
                                     decodeTableCursor = null;
                                 }
                             }

@@ -401,7 +401,7 @@ namespace LANRATEC.DBTopo.GPTools
                             {
                                 // Each relation search opens a new COM cursor for every A feature.
                                 // It is released here so cursors do not pile up over the loop.
-                                Marshal.FinalReleaseComObject(cursorRelation);
+                                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursorRelation);
                                 cursorRelation = null;
                             }
                         }

@@ -315,7 +315,7 @@ namespace LANRATEC.DBTopo.GPTools
                                     }
                                     // Releases the cursor on every piece so database cursors do
                                     // not accumulate inside the loop.
-                                    Marshal.FinalReleaseComObject(aFeatCurs);
+                                    ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(aFeatCurs);
                                     aFeatCurs = null;
                                 }
                                 UiUtils.InserisciFeatureErroreClassi(id_e, tipo_civico, messaggio, codice, clausola_error, pOutputFeatureClassErr, element as IGeometry);

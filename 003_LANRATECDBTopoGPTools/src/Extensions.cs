@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using ESRI.ArcGIS.Geodatabase;
 using System.Collections;
 
-namespace LANRATEC.DBTopo.GPTools
+namespace LANRATEC.DBTopo
 {
     public static class Extensions
     {
@@ -12,7 +12,7 @@ namespace LANRATEC.DBTopo.GPTools
         /// Lazy wrapper over a search cursor. The cursor is released only when enumeration runs to
         /// the end. A consumer that stops early, with break or an exception, leaves it open.
         /// </summary>
-        public static IEnumerable<IFeature> SearchIter(this IFeatureClass featureClass, IQueryFilter queryFilter, bool recycling)
+        public static IEnumerable<IFeature> SearchIter(this IFeatureClass featureClass, IQueryFilter queryFilter = null, bool recycling = false)
         {
             IFeatureCursor cursor;
             try
@@ -29,13 +29,13 @@ namespace LANRATEC.DBTopo.GPTools
             IFeature feat;
             while ((feat = cursor.NextFeature()) != null)
                 yield return feat;
-            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cursor);
+            ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursor);
             // A full collection after each search, so tight loops of searches pay its cost every
             // time.
             GC.Collect();
         }
 
-        public static IEnumerable<IRow> SearchIter(this ITable table, IQueryFilter queryFilter, bool recycling)
+        public static IEnumerable<IRow> SearchIter(this ITable table, IQueryFilter queryFilter = null, bool recycling = false)
         {
             ICursor cursor;
             try
@@ -50,7 +50,7 @@ namespace LANRATEC.DBTopo.GPTools
             IRow row;
             while ((row = cursor.NextRow()) != null)
                 yield return row;
-            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cursor);
+            ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursor);
             GC.Collect();
 
         }

@@ -123,8 +123,8 @@ namespace LANRATEC.DBTopo.GPTools
             {
                 // Both COM objects are released even on failure, so the insert cursor does not
                 // keep a lock on the error feature class.
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cursore);
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(featureErrori);
+                ComReleaser.ReleaseCOMObject(cursore);
+                ComReleaser.ReleaseCOMObject(featureErrori);
             }
         }
 
@@ -171,8 +171,8 @@ namespace LANRATEC.DBTopo.GPTools
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cursore);
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(featureErrori);
+                ComReleaser.ReleaseCOMObject(cursore);
+                ComReleaser.ReleaseCOMObject(featureErrori);
             }
         }
 
@@ -199,6 +199,11 @@ namespace LANRATEC.DBTopo.GPTools
 
 
 
+        // Errore senza geometria (righe di tabelle)
+        public FeatureError(string _id_e, string _ty_e, string _descrizione, string _codice)
+            : this(_id_e, _ty_e, _descrizione, _codice, null)
+        {
+        }
         public FeatureError(string _id_e, string _ty_e, string _descrizione, string _codice, ESRI.ArcGIS.Geometry.IGeometry _shape)
         {
             id_e = _id_e;

@@ -117,8 +117,7 @@ namespace LANRATEC.DBTopo.GPTools
         IGPDataType name2Ditype = new GPStringTypeClass();
         mvt2.MemberDataType = name2Ditype;
         IGPMultiValue mv2 = new GPMultiValueClass();
-        // This line sets the member type on the key fields value (mv3), not on mv2.
-        mv3.MemberDataType = name3Ditype;
+        mv2.MemberDataType = name2Ditype;
         param.Name = "campi_forced";
         param.DisplayName = "Campi obbligatori aggiuntivi";
         param.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;

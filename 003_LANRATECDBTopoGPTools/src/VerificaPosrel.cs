@@ -308,7 +308,7 @@ namespace LANRATEC.DBTopo.GPTools
                         {
                             // Releases the COM cursor in finally so the table is not left locked,
                             // even if reading a row throws.
-                            Marshal.FinalReleaseComObject(searchCursor);
+                            ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(searchCursor);
                             searchCursor = null;
                         }
                     }

@@ -346,7 +346,7 @@ namespace LANRATEC.DBTopo.GPTools
                         {
                             // The cursor is a COM object; releasing it at once frees the table
                             // lock and connection rather than waiting for finalization.
-                            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(icu);
+                            ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(icu);
                             icu = null;
                         }
                     }

@@ -392,7 +392,7 @@ namespace LANRATEC.DBTopo.GPTools
                                 // Only the first feature with that ID_E is used. The cursor is
                                 // released at once so shapefile handles are not held across the
                                 // loop.
-                                Marshal.FinalReleaseComObject(pFeatureCursorClasse);
+                                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(pFeatureCursorClasse);
                                 pFeatureCursorClasse = null;
                                 fcOriginaleClasse = null;
                                 // A deleted feature with no counterpart in the originals produces
@@ -412,7 +412,7 @@ namespace LANRATEC.DBTopo.GPTools
                             }
                             // Releases the table cursor explicitly so the operations table is not
                             // kept locked after the scan.
-                            Marshal.FinalReleaseComObject(pCursor);
+                            ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(pCursor);
                             pCursor = null;
                         }
                     }
@@ -444,7 +444,7 @@ namespace LANRATEC.DBTopo.GPTools
         private IFeatureWorkspace CaricaWorkspaceShapeOriginali(string percorsoClassiOriginali)
         {
             //Create file workspace
-            Type t = Type.GetTypeFromProgID("esriDataSourcesFile.ShapefileWorkspaceFactory");
+            Type t = typeof(ESRI.ArcGIS.DataSourcesFile.ShapefileWorkspaceFactoryClass);
             IWorkspaceFactory workspaceFactory = (IWorkspaceFactory)Activator.CreateInstance(t);
             // The folder itself is the shapefile workspace, and each shapefile in it opens as a
             // feature class.
