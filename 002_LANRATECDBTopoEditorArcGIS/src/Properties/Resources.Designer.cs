@@ -378,6 +378,15 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Properties {
         /// <summary>
         ///   Looks up a localized string.
         /// </summary>
+        internal static string NAME_EXT_EDITORDBTOPO {
+            get {
+                return ResourceManager.GetString("NAME_EXT_EDITORDBTOPO", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
         internal static string NOME_FILE_CLASSI_DA_VERIFICARE {
             get {
                 return ResourceManager.GetString("NOME_FILE_CLASSI_DA_VERIFICARE", resourceCulture);
