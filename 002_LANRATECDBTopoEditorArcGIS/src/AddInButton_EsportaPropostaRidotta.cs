@@ -64,7 +64,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 		/// </summary>
 		private void EsportaProposta()
 		{
-			Finestre.frmElaborazioni elaborazioni = null;
+			frmElaborazioni elaborazioni = null;
 			string output = string.Empty;
 			try
 			{
@@ -98,7 +98,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 				if (File.Exists(output))
 					File.Delete(output);
 
-				elaborazioni = new Finestre.frmElaborazioni("Esportazione proposta ridotta");
+				elaborazioni = new frmElaborazioni("Esportazione proposta ridotta");
 
 				UiUtils.SettaFinestra(elaborazioni, ArcMap.Application);
 
@@ -110,25 +110,25 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
 				int currentstep = 0;
 
-				elaborazioni.SetStepElaborazione(currentstep, LANRATEC.DBTopo.EditorArcGIS.Utils.Stato.InCorso);
+				elaborazioni.SetStepElaborazione(currentstep, LANRATEC.DBTopo.EditorArcGIS.Stato.InCorso);
 				string classiEditate = estensione.PropostaCorrente.WorkspaceClassiEdit;
 
 				// rinomina le classi della mdb
 				classiEditate = CopiaERinominaClassi(classiEditate);
 				if (classiEditate != string.Empty)
 				{
-					elaborazioni.SetStepElaborazione(currentstep, LANRATEC.DBTopo.EditorArcGIS.Utils.Stato.Passato);
+					elaborazioni.SetStepElaborazione(currentstep, LANRATEC.DBTopo.EditorArcGIS.Stato.Passato);
 					if (elaborazioni.Annulla)
 					{
 						elaborazioni.Annullata();
 						return;
 					}
 
-					elaborazioni.SetStepElaborazione(++currentstep, LANRATEC.DBTopo.EditorArcGIS.Utils.Stato.InCorso);
+					elaborazioni.SetStepElaborazione(++currentstep, LANRATEC.DBTopo.EditorArcGIS.Stato.InCorso);
 				}
 				else
 				{
-					elaborazioni.SetStepElaborazione(currentstep, LANRATEC.DBTopo.EditorArcGIS.Utils.Stato.Errore);
+					elaborazioni.SetStepElaborazione(currentstep, LANRATEC.DBTopo.EditorArcGIS.Stato.Errore);
 					return;
 				}
 
@@ -138,18 +138,18 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
 				if (xmlClassiEditate != string.Empty)
 				{
-					elaborazioni.SetStepElaborazione(currentstep, LANRATEC.DBTopo.EditorArcGIS.Utils.Stato.Passato);
+					elaborazioni.SetStepElaborazione(currentstep, LANRATEC.DBTopo.EditorArcGIS.Stato.Passato);
 					if (elaborazioni.Annulla)
 					{
 						elaborazioni.Annullata();
 						return;
 					}
 
-					elaborazioni.SetStepElaborazione(++currentstep, LANRATEC.DBTopo.EditorArcGIS.Utils.Stato.InCorso);
+					elaborazioni.SetStepElaborazione(++currentstep, LANRATEC.DBTopo.EditorArcGIS.Stato.InCorso);
 				}
 				else
 				{
-					elaborazioni.SetStepElaborazione(currentstep, LANRATEC.DBTopo.EditorArcGIS.Utils.Stato.Errore);
+					elaborazioni.SetStepElaborazione(currentstep, LANRATEC.DBTopo.EditorArcGIS.Stato.Errore);
 					return;
 				}
 
@@ -167,18 +167,18 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
 				if (pathProprieta != string.Empty)
 				{
-					elaborazioni.SetStepElaborazione(currentstep, LANRATEC.DBTopo.EditorArcGIS.Utils.Stato.Passato);
+					elaborazioni.SetStepElaborazione(currentstep, LANRATEC.DBTopo.EditorArcGIS.Stato.Passato);
 					if (elaborazioni.Annulla)
 					{
 						elaborazioni.Annullata();
 						return;
 					}
 
-					elaborazioni.SetStepElaborazione(++currentstep, LANRATEC.DBTopo.EditorArcGIS.Utils.Stato.InCorso);
+					elaborazioni.SetStepElaborazione(++currentstep, LANRATEC.DBTopo.EditorArcGIS.Stato.InCorso);
 				}
 				else
 				{
-					elaborazioni.SetStepElaborazione(currentstep, LANRATEC.DBTopo.EditorArcGIS.Utils.Stato.Errore);
+					elaborazioni.SetStepElaborazione(currentstep, LANRATEC.DBTopo.EditorArcGIS.Stato.Errore);
 					return;
 				}
 
@@ -214,11 +214,11 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 				{
 					System.Windows.Forms.MessageBox.Show("ATTENZIONE: si è verificato un errore nella esportazione della proposta ridotta, verificare il file di log", "Esportazione PdA Ridotta", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
 					UiUtils.log_error("Errore creazione zip", ex);
-					elaborazioni.SetStepElaborazione(currentstep, LANRATEC.DBTopo.EditorArcGIS.Utils.Stato.Errore);
+					elaborazioni.SetStepElaborazione(currentstep, LANRATEC.DBTopo.EditorArcGIS.Stato.Errore);
 					return;
 				}
 
-				elaborazioni.SetStepElaborazione(currentstep, LANRATEC.DBTopo.EditorArcGIS.Utils.Stato.Passato);
+				elaborazioni.SetStepElaborazione(currentstep, LANRATEC.DBTopo.EditorArcGIS.Stato.Passato);
 			}
 			catch (Exception ex)
 			{

@@ -38,7 +38,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             frmImpRid = new frmImportaPropostaRidotta();
             ArcMap.Application.NewDocument(false, ArcMap.Application.Templates[0]);
             estensione.PropostaCorrente = null;
-            frmImpRid.ShowDialog(LANRATEC.DBTopo.EditorArcGIS.Utils.UiUtils.ArcMapWindow);
+            frmImpRid.ShowDialog(LANRATEC.DBTopo.EditorArcGIS.UiUtils.ArcMapWindow);
             frmImpRid.Dispose();
             frmImpRid = null;
           }
@@ -47,7 +47,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         {
           frmImpRid = new frmImportaPropostaRidotta();
           estensione.PropostaCorrente = null;
-          frmImpRid.ShowDialog(LANRATEC.DBTopo.EditorArcGIS.Utils.UiUtils.ArcMapWindow);
+          frmImpRid.ShowDialog(LANRATEC.DBTopo.EditorArcGIS.UiUtils.ArcMapWindow);
           frmImpRid.Dispose();
           frmImpRid = null;
         }

@@ -700,8 +700,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             string nome = UiUtils.GetNome(fcCorrente);
             // Cardinality "3" is the N:N case, handled through the link table. Matching uses
             // EndsWith, so a qualified name ending in the class name also matches.
-            IEnumerable<LANRATEC.DBTopo.EditorArcGIS.Utils.Relazione> listaRelMod = estensione.Relazioni.Where(r => (r.Origine.EndsWith(nome) || r.Destinazione.EndsWith(nome)) && r.Cardinalita == "3");
-            foreach (LANRATEC.DBTopo.EditorArcGIS.Utils.Relazione rel in listaRelMod)
+            IEnumerable<LANRATEC.DBTopo.EditorArcGIS.Relazione> listaRelMod = estensione.Relazioni.Where(r => (r.Origine.EndsWith(nome) || r.Destinazione.EndsWith(nome)) && r.Cardinalita == "3");
+            foreach (LANRATEC.DBTopo.EditorArcGIS.Relazione rel in listaRelMod)
             {
                 ITable tabellaCollegata = UiUtils.get_standalone_table(((IDataset)fcCorrente).Workspace, rel.Tabella);
                 if (tabellaCollegata != null)
@@ -769,8 +769,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             string nome = UiUtils.GetNome(fcCorrente);
             // Only relations whose destination is not a layer in the map are handled here. Those
             // that are in the map are deleted as features by CancellaElementiDipendenti.
-            IEnumerable<LANRATEC.DBTopo.EditorArcGIS.Utils.Relazione> listaRel = estensione.Relazioni.Where(r => r.Origine.EndsWith(nome) && r.Cardinalita != "3");
-            foreach (LANRATEC.DBTopo.EditorArcGIS.Utils.Relazione rel in listaRel)
+            IEnumerable<LANRATEC.DBTopo.EditorArcGIS.Relazione> listaRel = estensione.Relazioni.Where(r => r.Origine.EndsWith(nome) && r.Cardinalita != "3");
+            foreach (LANRATEC.DBTopo.EditorArcGIS.Relazione rel in listaRel)
             {
                 IFeatureClass fcDestinazione = UiUtils.get_feature_class(ArcMap.Document.FocusMap, rel.Destinazione);
                 if (fcDestinazione == null)
@@ -823,7 +823,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     IFeatureClass fcDestinazione = UiUtils.get_feature_class(ArcMap.Document.FocusMap, rel.ClasseDaCancellare);
                     if (fcDestinazione != null)
                     {
-                        LANRATEC.DBTopo.EditorArcGIS.Utils.Relazione relAlf = estensione.Relazioni.FirstOrDefault(r => r.Origine.EndsWith(nome)
+                        LANRATEC.DBTopo.EditorArcGIS.Relazione relAlf = estensione.Relazioni.FirstOrDefault(r => r.Origine.EndsWith(nome)
                             && (r.Destinazione.EndsWith(rel.ClasseDaCancellare) && r.Cardinalita != "3"));
                         if (relAlf != null)
                         {

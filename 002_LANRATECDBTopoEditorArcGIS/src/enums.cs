@@ -1,6 +1,6 @@
 namespace LANRATEC.DBTopo.EditorArcGIS
 {
-    public enum AggiornaAggregazioni { Nessuna, Modificate, Tutti };
+    public enum AggiornaAggregazioni { Nessuna, Modificate, Tutti, Default = Modificate };
 
     /// <summary>
     /// The values are explicit and start at 1, so 0 is not a defined Esito.

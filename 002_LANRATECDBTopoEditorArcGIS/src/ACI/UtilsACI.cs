@@ -80,25 +80,25 @@ namespace LANRATEC.DBTopo.EditorArcGIS.ACI
 			catch (TimeoutException ex)
 			{
 				MessageBox.Show("Impossibile contattare i servizi ACI di login", "Errore", MessageBoxButtons.OK, MessageBoxIcon.Error);
-				Utils.UiUtils.log_error("Impossibile contattare i servizi ACI di login", ex);
+				UiUtils.log_error("Impossibile contattare i servizi ACI di login", ex);
 				return false;
 			}
 			catch (WebException ex)
 			{
 				MessageBox.Show("Impossibile contattare i servizi ACI di login", "Errore", MessageBoxButtons.OK, MessageBoxIcon.Error);
-				Utils.UiUtils.log_error("Impossibile contattare i servizi ACI di login", ex);
+				UiUtils.log_error("Impossibile contattare i servizi ACI di login", ex);
 				return false;
 			}
 			catch (InvalidOperationException ex)
 			{
 				MessageBox.Show("Impossibile contattare i servizi ACI di login", "Errore", MessageBoxButtons.OK, MessageBoxIcon.Error);
-				Utils.UiUtils.log_error("Impossibile contattare i servizi ACI di login", ex);
+				UiUtils.log_error("Impossibile contattare i servizi ACI di login", ex);
 				return false;
 			}
 			catch (System.Exception ex)
 			{
 				MessageBox.Show("Problemi nel login ad ACI", "Errore", MessageBoxButtons.OK, MessageBoxIcon.Error);
-				Utils.UiUtils.log_error("Problemi nel login ad ACI", ex);
+				UiUtils.log_error("Problemi nel login ad ACI", ex);
 				return false;
 			}
 		}

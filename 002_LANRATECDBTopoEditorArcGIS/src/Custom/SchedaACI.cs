@@ -102,7 +102,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
 
                                 dgAttributi.Rows[rowIndex].Cells[0].Value = field.AliasName;
                                 DataGridViewCell cell = AddInDock_AttributeEditor.GetCustomControl(ref field, UiUtils.GetNome(this.featureClass));
-                                CustomCell cellBinding = (cell is LANRATEC.DBTopo.EditorArcGIS.ComboBoxCell) ? (cell as LANRATEC.DBTopo.EditorArcGIS.ComboBoxCell).CC : null;
+                                CustomCell cellBinding = (cell is LANRATEC.DBTopo.EditorArcGIS.Custom.ComboBoxCell) ? (cell as LANRATEC.DBTopo.EditorArcGIS.Custom.ComboBoxCell).CC : null;
 
                                 // A bold name marks a non-nullable field, but only if editing was
                                 // active at load time.
@@ -115,9 +115,9 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
                                 // Swaps in the cell from GetCustomControl, so domain fields get
                                 // their own cell type.
                                 dgAttributi.Rows[rowIndex].Cells[1] = cell;
-                                if (cell is LANRATEC.DBTopo.EditorArcGIS.ComboBoxCell)
+                                if (cell is LANRATEC.DBTopo.EditorArcGIS.Custom.ComboBoxCell)
                                 {
-                                    cellBinding = (cell as LANRATEC.DBTopo.EditorArcGIS.ComboBoxCell).CC;
+                                    cellBinding = (cell as LANRATEC.DBTopo.EditorArcGIS.Custom.ComboBoxCell).CC;
                                     // GestisciEditing, GetValue and the pattern check later read
                                     // the CustomCell from here.
                                     dgAttributi.Rows[rowIndex].Cells[0].Tag = cellBinding;
