@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Xml.Serialization;
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Geodatabase;
 
@@ -6,11 +7,13 @@ namespace LANRATEC.DBTopo.EditorArcGIS.WPF
 {
     /// <summary>
     /// Riga delle classi da copiare: layer di origine e classe di destinazione scelta
+    /// (l'elenco si salva in XML nella cartella della proposta; il layer si ritrova dal nome)
     /// </summary>
     public class Elemento
     {
         public string WorkspacePath { get; set; }
         public string NomeFrom { get; set; }
+        [XmlIgnore]
         public IFeatureLayer LayerFrom { get; set; }
         public bool Presente { get; set; }
         public bool Copia { get; set; }
@@ -33,6 +36,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.WPF
     {
         public string WorkspacePath { get; set; }
         public string NomeFrom { get; set; }
+        [XmlIgnore]
         public IStandaloneTable TableFrom { get; set; }
         public bool Presente { get; set; }
         public bool Copia { get; set; }

@@ -90,6 +90,7 @@ namespace ESRI.ArcGIS.DataSourcesFile
         {
             foreach (DataTable dati in Dati.Tables)
             {
+                if (!(Trova(dati.TableName) is IFeatureClass)) { SalvaDbf(dati); continue; }
                 var classe = (IFeatureClass)Trova(dati.TableName);
                 int forma = dati.Columns[classe.ShapeFieldName].Ordinal;
                 var colonne = dati.Columns.Cast<DataColumn>().Where(c => c.Ordinal != forma && (string)c.ExtendedProperties[Tabella.Tipo] != "esriFieldTypeOID").ToList();
@@ -105,6 +106,20 @@ namespace ESRI.ArcGIS.DataSourcesFile
                         scrittore.Write();
                     }
             }
+        }
+
+        /// <summary>A table of the folder (not a feature class) is a dBASE file of its own.</summary>
+        void SalvaDbf(DataTable dati)
+        {
+            var colonne = dati.Columns.Cast<DataColumn>().Where(c => (string)c.ExtendedProperties[Tabella.Tipo] != "esriFieldTypeOID").ToList();
+            var campi = colonne.Select(c => DbfField.Create(c.ColumnName, c.DataType == typeof(short) ? typeof(int) : c.DataType)).ToArray();
+            using (var scrittore = new DbfWriter(Path.Combine(PathName, dati.TableName + ".dbf"), campi))
+                foreach (DataRow riga in dati.Rows)
+                {
+                    for (int i = 0; i < colonne.Count; i++)
+                        scrittore.Fields[i].Value = riga[colonne[i]] is DBNull ? null : riga[colonne[i]];
+                    scrittore.Write();
+                }
         }
     }
 }

@@ -205,4 +205,19 @@ namespace ESRI.ArcGIS.Geometry
             }
         }
     }
+
+    public interface IGeometryFactory
+    {
+        IGeometry CreateGeometryFromWkt(string wkt);
+    }
+
+    /// <summary>Builds a geometry (point, polyline or polygon, by the text's dimension) from its WKT text.</summary>
+    public class GeometryEnvironmentClass : IGeometryFactory
+    {
+        public IGeometry CreateGeometryFromWkt(string wkt)
+        {
+            Nts nts = new WKTReader().Read(wkt);
+            return Geometria.Da(nts, (int)nts.Dimension, null);
+        }
+    }
 }

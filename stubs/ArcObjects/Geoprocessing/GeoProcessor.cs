@@ -1,7 +1,9 @@
 // Stand-in of ArcObjects' geoprocessor: runs a tool by name, found among the function factories
 // registered in the GPFunctionFactories category, and keeps the messages of the run.
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 using System.Runtime.InteropServices;
 using ESRI.ArcGIS.ADF.CATIDs;
 using ESRI.ArcGIS.esriSystem;
@@ -31,12 +33,30 @@ namespace ESRI.ArcGIS.Geoprocessing
         {
             messaggi = new GPMessagesClass();
             IGPFunction strumento = Strumenti.Trova(Name);
+            if (toolboxAggiunte && !toolbox.Contains(Name)) throw new COMException("Strumento non presente nelle toolbox aggiunte: " + Name, unchecked((int)0x80004005));
             IArray parametri = strumento.ParameterInfo;
             for (int i = 0; i < parametri.Count; i++)
                 Strumenti.Imposta((IGPParameter)parametri.get_Element(i), i < ipValues.Count ? ipValues.get_Element(i) : null);
             IGeoProcessorResult risultato = Strumenti.Esegui(strumento, parametri, messaggi);
             if (messaggi.IsError()) throw new COMException(messaggi.GetMessage(messaggi.Count - 1).Description, unchecked((int)0x80004005));
             return risultato;
+        }
+
+        readonly HashSet<string> toolbox = new HashSet<string>();
+        bool toolboxAggiunte;
+
+        /// <summary>
+        /// Adds a toolbox file (the stand-in's format: &lt;Toolbox name="..."&gt;&lt;Tool name="..."/&gt;...&lt;/Toolbox&gt;):
+        /// once a toolbox is added, a factory tool runs only if an added toolbox names it.
+        /// </summary>
+        public void AddToolbox(string toolbox)
+        {
+            XElement radice;
+            try { radice = XDocument.Load(toolbox).Root; }
+            catch (Exception e) when (e is System.IO.IOException || e is System.Xml.XmlException) { throw new COMException("Toolbox non valida: " + toolbox + " (" + e.Message + ")", unchecked((int)0x80004005)); }
+            if (radice.Name != "Toolbox") throw new COMException("Toolbox non valida: " + toolbox, unchecked((int)0x80004005));
+            foreach (XElement strumento in radice.Elements("Tool")) this.toolbox.Add((string)strumento.Attribute("name"));
+            toolboxAggiunte = true;
         }
     }
 

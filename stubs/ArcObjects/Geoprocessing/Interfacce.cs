@@ -141,6 +141,7 @@ namespace ESRI.ArcGIS.Geoprocessing
         string GetMessage(int index);
         string GetMessages(ref object severity);
         IGeoProcessorResult Execute(string Name, IVariantArray ipValues, ITrackCancel pTrackCancel);
+        void AddToolbox(string toolbox);
     }
 
     public interface IGeoProcessor2 : IGeoProcessor
