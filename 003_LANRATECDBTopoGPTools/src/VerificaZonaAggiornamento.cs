@@ -98,17 +98,7 @@ namespace LANRATEC.DBTopo.GPTools
                 param1.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
                 parameters.Add(param1);
 
-                // Param 4 - clausola_error. Livello errore
-                param1 = new GPParameterClass();
-                param1.DataType = new GPStringTypeClass();
-                param1.Value = new GPStringClass();
-                param1.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
-                param1.DisplayName = "Livello errore ";
-                param1.Name = "clausola_error";
-                param1.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
-                parameters.Add(param1);
-
-                // Param 5 - percorso_classi_orig. Percorso classi originali
+                // Param 4 - percorso_classi_orig. Percorso classi originali
                 param1 = new GPParameterClass();
                 param1.DataType = new GPStringTypeClass();
                 param1.Value = new GPStringClass();
@@ -116,6 +106,16 @@ namespace LANRATEC.DBTopo.GPTools
                 param1.DisplayName = "Percorso classi originali";
                 param1.Name = "percorso_classi_orig";
                 param1.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
+                parameters.Add(param1);
+
+                // Param 5 - clausola_error. Livello errore
+                param1 = new GPParameterClass();
+                param1.DataType = new GPStringTypeClass();
+                param1.Value = new GPStringClass();
+                param1.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
+                param1.DisplayName = "Livello errore ";
+                param1.Name = "clausola_error";
+                param1.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
                 parameters.Add(param1);
 
                 // Param 6 - out_fc. Error-free Feature Class

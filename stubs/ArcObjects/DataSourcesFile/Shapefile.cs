@@ -99,7 +99,8 @@ namespace ESRI.ArcGIS.DataSourcesFile
                 using (var scrittore = Shapefile.OpenWrite(Path.Combine(PathName, dati.TableName + ".shp"), new ShapefileWriterOptions(tipo, campi)))
                     foreach (DataRow riga in dati.Rows)
                     {
-                        scrittore.Geometry = riga[forma] is string wkt ? Geometria.N(Geometria.DaWkt(wkt, Geometria.DimensioneDi(classe.ShapeType), null)) : null;
+                        int dimensione = Geometria.DimensioneDi(classe.ShapeType);
+                        scrittore.Geometry = Geometria.N(riga[forma] is string wkt ? Geometria.DaWkt(wkt, dimensione, null) : Geometria.Da(null, dimensione, null));
                         for (int i = 0; i < colonne.Count; i++)
                             scrittore.Fields[i].Value = riga[colonne[i]] is DBNull ? null : riga[colonne[i]];
                         scrittore.Write();

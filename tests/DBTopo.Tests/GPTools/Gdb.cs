@@ -13,7 +13,7 @@ namespace DBTopo.Tests.GPTools
 {
     /// <summary>
     /// A small file geodatabase made through the ArcObjects stand-in's API, for the tools' tests.
-    /// A field is "NOME" (text) or "NOME:short|int|double|date", "!" at the end for not nullable,
+    /// A field is "NOME" (text) or "NOME:short|int|double|date", "!" after it for not nullable,
     /// "#" for a coded-value domain with the codes 0, 1, 2.
     /// </summary>
     sealed class Gdb
@@ -54,8 +54,8 @@ namespace DBTopo.Tests.GPTools
                 var tipo = esriFieldType.esriFieldTypeString;
                 if (parti.Length > 1) tipo = parti[1] == "short" ? esriFieldType.esriFieldTypeSmallInteger : parti[1] == "int" ? esriFieldType.esriFieldTypeInteger
                                            : parti[1] == "double" ? esriFieldType.esriFieldTypeDouble : esriFieldType.esriFieldTypeDate;
-                var campo = new FieldClass { Name_2 = parti[0], Type_2 = tipo, IsNullable_2 = !spec.EndsWith("!") };
-                if (spec.EndsWith("#"))
+                var campo = new FieldClass { Name_2 = parti[0], Type_2 = tipo, IsNullable_2 = !spec.Contains("!") };
+                if (spec.Contains("#"))
                 {
                     var dominio = new CodedValueDomainClass { Name = parti[0], FieldType = tipo };
                     for (int codice = 0; codice < 3; codice++) dominio.AddCode(codice, "codice " + codice);
