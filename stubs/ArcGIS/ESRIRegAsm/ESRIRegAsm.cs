@@ -25,6 +25,14 @@ namespace ESRIRegAsm
 
         public static int Main(string[] args)
         {
+            // ArcObjects comes with the tool: an assembly being registered finds it beside ESRIRegAsm,
+            // also when Mono was given the tool's path with backslashes and probes elsewhere
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+            {
+                string cartella = Path.GetDirectoryName(Path.GetFullPath(typeof(Program).Assembly.Location.Replace('\\', '/')));
+                string file = Path.Combine(cartella, new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(file) ? Assembly.LoadFrom(file) : null;
+            };
             string path = args.FirstOrDefault(a => !IsSwitch(a));
             bool unregister = args.Any(a => a.Equals("/u", StringComparison.OrdinalIgnoreCase));
             if (path == null)

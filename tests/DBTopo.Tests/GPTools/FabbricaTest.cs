@@ -1,3 +1,5 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geodatabase;
@@ -13,8 +15,15 @@ namespace DBTopo.Tests.GPTools
         [Fact]
         public void RegistrataConESRIRegAsm_IlGeoprocessoreTrovaUnoStrumentoPerNomeELoEsegue()
         {
-            string dll = Path.Combine(Ambiente.CartellaTest, "LANRATEC.DBTopo.GPTools.dll");
-            Ambiente.Esegui(Path.Combine(Ambiente.CartellaTest, "CommonFiles/ArcGIS/bin/ESRIRegAsm.exe"), "\"" + dll + "\" /p:desktop");
+            string dll = Path.Combine(Ambiente.CartellaTest, "Setup/bin/Toolbox/LANRATEC.DBTopo.GPTools.dll");   // as the setup lays it, alone
+            // started as the installer starts it: ArcGIS\bin\ESRIRegAsm.exe from the common files folder
+            string corrente = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Path.Combine(Ambiente.CartellaTest, "CommonFiles");
+            try
+            {
+                using (Process p = Process.Start(new ProcessStartInfo(@"ArcGIS\bin\ESRIRegAsm.exe", "\"" + dll + "\" /p:desktop"))) p.WaitForExit();
+            }
+            finally { Environment.CurrentDirectory = corrente; }
             var gdb = new Gdb();
             IFeatureClass edifici = gdb.Classe("EDIFICI", esriGeometryType.esriGeometryPolygon, "ID_E", "TY_E", "NOME!");
             Gdb.Feature(edifici, Gdb.Quadrato(0, 0, 10), "ID_E", "E1", "TY_E", "EDI", "NOME", "Municipio");
