@@ -9,6 +9,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Text;
 using Microsoft.Win32;
 
 namespace ESRIRegAsm
@@ -68,9 +70,19 @@ namespace ESRIRegAsm
             return visible == null || visible.Value;
         }
 
+        // The class's [Guid], or, as regasm does for a class without one, a GUID derived from its name
+        // (Mono's GenerateGuidForType gives an empty GUID there)
+        static string Clsid(Type type)
+        {
+            Guid guid = Marshal.GenerateGuidForType(type);
+            if (guid == Guid.Empty)
+                using (MD5 md5 = MD5.Create()) guid = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(type.AssemblyQualifiedName)));
+            return "{" + guid.ToString().ToUpperInvariant() + "}";
+        }
+
         static string ClsidKey(Type type)
         {
-            return @"CLSID\{" + Marshal.GenerateGuidForType(type).ToString().ToUpperInvariant() + "}";
+            return @"CLSID\" + Clsid(type);
         }
 
         static void Register(Type type, Assembly assembly)
@@ -94,7 +106,7 @@ namespace ESRIRegAsm
             using (RegistryKey prog = Registry.ClassesRoot.CreateSubKey(progId))
             {
                 prog.SetValue("", type.FullName);
-                using (RegistryKey clsid = prog.CreateSubKey("CLSID")) clsid.SetValue("", "{" + Marshal.GenerateGuidForType(type).ToString().ToUpperInvariant() + "}");
+                using (RegistryKey clsid = prog.CreateSubKey("CLSID")) clsid.SetValue("", Clsid(type));
             }
             Invoke(type, typeof(ComRegisterFunctionAttribute));
         }

@@ -51,6 +51,8 @@ namespace ESRI.ArcGIS.DataSourcesFile
                 foreach (DbfField campo in lettore.Fields)
                     campi.AddField(new FieldClass { Name_2 = campo.Name, Type_2 = TipoCampo(campo), Length_2 = campo.Length });
                 DataTable dati = Tabella.Schema(Path.GetFileNameWithoutExtension(file), campi, "Shape", this);
+                for (int i = 2; i < dati.Columns.Count; i++)
+                    if (dati.Columns[i].DataType == typeof(string)) dati.Columns[i].DefaultValue = "";   // a dbf text field holds no null
                 Dati.Tables.Add(dati);
                 var tabella = Trova(dati.TableName);
                 while (lettore.Read(out bool cancellato))
@@ -60,7 +62,8 @@ namespace ESRI.ArcGIS.DataSourcesFile
                     riga[0] = tabella.NuovoOID();
                     riga[1] = lettore.Geometry == null || lettore.Geometry.IsEmpty ? (object)DBNull.Value : Geometria.Wkt(Geometria.Da(lettore.Geometry, Geometria.DimensioneDi(Tipo(lettore.ShapeType)), null));
                     for (int i = 0; i < lettore.Fields.Count; i++)
-                        riga[i + 2] = lettore.Fields[i].Value == null ? DBNull.Value : Convert.ChangeType(lettore.Fields[i].Value, dati.Columns[i + 2].DataType);
+                        riga[i + 2] = lettore.Fields[i].Value == null ? (dati.Columns[i + 2].DataType == typeof(string) ? "" : (object)DBNull.Value)
+                                                                     : Convert.ChangeType(lettore.Fields[i].Value, dati.Columns[i + 2].DataType);
                     dati.Rows.Add(riga);
                 }
             }
