@@ -4,22 +4,22 @@ using ESRI.ArcGIS.Geodatabase;
 
 namespace ESRI.ArcGIS.Carto
 {
-    public interface ILayer
+    public partial interface ILayer
     {
         string Name { get; set; }
     }
 
-    public interface IFeatureLayer : ILayer
+    public partial interface IFeatureLayer : ILayer
     {
         IFeatureClass FeatureClass { get; set; }
     }
 
-    public interface IFeatureSelection
+    public partial interface IFeatureSelection
     {
         ISelectionSet SelectionSet { get; set; }
     }
 
-    public class FeatureLayerClass : IFeatureLayer, IFeatureSelection
+    public partial class FeatureLayerClass : IFeatureLayer, IFeatureSelection
     {
         IFeatureClass classe;
         public string Name { get; set; }

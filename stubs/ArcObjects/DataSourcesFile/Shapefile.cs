@@ -18,7 +18,7 @@ namespace ESRI.ArcGIS.DataSourcesFile
     {
         public IWorkspace OpenFromFile(string fileName, int hWnd)
         {
-            if (!Directory.Exists(fileName.Replace('\\', '/'))) throw new System.Runtime.InteropServices.COMException("Cartella non trovata: " + fileName, unchecked((int)0x80040228));
+            if (!Directory.Exists(fileName.Replace('\\', '/'))) throw new global::System.Runtime.InteropServices.COMException("Cartella non trovata: " + fileName, unchecked((int)0x80040228));
             return Catalogo.Apri(fileName, p => new WorkspaceShapefile(p));
         }
 

@@ -6,7 +6,7 @@ using ESRI.ArcGIS.Geometry;
 
 namespace ESRI.ArcGIS.Geodatabase
 {
-    public class FieldClass : IFieldEdit
+    public partial class FieldClass : IFieldEdit
     {
         public string Name { get; private set; }
         public string AliasName { get; private set; }
@@ -24,7 +24,7 @@ namespace ESRI.ArcGIS.Geodatabase
         public IGeometryDef GeometryDef_2 { set { GeometryDef = value; } }
     }
 
-    public class FieldsClass : IFieldsEdit
+    public partial class FieldsClass : IFieldsEdit
     {
         internal readonly List<IField> Elenco = new List<IField>();
         public int FieldCount => Elenco.Count;
@@ -58,7 +58,7 @@ namespace ESRI.ArcGIS.Geodatabase
         public void AddCode(object value, string name) => Codici.Add(new KeyValuePair<object, string>(value, name));
 
         // kept by the workspace as text: the field type, then one "code<TAB>name" a line
-        internal string Testo => FieldType + "\n" + string.Join("\n", Codici.Select(c => Convert.ToString(c.Key, System.Globalization.CultureInfo.InvariantCulture) + "\t" + c.Value));
+        internal string Testo => FieldType + "\n" + string.Join("\n", Codici.Select(c => Convert.ToString(c.Key, global::System.Globalization.CultureInfo.InvariantCulture) + "\t" + c.Value));
 
         internal static CodedValueDomainClass DaTesto(string nome, string testo)
         {
@@ -67,13 +67,13 @@ namespace ESRI.ArcGIS.Geodatabase
             foreach (string riga in righe.Skip(1))
             {
                 string[] parti = riga.Split(new[] { '\t' }, 2);
-                dominio.AddCode(Convert.ChangeType(parti[0], Tabella.TipoColonna(dominio.FieldType), System.Globalization.CultureInfo.InvariantCulture), parti[1]);
+                dominio.AddCode(Convert.ChangeType(parti[0], Tabella.TipoColonna(dominio.FieldType), global::System.Globalization.CultureInfo.InvariantCulture), parti[1]);
             }
             return dominio;
         }
     }
 
-    public class QueryFilterClass : IQueryFilter
+    public partial class QueryFilterClass : IQueryFilter
     {
         public string WhereClause { get; set; }
         public string SubFields { get; set; } = "*";

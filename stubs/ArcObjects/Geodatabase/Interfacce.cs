@@ -12,10 +12,10 @@ namespace ESRI.ArcGIS.Geodatabase
     }
 
     public enum esriDomainType { esriDTRange = 1, esriDTCodedValue = 2 }
-    public enum esriSpatialRelEnum { esriSpatialRelIntersects = 1 }
+    public enum esriSpatialRelEnum { esriSpatialRelIntersects = 1, esriSpatialRelContains = 8 }
     public enum esriFeatureType { esriFTSimple = 1 }
 
-    public interface IField
+    public partial interface IField
     {
         string Name { get; }
         string AliasName { get; }
@@ -26,7 +26,7 @@ namespace ESRI.ArcGIS.Geodatabase
         IGeometryDef GeometryDef { get; }
     }
 
-    public interface IFieldEdit : IField
+    public partial interface IFieldEdit : IField
     {
         string Name_2 { set; }
         string AliasName_2 { set; }
@@ -45,7 +45,7 @@ namespace ESRI.ArcGIS.Geodatabase
         int FindField(string name);
     }
 
-    public interface IFieldsEdit : IFields
+    public partial interface IFieldsEdit : IFields
     {
         void AddField(IField field);
     }
@@ -77,7 +77,7 @@ namespace ESRI.ArcGIS.Geodatabase
         void AddCode(object value, string name);
     }
 
-    public interface IDataset
+    public partial interface IDataset
     {
         string Name { get; }
         string BrowseName { get; }
@@ -90,7 +90,7 @@ namespace ESRI.ArcGIS.Geodatabase
         ISpatialReference SpatialReference { get; }
     }
 
-    public interface IWorkspace
+    public partial interface IWorkspace
     {
         string PathName { get; }
     }
@@ -116,12 +116,12 @@ namespace ESRI.ArcGIS.Geodatabase
         ITable CreateTable(string name, IFields fields, UID CLSID, UID EXTCLSID, string configKeyword);
     }
 
-    public interface IFeatureDataset
+    public partial interface IFeatureDataset
     {
         IFeatureClass CreateFeatureClass(string name, IFields fields, UID CLSID, UID EXTCLSID, esriFeatureType featureType, string shapeFieldName, string configKeyword);
     }
 
-    public interface IWorkspaceEdit
+    public partial interface IWorkspaceEdit
     {
         void StartEditing(bool withUndoRedo);
         void StopEditing(bool saveEdits);
@@ -130,13 +130,13 @@ namespace ESRI.ArcGIS.Geodatabase
         bool IsBeingEdited();
     }
 
-    public interface IClass
+    public partial interface IClass
     {
         IFields Fields { get; }
         int FindField(string name);
     }
 
-    public interface ITable : IClass
+    public partial interface ITable : IClass
     {
         ICursor Search(IQueryFilter queryFilter, bool recycling);
         ICursor Update(IQueryFilter queryFilter, bool recycling);
@@ -147,7 +147,7 @@ namespace ESRI.ArcGIS.Geodatabase
         int RowCount(IQueryFilter queryFilter);
     }
 
-    public interface IFeatureClass : IClass
+    public partial interface IFeatureClass : IClass
     {
         string ShapeFieldName { get; }
         esriGeometryType ShapeType { get; }
@@ -182,13 +182,13 @@ namespace ESRI.ArcGIS.Geodatabase
         IGeometry Shape { get; set; }
     }
 
-    public interface IFeature : IRow
+    public partial interface IFeature : IRow
     {
         IGeometry Shape { get; set; }
         IGeometry ShapeCopy { get; }
     }
 
-    public interface ICursor
+    public partial interface ICursor
     {
         IRow NextRow();
         void UpdateRow(IRow row);
@@ -197,7 +197,7 @@ namespace ESRI.ArcGIS.Geodatabase
         void Flush();
     }
 
-    public interface IFeatureCursor
+    public partial interface IFeatureCursor
     {
         IFeature NextFeature();
         void UpdateFeature(IFeature feature);
@@ -222,7 +222,7 @@ namespace ESRI.ArcGIS.Geodatabase
     [ComImport, Guid("1a037245-8709-42ce-903a-c19cf08fedc0"), CoClass(typeof(SpatialFilterClass))]
     public interface SpatialFilter : ISpatialFilter { }
 
-    public interface ISelectionSet
+    public partial interface ISelectionSet
     {
         int Count { get; }
         IEnumIDs IDs { get; }
@@ -245,13 +245,13 @@ namespace ESRI.ArcGIS.Geodatabase
     /// <summary>ArcObjects' indexed properties (row.Value[i], fields.Field[i]).</summary>
     public sealed class Indicizzato<T>
     {
-        readonly System.Func<int, T> leggi;
-        readonly System.Action<int, T> scrivi;
-        internal Indicizzato(System.Func<int, T> leggi, System.Action<int, T> scrivi = null) { this.leggi = leggi; this.scrivi = scrivi; }
+        readonly global::System.Func<int, T> leggi;
+        readonly global::System.Action<int, T> scrivi;
+        internal Indicizzato(global::System.Func<int, T> leggi, global::System.Action<int, T> scrivi = null) { this.leggi = leggi; this.scrivi = scrivi; }
         public T this[int index]
         {
             get { return leggi(index); }
-            set { if (scrivi == null) throw new System.NotSupportedException("read-only indexed property"); scrivi(index, value); }
+            set { if (scrivi == null) throw new global::System.NotSupportedException("read-only indexed property"); scrivi(index, value); }
         }
     }
 }

@@ -12,7 +12,7 @@ using ESRI.ArcGIS.Geometry;
 
 namespace ESRI.ArcGIS.Geodatabase
 {
-    internal class Tabella : ITable, IDataset
+    internal partial class Tabella : ITable, IDataset
     {
         internal const string Forma = "Forma", CampoForma = "CampoForma", Riferimento = "RiferimentoSpaziale", Dataset = "FeatureDataset",
                               Tipo = "TipoCampo", Obbligatorio = "NonNullable", NomeDominio = "Dominio", Alias = "Alias", Lunghezza = "Lunghezza", ProssimoOID = "ProssimoOID";
@@ -54,6 +54,7 @@ namespace ESRI.ArcGIS.Geodatabase
                 if (!campo.IsNullable) colonna.ExtendedProperties[Obbligatorio] = "true";
                 if (colonna.DataType == typeof(DateTime)) colonna.DateTimeMode = DataSetDateTime.Unspecified;
                 colonna.ExtendedProperties[Tipo] = campo.Type.ToString();
+                Predefinito(colonna, campo);
                 if (campo.AliasName != null) colonna.ExtendedProperties[Alias] = campo.AliasName;
                 if (campo.Length > 0) colonna.ExtendedProperties[Lunghezza] = campo.Length.ToString(CultureInfo.InvariantCulture);
                 if (campo.Domain != null)
@@ -88,6 +89,7 @@ namespace ESRI.ArcGIS.Geodatabase
                 var campo = new FieldClass { Name_2 = colonna.ColumnName, Type_2 = tipo, IsNullable_2 = !colonna.ExtendedProperties.ContainsKey(Obbligatorio), AliasName_2 = colonna.ExtendedProperties[Alias] as string ?? colonna.ColumnName };
                 if (colonna.ExtendedProperties[Lunghezza] is string lunghezza) campo.Length_2 = int.Parse(lunghezza, CultureInfo.InvariantCulture);
                 if (colonna.ExtendedProperties[NomeDominio] is string dominio) campo.Domain_2 = Ws.Dominio(dominio);
+                campo.DefaultValue = colonna.DefaultValue;
                 if (colonna.Ordinal == IndiceForma)
                     campo.GeometryDef_2 = new GeometryDefClass { GeometryType_2 = ((IFeatureClass)this).ShapeType, SpatialReference_2 = ((IGeoDataset)this).SpatialReference };
                 risultato.AddField(campo);
@@ -114,11 +116,12 @@ namespace ESRI.ArcGIS.Geodatabase
             var spaziale = filtro as ISpatialFilter;
             if (spaziale?.Geometry != null)
             {
-                if (spaziale.SpatialRel != esriSpatialRelEnum.esriSpatialRelIntersects) throw new NotSupportedException("ISpatialFilter.SpatialRel " + spaziale.SpatialRel);
+                if (spaziale.SpatialRel != esriSpatialRelEnum.esriSpatialRelIntersects && spaziale.SpatialRel != esriSpatialRelEnum.esriSpatialRelContains) throw new NotSupportedException("ISpatialFilter.SpatialRel " + spaziale.SpatialRel);
                 var area = Geometria.N(spaziale.Geometry);
-                righe = righe.Where(r => r[IndiceForma] is string wkt && area.Intersects(Geometria.N(LeggiForma(wkt))));
+                bool contiene = spaziale.SpatialRel == esriSpatialRelEnum.esriSpatialRelContains;   // the filter's geometry contains the feature
+                righe = righe.Where(r => r[IndiceForma] is string wkt && (contiene ? area.Contains(Geometria.N(LeggiForma(wkt))) : area.Intersects(Geometria.N(LeggiForma(wkt)))));
             }
-            return righe.ToList();
+            return Definizione(filtro, righe.ToList());
         }
 
         internal IGeometry LeggiForma(string wkt)
@@ -174,7 +177,7 @@ namespace ESRI.ArcGIS.Geodatabase
         }
 
         /// <summary>Adds a row with the buffer's values and a new OID.</summary>
-        internal Riga Inserisci(IRowBuffer buffer, bool rinvia)
+        internal Riga Inserisci(IRowBuffer buffer, bool rinvia, Modifica modifica = Modifica.Creata)
         {
             var sorgente = (Riga)buffer;
             sorgente.ScriviForma();
@@ -184,7 +187,7 @@ namespace ESRI.ArcGIS.Geodatabase
             nuova[IndiceOID] = NuovoOID();
             Dati.Rows.Add(nuova);
             Riga riga = Riga(nuova);
-            Ws.Registra(riga, Modifica.Creata, rinvia);
+            Ws.Registra(riga, modifica, rinvia);
             return riga;
         }
 
@@ -197,7 +200,7 @@ namespace ESRI.ArcGIS.Geodatabase
         public int RowCount(IQueryFilter queryFilter) => Seleziona(queryFilter).Count;
     }
 
-    internal class ClasseFeature : Tabella, IFeatureClass, IGeoDataset
+    internal partial class ClasseFeature : Tabella, IFeatureClass, IGeoDataset
     {
         internal ClasseFeature(Workspace ws, DataTable dati) : base(ws, dati) { }
 
@@ -216,14 +219,14 @@ namespace ESRI.ArcGIS.Geodatabase
         public int FeatureCount(IQueryFilter queryFilter) => RowCount(queryFilter);
     }
 
-    internal class Riga : IRow
+    internal partial class Riga : IRow
     {
         internal readonly Tabella T;
         internal DataRow R;
 
-        internal Riga(Tabella tabella, DataRow riga) { T = tabella; R = riga; }
+        internal Riga(Tabella tabella, DataRow riga) { T = tabella; R = riga; Fotografa(); }
 
-        internal virtual void Lega(DataRow riga) => R = riga;
+        internal virtual void Lega(DataRow riga) { R = riga; Fotografa(); }
         internal virtual void ScriviForma() { }
 
         public IFields Fields => T.Fields;
@@ -245,16 +248,18 @@ namespace ESRI.ArcGIS.Geodatabase
         {
             ScriviForma();
             T.Ws.Registra(this, Modifica.Modificata);
+            Fotografa();
         }
 
         public void Delete()
         {
+            T.Ws.Registra(this, Modifica.Cancellata, true);   // heard while the row can still be read
             R.Delete();
-            T.Ws.Registra(this, Modifica.Cancellata);
+            T.Ws.Conferma();
         }
     }
 
-    internal class Feature : Riga, IFeature, IFeatureBuffer
+    internal partial class Feature : Riga, IFeature, IFeatureBuffer
     {
         IGeometry forma;
 
@@ -288,7 +293,7 @@ namespace ESRI.ArcGIS.Geodatabase
         }
     }
 
-    internal class Cursore : ICursor, IFeatureCursor
+    internal partial class Cursore : ICursor, IFeatureCursor
     {
         readonly Tabella tabella;
         readonly List<DataRow> righe;
@@ -322,13 +327,13 @@ namespace ESRI.ArcGIS.Geodatabase
         public void UpdateFeature(IFeature feature) => feature.Store();
         public void DeleteRow() => corrente.Delete();
         public void DeleteFeature() => corrente.Delete();
-        public object InsertRow(IRowBuffer buffer) => tabella.Inserisci(buffer, this.buffer).OID;
+        public object InsertRow(IRowBuffer buffer) => tabella.Inserisci(buffer, this.buffer, Modifica.Inserita).OID;
         public object InsertFeature(IFeatureBuffer buffer) => InsertRow(buffer);
         public void Flush() => tabella.Ws.Conferma();
     }
 
     /// <summary>A set of selected OIDs of a table.</summary>
-    internal class InsiemeSelezione : ISelectionSet
+    internal partial class InsiemeSelezione : ISelectionSet
     {
         internal readonly SortedSet<int> Oid;
         internal InsiemeSelezione(IEnumerable<int> oid) { Oid = new SortedSet<int>(oid); }

@@ -11,9 +11,9 @@ using ESRI.ArcGIS.Geometry;
 
 namespace ESRI.ArcGIS.Geodatabase
 {
-    internal enum Modifica { Creata, Modificata, Cancellata }
+    internal enum Modifica { Creata, Modificata, Cancellata, Inserita }   // Creata: an empty row (CreateRow), stored later; Inserita: by an insert cursor
 
-    internal class Workspace : IWorkspace, IFeatureWorkspace, IWorkspaceEdit
+    internal partial class Workspace : IWorkspace, IFeatureWorkspace, IWorkspaceEdit
     {
         internal readonly DataSet Dati = new DataSet("Geodatabase");
         readonly Dictionary<string, Tabella> tabelle = new Dictionary<string, Tabella>(StringComparer.OrdinalIgnoreCase);
@@ -132,13 +132,14 @@ namespace ESRI.ArcGIS.Geodatabase
         public void StartEditOperation()
         {
             if (!inModifica) throw new COMException("Nessuna sessione di modifica aperta", unchecked((int)0x80040353));
+            InizioOperazione();
         }
 
-        public void StopEditOperation() { }
+        public void StopEditOperation() => operazione = null;
         public bool IsBeingEdited() => inModifica;
     }
 
-    internal class FeatureDataset : IFeatureDataset, IDataset
+    internal partial class FeatureDataset : IFeatureDataset, IDataset
     {
         readonly Workspace ws;
         internal FeatureDataset(Workspace ws, string nome) { this.ws = ws; Name = nome; }
@@ -160,8 +161,8 @@ namespace ESRI.ArcGIS.Geodatabase
 
         internal WorkspaceXml(string percorso) : base(percorso)
         {
-            file = percorso.EndsWith(".gdb", StringComparison.OrdinalIgnoreCase) ? System.IO.Path.Combine(percorso, "dati.xml") : percorso;
-            if (System.IO.File.Exists(file)) Dati.ReadXml(file, XmlReadMode.ReadSchema);
+            file = percorso.EndsWith(".gdb", StringComparison.OrdinalIgnoreCase) ? global::System.IO.Path.Combine(percorso, "dati.xml") : percorso;
+            if (global::System.IO.File.Exists(file)) Dati.ReadXml(file, XmlReadMode.ReadSchema);
             Dati.AcceptChanges();
         }
 
@@ -169,7 +170,7 @@ namespace ESRI.ArcGIS.Geodatabase
 
         protected override void Salva()
         {
-            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+            global::System.IO.Directory.CreateDirectory(global::System.IO.Path.GetDirectoryName(file));
             Dati.WriteXml(file, XmlWriteMode.WriteSchema);
         }
     }

@@ -10,14 +10,14 @@ using Nts = NetTopologySuite.Geometries.Geometry;
 
 namespace ESRI.ArcGIS.Geometry
 {
-    class RiferimentoSpaziale : ISpatialReference
+    partial class RiferimentoSpaziale : ISpatialReference
     {
         public RiferimentoSpaziale(string nome) { Name = nome; }
         public string Name { get; }
     }
 
     /// <summary>The common part of the geometries: an NTS geometry of a given dimension.</summary>
-    public abstract class Geometria : IGeometry, ITopologicalOperator, IRelationalOperator
+    public abstract partial class Geometria : IGeometry, ITopologicalOperator, IRelationalOperator
     {
         internal static readonly GeometryFactory Fabbrica = new GeometryFactory();
         internal const double Tolleranza = 0.001;
@@ -141,7 +141,7 @@ namespace ESRI.ArcGIS.Geometry
         }
     }
 
-    public class PolylineClass : Geometria, IPolyline, IPointCollection
+    public partial class PolylineClass : Geometria, IPolyline, IPointCollection
     {
         internal override int Dimensione => 1;
         public override esriGeometryType GeometryType => esriGeometryType.esriGeometryPolyline;
@@ -150,7 +150,7 @@ namespace ESRI.ArcGIS.Geometry
         IPoint Estremo(Point p) => new PointClass { G = p ?? Fabbrica.CreatePoint(), SpatialReference = SpatialReference };
     }
 
-    public class PolygonClass : Geometria, IPolygon4, IPointCollection
+    public partial class PolygonClass : Geometria, IPolygon4, IPointCollection
     {
         internal override int Dimensione => 2;
         public override esriGeometryType GeometryType => esriGeometryType.esriGeometryPolygon;
@@ -167,7 +167,7 @@ namespace ESRI.ArcGIS.Geometry
         }
     }
 
-    public class GeometryBagClass : GeometryBag, IGeometryCollection, IEnumGeometry
+    public partial class GeometryBagClass : GeometryBag, IGeometryCollection, IEnumGeometry
     {
         internal readonly List<IGeometry> Geometrie = new List<IGeometry>();
         int prossima;

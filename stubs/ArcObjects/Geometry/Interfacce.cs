@@ -6,17 +6,17 @@ namespace ESRI.ArcGIS.Geometry
     public enum esriGeometryType
     {
         esriGeometryNull = 0, esriGeometryPoint = 1, esriGeometryMultipoint = 2, esriGeometryPolyline = 3,
-        esriGeometryPolygon = 4, esriGeometryBag = 17
+        esriGeometryPolygon = 4, esriGeometryBag = 17, esriGeometryEnvelope = 5, esriGeometryRing = 11, esriGeometryLine = 13
     }
 
     public enum esriBufferConstructionEndEnum { esriBufferConstructionRounded = 0, esriBufferConstructionFlat = 1 }
 
-    public interface ISpatialReference
+    public partial interface ISpatialReference
     {
         string Name { get; }
     }
 
-    public interface IGeometry
+    public partial interface IGeometry
     {
         esriGeometryType GeometryType { get; }
         bool IsEmpty { get; }
@@ -39,12 +39,12 @@ namespace ESRI.ArcGIS.Geometry
 
     public interface IPolygon : IGeometry { }
 
-    public interface IPolygon4 : IPolygon
+    public partial interface IPolygon4 : IPolygon
     {
         IGeometryBag ConnectedComponentBag { get; }
     }
 
-    public interface IPointCollection
+    public partial interface IPointCollection
     {
         int PointCount { get; }
         IPoint get_Point(int i);
@@ -67,7 +67,7 @@ namespace ESRI.ArcGIS.Geometry
     public interface IGeometryBag : IGeometry { }
 
     [ComImport, Guid("d9b512a3-0fb6-4263-912c-003af31147f2"), CoClass(typeof(GeometryBagClass))]
-    public interface GeometryBag : IGeometryBag { }
+    public partial interface GeometryBag : IGeometryBag { }
 
     public interface ITopologicalOperator
     {

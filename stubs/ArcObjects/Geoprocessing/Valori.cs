@@ -41,7 +41,7 @@ namespace ESRI.ArcGIS.Geoprocessing
     public class GPStringTypeClass : TipoDato, GPStringType
     {
         public override string Name => "GPString";
-        internal override IGPValue Valore(object valore) => valore as IGPValue ?? new GPStringClass { Value = Convert.ToString(valore, System.Globalization.CultureInfo.InvariantCulture) };
+        internal override IGPValue Valore(object valore) => valore as IGPValue ?? new GPStringClass { Value = Convert.ToString(valore, global::System.Globalization.CultureInfo.InvariantCulture) };
     }
 
     public class GPMultiValueTypeClass : TipoDato, IGPMultiValueType
@@ -76,7 +76,7 @@ namespace ESRI.ArcGIS.Geoprocessing
     }
 
     /// <summary>A value of a dataset or layer: its text, or the object it holds.</summary>
-    public abstract class GPValore : IGPValue
+    public abstract partial class GPValore : IGPValue
     {
         internal string Testo = "";
         internal object Oggetto;

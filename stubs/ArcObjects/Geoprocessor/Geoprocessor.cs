@@ -22,7 +22,7 @@ namespace ESRI.ArcGIS.Geoprocessor
         IGPValue Esegui(Geoprocessor gp);
     }
 
-    public class Geoprocessor
+    public partial class Geoprocessor
     {
         readonly GPMessagesClass messaggi = new GPMessagesClass();
         public bool AddOutputsToMap { get; set; }

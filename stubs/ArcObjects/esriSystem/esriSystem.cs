@@ -40,7 +40,7 @@ namespace ESRI.ArcGIS.esriSystem
         public void Add(object element) => elementi.Add(element);
     }
 
-    public interface IUID
+    public partial interface IUID
     {
         object Value { get; set; }
     }
@@ -48,13 +48,13 @@ namespace ESRI.ArcGIS.esriSystem
     [ComImport, Guid("83fb758d-d6aa-4fb0-a7e7-0c457fe47639"), CoClass(typeof(UIDClass))]
     public interface UID : IUID { }
 
-    public class UIDClass : UID
+    public partial class UIDClass : UID
     {
         object valore;
         public object Value
         {
             get { return valore; }
-            set { valore = new Guid(value.ToString()).ToString("B").ToUpperInvariant(); }
+            set { Guid guid; valore = Guid.TryParse(value.ToString(), out guid) ? guid.ToString("B").ToUpperInvariant() : value; }   // a GUID, or a ProgID or add-in id
         }
     }
 

@@ -1,0 +1,188 @@
+// Stand-in of ArcMap's editor (ESRI.ArcGIS.Editor): the edit session on one workspace, its edit
+// operations, and the edit events, raised from the workspace's one hook point (Workspace.RigaModificata)
+// and from starting, stopping and saving: a row created empty is heard as created when first stored,
+// a row of an insert cursor when the workspace requires store events.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Runtime.InteropServices;
+using ESRI.ArcGIS.ArcMapUI;
+using ESRI.ArcGIS.Carto;
+using ESRI.ArcGIS.Framework;
+using ESRI.ArcGIS.Geodatabase;
+
+namespace ESRI.ArcGIS.Editor
+{
+    public enum esriEditState { esriStateNotEditing = 0, esriStateEditing = 1 }
+
+    public interface IEditor : IExtension
+    {
+        IApplication Parent { get; }
+        esriEditState EditState { get; }
+        IWorkspace EditWorkspace { get; }
+        int SelectionCount { get; }
+        void StartEditing(IWorkspace workspace);
+        void StopEditing(bool saveChanges);
+        void StartOperation();
+        void StopOperation(string menuText);
+        void AbortOperation();
+    }
+
+    public delegate void IEditEvents_OnStartEditingEventHandler();
+    public delegate void IEditEvents_OnStopEditingEventHandler(bool save);
+    public delegate void IEditEvents_OnCreateFeatureEventHandler(IObject obj);
+    public delegate void IEditEvents_OnChangeFeatureEventHandler(IObject obj);
+    public delegate void IEditEvents_OnDeleteFeatureEventHandler(IObject obj);
+    public delegate void IEditEvents2_OnSaveEditsEventHandler();
+    public delegate void IEditEvents5_OnCurrentTemplateChangedEventHandler(IEditTemplate editTemplate);
+
+    public interface IEditEvents_Event
+    {
+        event IEditEvents_OnStartEditingEventHandler OnStartEditing;
+        event IEditEvents_OnStopEditingEventHandler OnStopEditing;
+        event IEditEvents_OnCreateFeatureEventHandler OnCreateFeature;
+        event IEditEvents_OnChangeFeatureEventHandler OnChangeFeature;
+        event IEditEvents_OnDeleteFeatureEventHandler OnDeleteFeature;
+    }
+
+    public interface IEditEvents2_Event
+    {
+        event IEditEvents2_OnSaveEditsEventHandler OnSaveEdits;
+    }
+
+    public interface IEditEvents3_Event { }
+    public interface IEditEvents4_Event { }
+
+    public interface IEditEvents5_Event
+    {
+        event IEditEvents5_OnCurrentTemplateChangedEventHandler OnCurrentTemplateChanged;
+    }
+
+    internal class ModelloModifica : IEditTemplate
+    {
+        internal ModelloModifica(ILayer strato) { Layer = strato; }
+        public string Name => Layer.Name;
+        public ILayer Layer { get; }
+    }
+
+    internal class Editor : IEditor, IEditEvents_Event, IEditEvents2_Event, IEditEvents3_Event, IEditEvents4_Event, IEditEvents5_Event
+    {
+        readonly Applicazione app;
+        Workspace ws;
+        bool inOperazione;
+        readonly HashSet<DataRow> nuove = new HashSet<DataRow>(), inEvento = new HashSet<DataRow>();
+
+        public event IEditEvents_OnStartEditingEventHandler OnStartEditing;
+        public event IEditEvents_OnStopEditingEventHandler OnStopEditing;
+        public event IEditEvents_OnCreateFeatureEventHandler OnCreateFeature;
+        public event IEditEvents_OnChangeFeatureEventHandler OnChangeFeature;
+        public event IEditEvents_OnDeleteFeatureEventHandler OnDeleteFeature;
+        public event IEditEvents2_OnSaveEditsEventHandler OnSaveEdits;
+        public event IEditEvents5_OnCurrentTemplateChangedEventHandler OnCurrentTemplateChanged;
+
+        internal Editor(Applicazione app) { this.app = app; }
+
+        public string Name => Estensioni.NomeEditor;
+        public IApplication Parent => app;
+        public esriEditState EditState => ws == null ? esriEditState.esriStateNotEditing : esriEditState.esriStateEditing;
+        public IWorkspace EditWorkspace => ws;
+        internal IEditTemplate Modello { get; private set; }
+
+        /// <summary>The selected features of the focus map's layers over the edited workspace.</summary>
+        public int SelectionCount => ws == null ? 0 : ((Mappa)app.Doc.FocusMap).StratiFeature
+            .Where(s => ((IDataset)s.FeatureClass).Workspace == ws).Sum(s => ((IFeatureSelection)s).SelectionSet.Count);
+
+        public void StartEditing(IWorkspace workspace)
+        {
+            if (ws != null) throw new COMException("Sessione di modifica già avviata", unchecked((int)0x80040354));
+            var nuovo = (Workspace)workspace;
+            nuovo.StartEditing(true);
+            ws = nuovo;
+            ws.RigaModificata += Modificata;
+            app.Avvisa();
+            OnStartEditing?.Invoke();
+        }
+
+        public void StopEditing(bool saveChanges)
+        {
+            if (ws == null) throw new COMException("Nessuna sessione di modifica avviata", unchecked((int)0x80040353));
+            ws.StopEditing(saveChanges);
+            if (saveChanges) OnSaveEdits?.Invoke();
+            ws.RigaModificata -= Modificata;
+            ws = null;
+            inOperazione = false;
+            nuove.Clear();
+            app.Avvisa();
+            OnStopEditing?.Invoke(saveChanges);
+        }
+
+        /// <summary>Saves the edits and goes on editing (the Editor menu's Save Edits).</summary>
+        internal void SalvaModifiche()
+        {
+            if (ws == null) throw new COMException("Nessuna sessione di modifica avviata", unchecked((int)0x80040353));
+            ws.StopEditing(true);
+            ws.StartEditing(true);
+            nuove.Clear();
+            OnSaveEdits?.Invoke();
+        }
+
+        public void StartOperation()
+        {
+            if (ws == null) throw new COMException("Nessuna sessione di modifica avviata", unchecked((int)0x80040353));
+            if (inOperazione) throw new COMException("Un'operazione di modifica è già aperta", unchecked((int)0x80040355));
+            ws.StartEditOperation();
+            inOperazione = true;
+        }
+
+        public void StopOperation(string menuText)
+        {
+            if (!inOperazione) throw new COMException("Nessuna operazione di modifica aperta", unchecked((int)0x80040353));
+            ws.StopEditOperation();
+            inOperazione = false;
+            app.Doc.UpdateContents();
+        }
+
+        public void AbortOperation()
+        {
+            if (!inOperazione) throw new COMException("Nessuna operazione di modifica aperta", unchecked((int)0x80040353));
+            ws.AbortEditOperation();
+            nuove.RemoveWhere(r => r.RowState == DataRowState.Detached);
+            inOperazione = false;
+        }
+
+        /// <summary>The current template: the layer features are created in (the host's Editor menu chooses it).</summary>
+        internal void ImpostaModello(ILayer strato)
+        {
+            Modello = strato == null ? null : new ModelloModifica(strato);
+            OnCurrentTemplateChanged?.Invoke(Modello);
+        }
+
+        void Modificata(IRow riga, Modifica modifica)
+        {
+            DataRow r = ((Riga)riga).R;
+            var oggetto = (IObject)riga;
+            switch (modifica)
+            {
+                case Modifica.Creata: nuove.Add(r); break;
+                case Modifica.Inserita: if (ws.EventiStore) Evento(r, () => OnCreateFeature?.Invoke(oggetto)); break;
+                case Modifica.Modificata:
+                    if (nuove.Remove(r)) Evento(r, () => OnCreateFeature?.Invoke(oggetto));
+                    else Evento(r, () => OnChangeFeature?.Invoke(oggetto));
+                    break;
+                case Modifica.Cancellata:
+                    nuove.Remove(r);
+                    Evento(r, () => OnDeleteFeature?.Invoke(oggetto));
+                    break;
+            }
+        }
+
+        /// <summary>Raises an event for a row; what the listeners store of that same row raises nothing more.</summary>
+        void Evento(DataRow riga, Action evento)
+        {
+            if (!inEvento.Add(riga)) return;
+            try { evento(); }
+            finally { inEvento.Remove(riga); }
+        }
+    }
+}
