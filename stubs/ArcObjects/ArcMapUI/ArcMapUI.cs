@@ -174,7 +174,7 @@ namespace ESRI.ArcGIS.ArcMapUI
         internal readonly EditorExt.EstensioneTopologia Topologia;
         VoceComando strumento;
         /// <summary>The host's main window, for the forms the add-in shows over it.</summary>
-        internal IntPtr Finestra;
+        internal IntPtr FinestraPrincipale;
         /// <summary>For the host: the current tool, a table window, a dockable window changed.</summary>
         internal event Action Cambiata;
 
@@ -186,7 +186,7 @@ namespace ESRI.ArcGIS.ArcMapUI
         }
 
         public IDocument Document => Doc;
-        public int hWnd => Finestra.ToInt32();
+        public int hWnd => FinestraPrincipale.ToInt32();
         public IStatusBar StatusBar => Stato;
 
         public IExtension FindExtensionByCLSID(UID extensionCLSID)
@@ -220,9 +220,19 @@ namespace ESRI.ArcGIS.ArcMapUI
             }
         }
 
-        public IDockableWindow GetDockableWindow(UID dockWindowID)
+        public IDockableWindow GetDockableWindow(UID dockWindowID) => Finestra(Convert.ToString(dockWindowID.Value));
+
+        /// <summary>The dockable windows the add-ins declare, by id, with their captions: each is made when first asked for.</summary>
+        internal readonly Dictionary<string, string> FinestreDichiarate = new Dictionary<string, string>();
+
+        internal FinestraAncorabile Finestra(string id)
         {
-            return Finestre.FirstOrDefault(f => f.Id == Convert.ToString(dockWindowID.Value));
+            FinestraAncorabile finestra = Finestre.FirstOrDefault(f => f.Id == id);
+            if (finestra != null || !FinestreDichiarate.ContainsKey(id)) return finestra;
+            var componente = Desktop.AddIns.AddIn.FromID<Desktop.AddIns.DockableWindow>(id);
+            finestra = Finestre.FirstOrDefault(f => f.Id == id);   // made meanwhile by the window's own requests
+            if (finestra == null) Finestre.Add(finestra = new FinestraAncorabile(id, FinestreDichiarate[id], componente));
+            return finestra;
         }
 
         // the documents

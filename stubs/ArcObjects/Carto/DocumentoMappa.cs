@@ -93,7 +93,7 @@ namespace ESRI.ArcGIS.Carto
         {
             var m = new XElement("Mappa", new XAttribute("nome", mappa.Name), new XAttribute("unita", mappa.MapUnits), new XAttribute("unitaDistanza", mappa.DistanceUnits));
             if (mappa.SpatialReference != null) m.Add(new XAttribute("riferimento", mappa.SpatialReference.Name));
-            IEnvelope e = mappa.Schermo.VisibleBounds;
+            IEnvelope e = mappa.Schermo.Impostati;
             if (e != null && !e.IsEmpty) m.Add(new XAttribute("estensione", string.Join(" ", new[] { e.XMin, e.YMin, e.XMax, e.YMax }.Select(v => v.ToString("R", C)))));
             m.Add(mappa.Strati.Select(s => ScriviStrato(s, cartella)), mappa.Tabelle.Select(t => ScriviTabella(t, cartella)));
             return m;
@@ -151,7 +151,7 @@ namespace ESRI.ArcGIS.Carto
             }
             else if (strato is WMSMapLayerClass) e = new XElement("Wms");
             else throw new NotSupportedException("Map document with a layer of type " + strato.GetType().Name);
-            e.AddFirst(new XAttribute("nome", strato.Name ?? ""), new XAttribute("visibile", strato.Visible));
+            e.Add(new XAttribute("nome", strato.Name ?? ""), new XAttribute("visibile", strato.Visible));
             if (strato.MinimumScale != 0) e.Add(new XAttribute("minScala", strato.MinimumScale));
             if (strato.MaximumScale != 0) e.Add(new XAttribute("maxScala", strato.MaximumScale));
             return e;

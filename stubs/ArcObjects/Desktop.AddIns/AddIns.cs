@@ -13,7 +13,8 @@ namespace ESRI.ArcGIS.Desktop.AddIns
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class StartupObjectAttribute : Attribute { }
 
-    public static class AddIn
+    /// <summary>What every component of an add-in is: FromID hands out the others.</summary>
+    public abstract class AddIn
     {
         public static T FromID<T>(string id) where T : class => (T)Componenti.Dai(id);
     }
@@ -25,8 +26,6 @@ namespace ESRI.ArcGIS.Desktop.AddIns
         static readonly Dictionary<string, object> creati = new Dictionary<string, object>();
         /// <summary>The application the components are hooked to.</summary>
         internal static object Hook;
-        /// <summary>Called on each component the host creates (an extension starts up, a command is laid on its toolbar).</summary>
-        internal static event Action<string, object> Creato;
 
         internal static void Dichiara(string id, Type tipo)
         {
@@ -35,7 +34,6 @@ namespace ESRI.ArcGIS.Desktop.AddIns
         }
 
         internal static bool Dichiarato(string id) => dichiarati.ContainsKey(id);
-        internal static IEnumerable<KeyValuePair<string, object>> Tutti => creati.ToList();
 
         internal static object Dai(string id)
         {
@@ -47,7 +45,6 @@ namespace ESRI.ArcGIS.Desktop.AddIns
             if (creati.ContainsKey(id)) return creati[id];   // created meanwhile by its own constructor's requests
             creati[id] = componente;
             (componente as Extension)?.Avvia();
-            Creato?.Invoke(id, componente);
             return componente;
         }
 
@@ -58,7 +55,6 @@ namespace ESRI.ArcGIS.Desktop.AddIns
             foreach (DockableWindow finestra in creati.Values.OfType<DockableWindow>()) finestra.Dispose();
             creati.Clear();
             dichiarati.Clear();
-            Creato = null;
             Hook = null;
         }
     }
@@ -71,7 +67,7 @@ namespace ESRI.ArcGIS.Desktop.AddIns
         internal void Termina() => Shutdown();
     }
 
-    public abstract class Extension
+    public abstract class Extension : AddIn
     {
         protected ExtensionState State { get; set; } = ExtensionState.Enabled;
         protected virtual void OnStartup() { }
@@ -82,7 +78,7 @@ namespace ESRI.ArcGIS.Desktop.AddIns
     }
 
     /// <summary>What buttons, tools and combo boxes share: the host asks OnUpdate for Enabled and Checked.</summary>
-    public abstract class Comando
+    public abstract class Comando : AddIn
     {
         public bool Enabled { get; protected set; } = true;
         public bool Checked { get; protected set; }
@@ -163,7 +159,7 @@ namespace ESRI.ArcGIS.Desktop.AddIns
         internal void Scegli(int cookie) => Select(cookie);
     }
 
-    public abstract class DockableWindow : IDisposable
+    public abstract class DockableWindow : AddIn, IDisposable
     {
         Control figlio;
         public object Hook { get; } = Componenti.Hook;

@@ -46,6 +46,9 @@ namespace ESRI.ArcGIS.Display
             y0 = (e.YMin + e.YMax) / 2 + unita * Altezza / 2;
         }
 
+        /// <summary>The bounds set (not the default ones).</summary>
+        internal IEnvelope Impostati => limiti;
+
         internal double UnitaPerPixel { get { double u, x, y; Scala(out u, out x, out y); return u; } }
 
         public IPoint ToMapPoint(int X, int Y)

@@ -155,6 +155,7 @@ namespace ESRI.ArcGIS.Geodatabase
                     tabella.Key.Rows.Remove(riga);
                 foreach (var prima in tabella.Value)
                 {
+                    if (prima.Key.RowState == DataRowState.Detached) { tabella.Key.Rows.Add(prima.Value); continue; }   // added in the session, then deleted
                     if (prima.Key.RowState == DataRowState.Deleted) prima.Key.RejectChanges();
                     if (!prima.Key.ItemArray.SequenceEqual(prima.Value)) prima.Key.ItemArray = prima.Value;
                 }

@@ -1,0 +1,189 @@
+// Stand-in of ArcMap: the host of the add-ins. It finds them where ArcMap does, unpacks each package
+// into a cache of its own, reads its Config.xml, loads its assembly, runs its entry point with the
+// application hook and creates its components, each once. One host a process (the add-in framework
+// keeps its components per process, as ArcMap does); its window (FinestraArcMap) sits on top of it.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using ESRI.ArcGIS.ArcMapUI;
+using ESRI.ArcGIS.Desktop.AddIns;
+using ESRI.ArcGIS.Framework;
+using Microsoft.Win32;
+
+namespace ArcMap
+{
+    public sealed class Ospite : IDisposable
+    {
+        internal readonly Applicazione App;
+        readonly List<AddInEntryPoint> ingressi = new List<AddInEntryPoint>();
+        readonly HashSet<string> falliti = new HashSet<string>();
+
+        /// <summary>The add-ins loaded, in the order they were found.</summary>
+        public List<ConfigAddIn> AddIn { get; } = new List<ConfigAddIn>();
+        /// <summary>What went wrong finding, loading or running the add-ins (ArcMap tells these in its dialogs).</summary>
+        public List<string> Errori { get; } = new List<string>();
+        public event Action<string> Errore;
+
+        public Ospite()
+        {
+            if (Componenti.Hook != null) throw new InvalidOperationException("Un altro ArcMap è già aperto in questo processo");
+            App = new Applicazione();
+            Componenti.Hook = App;
+            StrumentiInterni.Registra(App);
+        }
+
+        public IApplication Applicazione => App;
+
+        void Segnala(string testo)
+        {
+            Errori.Add(testo);
+            Errore?.Invoke(testo);
+        }
+
+        /// <summary>The ArcGIS Desktop release its setup recorded ("10.8.1" gives "10.8"), or null.</summary>
+        public static string Release()
+        {
+            foreach (string chiave in new[] { @"SOFTWARE\ESRI\ArcGIS", @"SOFTWARE\Wow6432Node\ESRI\ArcGIS" })
+                using (RegistryKey k = Registry.LocalMachine.OpenSubKey(chiave))
+                    if (k?.GetValue("RealVersion") is string versione) return string.Join(".", versione.Split('.').Take(2));
+            return null;
+        }
+
+        /// <summary>
+        /// The packages where ArcMap looks: the folders registered under
+        /// HKLM\SOFTWARE\[Wow6432Node\]ESRI\Desktop&lt;release&gt;\Settings\AddInFolders (the value names),
+        /// and each folder of the user's &lt;Documents&gt;\ArcGIS\AddIns\Desktop&lt;release&gt;.
+        /// </summary>
+        public static List<string> Pacchetti()
+        {
+            string release = Release();
+            var cartelle = new List<string>();
+            if (release == null) return new List<string>();
+            foreach (string chiave in new[] { @"SOFTWARE\ESRI\Desktop", @"SOFTWARE\Wow6432Node\ESRI\Desktop" })
+                using (RegistryKey k = Registry.LocalMachine.OpenSubKey(chiave + release + @"\Settings\AddInFolders"))
+                    cartelle.AddRange(k?.GetValueNames().Select(n => n.Replace('\\', '/')) ?? new string[0]);
+            string utente = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "ArcGIS", "AddIns", "Desktop" + release);
+            if (Directory.Exists(utente)) cartelle.AddRange(Directory.GetDirectories(utente));
+            return cartelle.Where(Directory.Exists).SelectMany(c => Directory.GetFiles(c, "*.esriAddIn")).ToList();
+        }
+
+        /// <summary>Loads every add-in of the machine; one that fails is told in Errori and skipped.</summary>
+        public void Carica()
+        {
+            if (Release() == null) Segnala("ArcGIS Desktop non risulta installato (manca RealVersion): nessun add-in caricato");
+            foreach (string pacchetto in Pacchetti())
+            {
+                try { CaricaPacchetto(pacchetto); }
+                catch (Exception e) { Segnala(Path.GetFileName(pacchetto) + ": " + e.Message); }
+            }
+        }
+
+        /// <summary>Unpacks a package, loads its assembly, runs its entry point, creates its components.</summary>
+        public ConfigAddIn CaricaPacchetto(string pacchetto)
+        {
+            ConfigAddIn config;
+            using (ZipArchive zip = ZipFile.OpenRead(pacchetto))
+            {
+                ZipArchiveEntry voce = zip.Entries.FirstOrDefault(e => e.FullName.Replace('\\', '/') == "Config.xml") ?? throw new FormatException("pacchetto senza Config.xml");
+                using (Stream s = voce.Open()) config = ConfigAddIn.Leggi(XDocument.Load(s));
+                if (AddIn.Any(a => string.Equals(a.Id, config.Id, StringComparison.OrdinalIgnoreCase))) return AddIn.First(a => string.Equals(a.Id, config.Id, StringComparison.OrdinalIgnoreCase));
+                string release = Release() ?? "";
+                if (config.VersioneMinima != null && Confronta(config.VersioneMinima, release) > 0)
+                    throw new NotSupportedException(config.Nome + " richiede ArcGIS Desktop " + config.VersioneMinima);
+                config.Cartella = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ESRI", "Desktop" + release, "AssemblyCache", config.Id);
+                if (Directory.Exists(config.Cartella)) Directory.Delete(config.Cartella, true);
+                foreach (ZipArchiveEntry e in zip.Entries.Where(e => e.Name.Length > 0))
+                {
+                    string file = Path.Combine(config.Cartella, e.FullName.Replace('\\', '/'));
+                    Directory.CreateDirectory(Path.GetDirectoryName(file));
+                    e.ExtractToFile(file, true);
+                }
+            }
+            Assembly assembly = Assembly.LoadFrom(Path.Combine(config.Cartella, "Install", config.Libreria));
+            AddIn.Add(config);
+
+            foreach (Type tipo in assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(AddInEntryPoint)) && t.IsDefined(typeof(StartupObjectAttribute), false)))
+            {
+                var ingresso = (AddInEntryPoint)Activator.CreateInstance(tipo, true);
+                ingresso.Inizializza(App);
+                ingressi.Add(ingresso);
+            }
+            foreach (ComponenteAddIn c in config.Componenti)
+            {
+                Type tipo = Tipo(assembly, config.Namespace, c.Classe);
+                if (tipo == null) { Segnala(config.Nome + ": la classe " + c.Classe + " di " + c.Id + " non è nell'assembly"); continue; }
+                Componenti.Dichiara(c.Id, tipo);
+                if (c.Tipo == "DockableWindow") App.FinestreDichiarate[c.Id] = c.Caption ?? c.Id;
+            }
+            foreach (string tipo in new[] { "Extension", "EditorExtension", "Button", "Tool", "ComboBox", "DockableWindow" })
+                foreach (ComponenteAddIn c in config.Componenti.Where(c => c.Tipo == tipo && (tipo != "Extension" || c.AutoLoad)))
+                    Crea(c);
+            return config;
+        }
+
+        /// <summary>Creates a component (if nothing asked for it yet) and gives it its place: a command item, a dockable window.</summary>
+        void Crea(ComponenteAddIn c)
+        {
+            if (!Componenti.Dichiarato(c.Id)) return;
+            try
+            {
+                object o = Componenti.Dai(c.Id);
+                bool giusto = c.Tipo == "Button" ? o is Button : c.Tipo == "Tool" ? o is Tool : c.Tipo == "ComboBox" ? o is ComboBox
+                            : c.Tipo == "DockableWindow" ? o is DockableWindow : o is Extension;
+                if (!giusto) throw new InvalidCastException(o.GetType().FullName + " non è un " + c.Tipo);
+                if (o is Comando comando) App.Barre.Voci.Add(new VoceComando(c.Id, c.Caption ?? c.Id, comando) { Attiva = v => App.CurrentTool = v });
+                if (o is DockableWindow) App.Finestra(c.Id);
+            }
+            catch (Exception e)
+            {
+                Segnala(c.Id + ": " + (e is TargetInvocationException t ? t.InnerException : e));
+            }
+        }
+
+        static Type Tipo(Assembly assembly, string ns, string classe)
+        {
+            string nome = ns.Length == 0 ? classe : ns + "." + classe;
+            Type tipo = assembly.GetType(nome);
+            int punto = nome.LastIndexOf('.');
+            return tipo ?? (punto > ns.Length ? assembly.GetType(nome.Substring(0, punto) + "+" + nome.Substring(punto + 1)) : null);
+        }
+
+        static int Confronta(string a, string b)
+        {
+            Version va, vb;
+            return Version.TryParse(a, out va) && Version.TryParse(b, out vb) ? va.CompareTo(vb) : 0;
+        }
+
+        /// <summary>A component by its id, as the add-in's AddIn.FromID gives it.</summary>
+        public object Componente(string id) => Componenti.Dai(id);
+
+        public ICommandItem Comando(string id) => App.Barre.Voci.FirstOrDefault(v => v.Name == id);
+
+        public IDockableWindow FinestraAncorabile(string id) => App.Finestre.FirstOrDefault(f => f.Id == id);
+
+        /// <summary>What ArcMap's timer does: each command's OnUpdate sets its Enabled and Checked. One that throws is told once.</summary>
+        public void AggiornaComandi()
+        {
+            foreach (VoceComando voce in App.Barre.Voci.Where(v => v.Componente != null))
+            {
+                try { voce.Componente.Aggiorna(); }
+                catch (Exception e) { if (falliti.Add(voce.Name)) Segnala(voce.Name + ".OnUpdate: " + e); }
+            }
+        }
+
+        public void ApriDocumento(string percorso) => App.OpenDocument(percorso);
+
+        /// <summary>Closes ArcMap: the extensions shut down, the entry points end.</summary>
+        public void Dispose()
+        {
+            if (App.Editor.EditState == ESRI.ArcGIS.Editor.esriEditState.esriStateEditing) App.Editor.StopEditing(false);
+            Componenti.Chiudi();
+            foreach (AddInEntryPoint ingresso in ingressi) ingresso.Termina();
+            ingressi.Clear();
+        }
+    }
+}
