@@ -261,7 +261,7 @@ namespace ArcMap
                 if (pagina == null)
                 {
                     pagina = new TabPage(f.Caption) { Tag = f };
-                    Control figlio = f.Componente.Figlio;
+                    Control figlio = f.Errore == null ? f.Componente.Figlio : new Label { Text = "Il contenuto di questa finestra non può essere mostrato:\n" + f.Errore.Message };
                     if (figlio != null) { figlio.Dock = DockStyle.Fill; pagina.Controls.Add(figlio); }
                     pannelli.TabPages.Add(pagina);
                 }

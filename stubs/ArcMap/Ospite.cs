@@ -2,6 +2,7 @@
 // into a cache of its own, reads its Config.xml, loads its assembly, runs its entry point with the
 // application hook and creates its components, each once. One host a process (the add-in framework
 // keeps its components per process, as ArcMap does); its window (FinestraArcMap) sits on top of it.
+// The layout of Config.xml that it reads is at the top of Configurazione.cs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -136,7 +137,7 @@ namespace ArcMap
                             : c.Tipo == "DockableWindow" ? o is DockableWindow : o is Extension;
                 if (!giusto) throw new InvalidCastException(o.GetType().FullName + " non è un " + c.Tipo);
                 if (o is Comando comando) App.Barre.Voci.Add(new VoceComando(c.Id, c.Caption ?? c.Id, comando) { Attiva = v => App.CurrentTool = v });
-                if (o is DockableWindow) App.Finestra(c.Id);
+                if (o is DockableWindow && App.Finestra(c.Id).Errore is Exception errore) Segnala(c.Id + ": contenuto della finestra non disponibile: " + errore.Message);
             }
             catch (Exception e)
             {

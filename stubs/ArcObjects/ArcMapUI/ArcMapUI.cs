@@ -280,7 +280,6 @@ namespace ESRI.ArcGIS.ArcMapUI
     internal class Modelli : ITemplates
     {
         static string Normale => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ESRI", "ArcMap", "Templates", "Normal.mxt");
-        public int Count => 1;
         public string this[int index] => index == 0 ? Normale : throw new ArgumentOutOfRangeException(nameof(index));
     }
 }

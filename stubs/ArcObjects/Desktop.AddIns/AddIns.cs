@@ -8,7 +8,7 @@ using System.Windows.Forms;
 
 namespace ESRI.ArcGIS.Desktop.AddIns
 {
-    public enum ExtensionState { Enabled = 1, Disabled = 2, Unavailable = 3 }
+    public enum ExtensionState { Enabled = 1, Disabled = 2 }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class StartupObjectAttribute : Attribute { }
@@ -74,7 +74,6 @@ namespace ESRI.ArcGIS.Desktop.AddIns
         protected virtual void OnShutdown() { }
         internal void Avvia() => OnStartup();
         internal void Ferma() => OnShutdown();
-        internal ExtensionState Stato { get { return State; } set { State = value; } }
     }
 
     /// <summary>What buttons, tools and combo boxes share: the host asks OnUpdate for Enabled and Checked.</summary>

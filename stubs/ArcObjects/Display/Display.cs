@@ -9,7 +9,6 @@ namespace ESRI.ArcGIS.Display
     {
         IEnvelope VisibleBounds { get; set; }
         IPoint ToMapPoint(int X, int Y);
-        void FromMapPoint(IPoint mapPoint, out int X, out int Y);
     }
 
     public interface IScreenDisplay
@@ -58,14 +57,6 @@ namespace ESRI.ArcGIS.Display
             var punto = new PointClass { SpatialReference = VisibleBounds?.SpatialReference };
             punto.PutCoords(x0 + X * u, y0 - Y * u);
             return punto;
-        }
-
-        public void FromMapPoint(IPoint mapPoint, out int X, out int Y)
-        {
-            double u, x0, y0;
-            Scala(out u, out x0, out y0);
-            X = (int)Math.Round((mapPoint.X - x0) / u);
-            Y = (int)Math.Round((y0 - mapPoint.Y) / u);
         }
     }
 }

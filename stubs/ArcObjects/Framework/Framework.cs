@@ -36,7 +36,6 @@ namespace ESRI.ArcGIS.Framework
 
     public interface ITemplates
     {
-        int Count { get; }
         string this[int index] { get; }
     }
 
@@ -136,8 +135,12 @@ namespace ESRI.ArcGIS.Framework
             Id = id;
             titolo = caption;
             Componente = componente;
-            var contenuto = componente.Figlio;   // ArcMap asks the window for its content when it creates it
+            try { var contenuto = componente.Figlio; }   // ArcMap asks the window for its content when it creates it
+            catch (Exception e) { Errore = e; }
         }
+
+        /// <summary>Why the window's content could not be made (it has none then; the window still shows and hides).</summary>
+        internal readonly Exception Errore;
 
         public string Caption
         {

@@ -12,7 +12,6 @@ namespace ESRI.ArcGIS.Geoprocessor
 
         /// <summary>Holds an environment setting (the tools of the stand-in take their data as given).</summary>
         public void SetEnvironmentValue(string environmentName, object value) => ambiente[environmentName] = value;
-        public object GetEnvironmentValue(string environmentName) => ambiente.TryGetValue(environmentName, out object v) ? v : null;
 
         // severity 0: every message, 1: warnings and errors, 2: errors
         public string GetMessages(ref object severity)
