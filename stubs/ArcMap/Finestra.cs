@@ -81,7 +81,7 @@ namespace ArcMap
         void Invoca(Action azione)
         {
             if (IsDisposed) return;
-            if (InvokeRequired) BeginInvoke(azione); else azione();
+            if (IsHandleCreated) BeginInvoke(azione); else azione();   // after the event that caused it
         }
 
         static void Prova(Action azione, string cosa)
@@ -283,7 +283,7 @@ namespace ArcMap
                 for (IRow r = cursore.NextRow(); r != null; r = cursore.NextRow())
                     dati.Rows.Add(Enumerable.Range(0, campi.FieldCount).Select(i => r.get_Value(i) is ESRI.ArcGIS.Geometry.IGeometry g ? (object)g.GeometryType.ToString() : r.get_Value(i)).ToArray());
             }
-            var form = new Form { Text = "Tabella - " + finestra.Layer?.Name, Size = new Size(700, 400), Owner = this };
+            var form = new Form { Text = "Tabella - " + finestra.Layer?.Name, Size = new Size(700, 300), Owner = this, StartPosition = FormStartPosition.Manual, Location = new Point(Left + 300, Bottom - 330) };
             form.Controls.Add(new DataGridView { Dock = DockStyle.Fill, DataSource = dati, ReadOnly = true, AllowUserToAddRows = false });
             form.FormClosed += (s, e) => { if (finestra.IsVisible) finestra.Show(false); };
             form.Show();

@@ -93,7 +93,7 @@ namespace ESRI.ArcGIS.Carto
         {
             var m = new XElement("Mappa", new XAttribute("nome", mappa.Name), new XAttribute("unita", mappa.MapUnits), new XAttribute("unitaDistanza", mappa.DistanceUnits));
             if (mappa.SpatialReference != null) m.Add(new XAttribute("riferimento", mappa.SpatialReference.Name));
-            IEnvelope e = mappa.Schermo.Impostati;
+            IEnvelope e = mappa.Schermo.VisibleBounds;
             if (e != null && !e.IsEmpty) m.Add(new XAttribute("estensione", string.Join(" ", new[] { e.XMin, e.YMin, e.XMax, e.YMax }.Select(v => v.ToString("R", C)))));
             m.Add(mappa.Strati.Select(s => ScriviStrato(s, cartella)), mappa.Tabelle.Select(t => ScriviTabella(t, cartella)));
             return m;

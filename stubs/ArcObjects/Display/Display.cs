@@ -18,7 +18,8 @@ namespace ESRI.ArcGIS.Display
 
     /// <summary>
     /// The visible bounds fitted, centred and with square pixels, into a frame of pixels (the host's map
-    /// panel; 800 x 600 until it tells its size).
+    /// panel; 800 x 600 until it tells its size). Until they are set, they are those of the map's data
+    /// when first asked for (as ArcMap shows the first layer added).
     /// </summary>
     internal class Trasformazione : IDisplayTransformation, IScreenDisplay
     {
@@ -30,7 +31,7 @@ namespace ESRI.ArcGIS.Display
 
         public IEnvelope VisibleBounds
         {
-            get { return limiti ?? Predefiniti?.Invoke(); }
+            get { return limiti ?? (limiti = Predefiniti?.Invoke()); }   // until set, the bounds of the first data shown
             set { limiti = value == null || value.IsEmpty ? null : (IEnvelope)((Geometria)value).Clone(); }
         }
 
@@ -44,9 +45,6 @@ namespace ESRI.ArcGIS.Display
             x0 = (e.XMin + e.XMax) / 2 - unita * Larghezza / 2;
             y0 = (e.YMin + e.YMax) / 2 + unita * Altezza / 2;
         }
-
-        /// <summary>The bounds set (not the default ones).</summary>
-        internal IEnvelope Impostati => limiti;
 
         internal double UnitaPerPixel { get { double u, x, y; Scala(out u, out x, out y); return u; } }
 
