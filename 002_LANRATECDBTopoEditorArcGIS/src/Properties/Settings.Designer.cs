@@ -43,7 +43,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("3003")]
+        [global::System.Configuration.DefaultSettingValueAttribute("32632")]
         public int EPSGDefault {
             get {
                 return ((int)(this["EPSGDefault"]));
