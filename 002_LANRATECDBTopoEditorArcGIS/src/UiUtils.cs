@@ -402,14 +402,11 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         }
 
         /// <summary>
-        /// Deseleziona le feature e le righe delle tabelle della mappa
+        /// Deseleziona le feature della mappa
         /// </summary>
         public static void clear_selection(IMap map)
         {
             map.ClearSelection();
-            foreach (IStandaloneTable tabella in StandaloneTables(map))
-                if (tabella is ITableSelection)
-                    ((ITableSelection)tabella).Clear();
             refresh_selection(map);
         }
 
@@ -451,7 +448,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         public static void zoom_to_feature(IMxDocument documento, IFeature feature)
         {
             IHookHelper hookHelper = new HookHelperClass();
-            hookHelper.Hook = documento.Parent;
+            hookHelper.Hook = ArcMap.Application;
             ((IHookActions)hookHelper).DoAction(feature.Shape, esriHookActions.esriHookActionsZoom);
         }
 

@@ -157,6 +157,7 @@ namespace ESRI.ArcGIS.Carto
         ISpatialReference SpatialReference { get; set; }
         esriUnits MapUnits { get; set; }
         esriUnits DistanceUnits { get; set; }
+        void DelayDrawing(bool delay);
     }
 
     public interface IActiveView

@@ -30,6 +30,9 @@ namespace ESRI.ArcGIS.Carto
         public ISpatialReference SpatialReference { get; set; }
         public esriUnits MapUnits { get; set; }
         public esriUnits DistanceUnits { get; set; }
+        /// <summary>Drawing held while true (nothing is drawn: the flag is kept).</summary>
+        internal bool DisegnoSospeso;
+        public void DelayDrawing(bool delay) => DisegnoSospeso = delay;
         public IMap FocusMap => this;
 
         internal static IEnumerable<ILayer> Tutti(IEnumerable<ILayer> strati)

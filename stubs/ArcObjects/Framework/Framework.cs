@@ -43,6 +43,7 @@ namespace ESRI.ArcGIS.Framework
     {
         void set_Message(int pane, string message);
         string get_Message(int pane);
+        ESRI.ArcGIS.esriSystem.IStepProgressor ProgressBar { get; }
     }
 
     public interface ICommandBars
@@ -169,5 +170,22 @@ namespace ESRI.ArcGIS.Framework
         }
 
         public string get_Message(int pane) => messaggi.TryGetValue(pane, out string m) ? m : "";
+
+        readonly Avanzamento avanzamento = new Avanzamento();
+        public ESRI.ArcGIS.esriSystem.IStepProgressor ProgressBar => avanzamento;
+    }
+
+    /// <summary>The status bar's progress bar: range, position and message (nothing is drawn).</summary>
+    internal class Avanzamento : ESRI.ArcGIS.esriSystem.IStepProgressor
+    {
+        public int MinRange { get; set; }
+        public int MaxRange { get; set; }
+        public int StepValue { get; set; } = 1;
+        public int Position { get; set; }
+        public string Message { get; set; }
+        internal bool Visibile;
+        public void Show() => Visibile = true;
+        public void Hide() => Visibile = false;
+        public void Step() => Position = Math.Min(MaxRange, Position + StepValue);
     }
 }

@@ -67,4 +67,16 @@ namespace ESRI.ArcGIS.esriSystem
     public interface ITrackCancel { }
 
     public interface IPropertySet { }
+
+    public interface IStepProgressor
+    {
+        int MinRange { get; set; }
+        int MaxRange { get; set; }
+        int StepValue { get; set; }
+        int Position { get; set; }
+        string Message { get; set; }
+        void Show();
+        void Step();
+        void Hide();
+    }
 }
