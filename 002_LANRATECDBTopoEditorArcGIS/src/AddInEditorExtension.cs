@@ -121,7 +121,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
                 if (!String.IsNullOrEmpty(classe))
                 {
-                    Aggregate rel = estensione.Aggregazione.FirstOrDefault(rel => rel.ClasseAggregata.ToLower() == classe.ToLower());
+                    Aggregate rel = estensione.Aggregazione.FirstOrDefault(r => r.ClasseAggregata.ToLower() == classe.ToLower());
                     if (rel != null)
                     {
                         string classeAggregante = rel.ClasseAggregante;

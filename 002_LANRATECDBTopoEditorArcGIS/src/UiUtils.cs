@@ -396,6 +396,18 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             return lista;
         }
 
+        /// <summary>
+        /// Le feature di un insieme (es. i pezzi creati da uno split)
+        /// </summary>
+        public static List<IFeature> ToList(this ISet insieme)
+        {
+            List<IFeature> lista = new List<IFeature>();
+            insieme.Reset();
+            for (object elemento = insieme.Next(); elemento != null; elemento = insieme.Next())
+                lista.Add((IFeature)elemento);
+            return lista;
+        }
+
         public static void clear_selection(IMxDocument documento)
         {
             clear_selection(documento.FocusMap);

@@ -60,7 +60,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
 			this.elencoControlli.AutoGenerateColumns = false;
 			this.elencoControlli.DefaultCellStyle.NullValue = null;
 
-			this.estensione = AddIn.FromID<AddInExtension_EditorDBTopo>(ThisAddIn.IDs.AddInExtension_EditorDBTopo);
+			this.estensione = ESRI.ArcGIS.Desktop.AddIns.AddIn.FromID<AddInExtension_EditorDBTopo>(ThisAddIn.IDs.AddInExtension_EditorDBTopo);
 			this.CaricaControlliStrati();
 		}
 

@@ -11,6 +11,7 @@ using ESRI.ArcGIS.ArcMapUI;
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Framework;
 using ESRI.ArcGIS.Geodatabase;
+using ESRI.ArcGIS.Geometry;
 
 namespace ESRI.ArcGIS.Editor
 {
@@ -27,6 +28,11 @@ namespace ESRI.ArcGIS.Editor
         void StartOperation();
         void StopOperation(string menuText);
         void AbortOperation();
+    }
+
+    public interface ISnapEnvironment
+    {
+        bool SnapPoint(IPoint point);
     }
 
     public delegate void IEditEvents_OnStartEditingEventHandler();
@@ -66,7 +72,7 @@ namespace ESRI.ArcGIS.Editor
         public ILayer Layer { get; }
     }
 
-    internal class Editor : IEditor, IEditEvents_Event, IEditEvents2_Event, IEditEvents3_Event, IEditEvents4_Event, IEditEvents5_Event
+    internal class Editor : IEditor, ISnapEnvironment, IEditEvents_Event, IEditEvents2_Event, IEditEvents3_Event, IEditEvents4_Event, IEditEvents5_Event
     {
         readonly Applicazione app;
         Workspace ws;
@@ -183,6 +189,40 @@ namespace ESRI.ArcGIS.Editor
             if (!inEvento.Add(riga)) return;
             try { evento(); }
             finally { inEvento.Remove(riga); }
+        }
+    
+        /// <summary>
+        /// Snaps the point to the nearest vertex, else to the nearest point of an edge, of the features of
+        /// the edited workspace's layers within the document's search tolerance; false if none is in reach.
+        /// </summary>
+        public bool SnapPoint(IPoint point)
+        {
+            if (ws == null || point == null || point.IsEmpty) return false;
+            double tolleranza = app.Doc.SearchTolerance;
+            var punto = (NetTopologySuite.Geometries.Point)Geometria.N(point);
+            ISpatialFilter filtro = new SpatialFilterClass { Geometry = ((ITopologicalOperator)point).Buffer(tolleranza), SpatialRel = esriSpatialRelEnum.esriSpatialRelIntersects };
+            NetTopologySuite.Geometries.Coordinate scelto = null;
+            double distanza = double.MaxValue;
+            bool vertice = false;
+            foreach (var strato in ((Mappa)app.Doc.FocusMap).StratiFeature.Where(s => ((IDataset)s.FeatureClass).Workspace == ws))
+            {
+                IFeatureCursor cursore = strato.FeatureClass.Search(filtro, false);
+                for (IFeature f = cursore.NextFeature(); f != null; f = cursore.NextFeature())
+                {
+                    if (f.Shape == null || f.Shape.IsEmpty) continue;
+                    var g = Geometria.N(f.Shape);
+                    foreach (var c in g.Coordinates)
+                        if (c.Distance(punto.Coordinate) <= tolleranza && (!vertice || c.Distance(punto.Coordinate) < distanza))
+                        { scelto = c; distanza = c.Distance(punto.Coordinate); vertice = true; }
+                    if (vertice) continue;
+                    var vicino = NetTopologySuite.Operation.Distance.DistanceOp.NearestPoints(g, punto)[0];
+                    if (vicino.Distance(punto.Coordinate) <= tolleranza && vicino.Distance(punto.Coordinate) < distanza)
+                    { scelto = vicino; distanza = vicino.Distance(punto.Coordinate); }
+                }
+            }
+            if (scelto == null) return false;
+            point.PutCoords(scelto.X, scelto.Y);
+            return true;
         }
     }
 }

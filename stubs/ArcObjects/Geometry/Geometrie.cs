@@ -87,6 +87,7 @@ namespace ESRI.ArcGIS.Geometry
         public IGeometry Buffer(double distance) => Da(G.Buffer(distance), 2, SpatialReference);
         public IGeometry Boundary => Da(G.Boundary, Dimensione - 1, SpatialReference);
         public IGeometry SymmetricDifference(IGeometry other) => Da(G.SymmetricDifference(N(other)), Dimensione, SpatialReference);
+        public IGeometry Union(IGeometry other) => Da(G.Union(N(other)), Dimensione, SpatialReference);
 
         public void ConstructUnion(IEnumGeometry geometries)
         {

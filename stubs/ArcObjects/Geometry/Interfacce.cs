@@ -75,6 +75,7 @@ namespace ESRI.ArcGIS.Geometry
         IGeometry Boundary { get; }
         void ConstructUnion(IEnumGeometry geometries);
         IGeometry SymmetricDifference(IGeometry other);
+        IGeometry Union(IGeometry other);
     }
 
     public interface IRelationalOperator
