@@ -62,9 +62,9 @@ namespace ArcMap
             toc.AfterSelect += (s, e) => { if (!tocInCostruzione) app.Doc.Contenuti.SelectedItem = e.Node.Tag; };
             toc.AfterCheck += (s, e) => { if (!tocInCostruzione && e.Node.Tag is ILayer strato) { strato.Visible = e.Node.Checked; } };
             mappa.Resize += (s, e) => Dimensiona();
-            mappa.MouseDown += (s, e) => Mouse(t => t.Premuto, e);
-            mappa.MouseMove += (s, e) => { Mouse(t => t.Mosso, e); var p = app.Doc.ActiveView.ScreenDisplay.DisplayTransformation.ToMapPoint(e.X, e.Y); coordinate.Text = p.X.ToString("0.###") + "  " + p.Y.ToString("0.###"); };
-            mappa.MouseUp += (s, e) => Mouse(t => t.Rilasciato, e);
+            mappa.MouseDown += (s, e) => Mouse(Ospite.Evento.Premuto, e);
+            mappa.MouseMove += (s, e) => { Mouse(Ospite.Evento.Mosso, e); var p = app.Doc.ActiveView.ScreenDisplay.DisplayTransformation.ToMapPoint(e.X, e.Y); coordinate.Text = p.X.ToString("0.###") + "  " + p.Y.ToString("0.###"); };
+            mappa.MouseUp += (s, e) => Mouse(Ospite.Evento.Rilasciato, e);
             app.Doc.Cambiato += () => Invoca(Contenuti);
             app.Cambiata += () => Invoca(Aggiorna);
             app.Stato.Cambiata += () => Invoca(() => messaggio.Text = app.Stato.get_Message(0));
@@ -92,15 +92,11 @@ namespace ArcMap
 
         void MostraErrori() => errori.Text = ospite.Errori.Count == 0 ? "" : ospite.Errori.Count + " errori";
 
-        void Dimensiona()
-        {
-            foreach (Mappa m in app.Doc.Mappe) { m.Schermo.Larghezza = mappa.ClientSize.Width; m.Schermo.Altezza = mappa.ClientSize.Height; }
-        }
+        void Dimensiona() => ospite.DimensionaMappa(mappa.ClientSize.Width, mappa.ClientSize.Height);
 
-        void Mouse(Func<Tool, Action<Tool.MouseEventArgs>> evento, MouseEventArgs e)
+        void Mouse(Ospite.Evento evento, MouseEventArgs e)
         {
-            var strumento = (app.CurrentTool as VoceComando)?.Componente as Tool;
-            if (strumento != null) Prova(() => evento(strumento)(new Tool.MouseEventArgs(e.Button, e.X, e.Y)), app.CurrentTool.Caption);
+            if (app.CurrentTool != null) Prova(() => ospite.MouseMappa(evento, e.Button, e.X, e.Y), app.CurrentTool.Caption);
         }
 
         ToolStrip Barra(string titolo, IEnumerable<KeyValuePair<string, bool>> elenco)
@@ -171,7 +167,7 @@ namespace ArcMap
 
             var editor = new ToolStripMenuItem("Editor");
             var avvia = new ToolStripMenuItem("Avvia modifiche");
-            var salva = new ToolStripMenuItem("Salva modifiche", null, (s, e) => Prova(app.Editor.SalvaModifiche, "Salva modifiche"));
+            var salva = new ToolStripMenuItem("Salva modifiche", null, (s, e) => Prova(ospite.SalvaModifiche, "Salva modifiche"));
             var termina = new ToolStripMenuItem("Termina modifiche", null, (s, e) =>
             {
                 DialogResult r = MessageBox.Show(this, "Salvare le modifiche?", "Editor", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
@@ -190,7 +186,7 @@ namespace ArcMap
                 modello.DropDownItems.Clear();
                 if (inModifica)
                     foreach (FeatureLayerClass strato in ((Mappa)app.Doc.FocusMap).StratiFeature.Where(f => ((IDataset)f.FeatureClass).Workspace == app.Editor.EditWorkspace))
-                        modello.DropDownItems.Add(new ToolStripMenuItem(strato.Name, null, (o, a) => Prova(() => app.Editor.ImpostaModello(strato), "Modello")) { Checked = app.Editor.Modello?.Layer == strato });
+                        modello.DropDownItems.Add(new ToolStripMenuItem(strato.Name, null, (o, a) => Prova(() => ospite.ScegliModello(strato), "Modello")) { Checked = app.Editor.Modello?.Layer == strato });
             };
             var finestre = new ToolStripMenuItem("Finestre");
             foreach (FinestraAncorabile f in app.Finestre)

@@ -178,6 +178,39 @@ namespace ArcMap
 
         public void ApriDocumento(string percorso) => App.OpenDocument(percorso);
 
+        // What the window does, for a test to do it the same way
+        /// <summary>The Editor menu's Save Edits: the edits are saved and editing goes on.</summary>
+        public void SalvaModifiche() => App.Editor.SalvaModifiche();
+
+        /// <summary>The layer the editor creates features in (its current template); null for none.</summary>
+        public void ScegliModello(ESRI.ArcGIS.Carto.ILayer strato) => App.Editor.ImpostaModello(strato);
+
+        /// <summary>A user's choice in a combo box of the toolbars, by the item's caption.</summary>
+        public void Scegli(string idTendina, string voce)
+        {
+            var tendina = (ComboBox)((VoceComando)Comando(idTendina)).Componente;
+            tendina.Scegli(tendina.Elementi.First(i => i.Caption == voce).Cookie);
+        }
+
+        /// <summary>The size of the map panel, in pixels: the map's display transformation fits the view into it.</summary>
+        public void DimensionaMappa(int larghezza, int altezza)
+        {
+            foreach (ESRI.ArcGIS.Carto.Mappa m in App.Doc.Mappe) { m.Schermo.Larghezza = larghezza; m.Schermo.Altezza = altezza; }
+        }
+
+        /// <summary>A mouse event on the map panel at a pixel (x right, y down), handed to the current tool.</summary>
+        public void MouseMappa(Evento evento, System.Windows.Forms.MouseButtons pulsante, int x, int y)
+        {
+            var strumento = (App.CurrentTool as VoceComando)?.Componente as Tool;
+            if (strumento == null) return;
+            var e = new Tool.MouseEventArgs(pulsante, x, y);
+            if (evento == Evento.Premuto) strumento.Premuto(e);
+            else if (evento == Evento.Mosso) strumento.Mosso(e);
+            else strumento.Rilasciato(e);
+        }
+
+        public enum Evento { Premuto, Mosso, Rilasciato }
+
         /// <summary>Closes ArcMap: the extensions shut down, the entry points end.</summary>
         public void Dispose()
         {
