@@ -9,6 +9,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Text;
 using Microsoft.Win32;
 
 namespace ESRIRegAsm
@@ -25,6 +27,14 @@ namespace ESRIRegAsm
 
         public static int Main(string[] args)
         {
+            // ArcObjects comes with the tool: an assembly being registered finds it beside ESRIRegAsm,
+            // also when Mono was given the tool's path with backslashes and probes elsewhere
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+            {
+                string cartella = Path.GetDirectoryName(Path.GetFullPath(typeof(Program).Assembly.Location.Replace('\\', '/')));
+                string file = Path.Combine(cartella, new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(file) ? Assembly.LoadFrom(file) : null;
+            };
             string path = args.FirstOrDefault(a => !IsSwitch(a));
             bool unregister = args.Any(a => a.Equals("/u", StringComparison.OrdinalIgnoreCase));
             if (path == null)
@@ -60,9 +70,19 @@ namespace ESRIRegAsm
             return visible == null || visible.Value;
         }
 
+        // The class's [Guid], or, as regasm does for a class without one, a GUID derived from its name
+        // (Mono's GenerateGuidForType gives an empty GUID there)
+        static string Clsid(Type type)
+        {
+            Guid guid = Marshal.GenerateGuidForType(type);
+            if (guid == Guid.Empty)
+                using (MD5 md5 = MD5.Create()) guid = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(type.AssemblyQualifiedName)));
+            return "{" + guid.ToString().ToUpperInvariant() + "}";
+        }
+
         static string ClsidKey(Type type)
         {
-            return @"CLSID\{" + Marshal.GenerateGuidForType(type).ToString().ToUpperInvariant() + "}";
+            return @"CLSID\" + Clsid(type);
         }
 
         static void Register(Type type, Assembly assembly)
@@ -86,7 +106,7 @@ namespace ESRIRegAsm
             using (RegistryKey prog = Registry.ClassesRoot.CreateSubKey(progId))
             {
                 prog.SetValue("", type.FullName);
-                using (RegistryKey clsid = prog.CreateSubKey("CLSID")) clsid.SetValue("", "{" + Marshal.GenerateGuidForType(type).ToString().ToUpperInvariant() + "}");
+                using (RegistryKey clsid = prog.CreateSubKey("CLSID")) clsid.SetValue("", Clsid(type));
             }
             Invoke(type, typeof(ComRegisterFunctionAttribute));
         }
