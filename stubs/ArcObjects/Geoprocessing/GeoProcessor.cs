@@ -53,7 +53,7 @@ namespace ESRI.ArcGIS.Geoprocessing
         {
             XElement radice;
             try { radice = XDocument.Load(toolbox).Root; }
-            catch (Exception e) when (e is System.IO.IOException || e is System.Xml.XmlException) { throw new COMException("Toolbox non valida: " + toolbox + " (" + e.Message + ")", unchecked((int)0x80004005)); }
+            catch (Exception e) when (e is global::System.IO.IOException || e is global::System.Xml.XmlException) { throw new COMException("Toolbox non valida: " + toolbox + " (" + e.Message + ")", unchecked((int)0x80004005)); }
             if (radice.Name != "Toolbox") throw new COMException("Toolbox non valida: " + toolbox, unchecked((int)0x80004005));
             foreach (XElement strumento in radice.Elements("Tool")) this.toolbox.Add((string)strumento.Attribute("name"));
             toolboxAggiunte = true;
