@@ -52,11 +52,11 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             // btnZoom
             // 
             this.btnZoom.Enabled = false;
-            this.btnZoom.Image = global::LANRATEC.DBTopo.EditorArcGIS.Properties.Resources.magnifier;
             this.btnZoom.Location = new System.Drawing.Point(15, 172);
             this.btnZoom.Name = "btnZoom";
-            this.btnZoom.Size = new System.Drawing.Size(32, 23);
+            this.btnZoom.Size = new System.Drawing.Size(75, 23);
             this.btnZoom.TabIndex = 2;
+            this.btnZoom.Text = "Zoom";
             this.btnZoom.UseVisualStyleBackColor = true;
             this.btnZoom.Click += new System.EventHandler(this.btnZoom_Click);
             // 

@@ -29,14 +29,12 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
         private void InitializeComponent()
         {
             System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle1 = new System.Windows.Forms.DataGridViewCellStyle();
-            System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle2 = new System.Windows.Forms.DataGridViewCellStyle();
             this.lblProposte = new System.Windows.Forms.Label();
             this.dgvProposte = new System.Windows.Forms.DataGridView();
             this.clmNome = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.clmDescrizione = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.clmStato = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.clmDataCreazione = new System.Windows.Forms.DataGridViewTextBoxColumn();
-            this.clmDataUltimaModifica = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.btnCarica = new System.Windows.Forms.Button();
             this.btnAnnulla = new System.Windows.Forms.Button();
             ((System.ComponentModel.ISupportInitialize)(this.dgvProposte)).BeginInit();
@@ -61,8 +59,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
             this.clmNome,
             this.clmDescrizione,
             this.clmStato,
-            this.clmDataCreazione,
-            this.clmDataUltimaModifica});
+            this.clmDataCreazione});
             this.dgvProposte.Location = new System.Drawing.Point(15, 28);
             this.dgvProposte.MultiSelect = false;
             this.dgvProposte.Name = "dgvProposte";
@@ -104,16 +101,6 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
             this.clmDataCreazione.HeaderText = "Creata il";
             this.clmDataCreazione.Name = "clmDataCreazione";
             this.clmDataCreazione.ReadOnly = true;
-            // 
-            // clmDataUltimaModifica
-            // 
-            this.clmDataUltimaModifica.DataPropertyName = "DataUltimaModifica";
-            dataGridViewCellStyle2.Format = "dd/MM/yyyy";
-            this.clmDataUltimaModifica.DefaultCellStyle = dataGridViewCellStyle2;
-            this.clmDataUltimaModifica.FillWeight = 60F;
-            this.clmDataUltimaModifica.HeaderText = "Modificata il";
-            this.clmDataUltimaModifica.Name = "clmDataUltimaModifica";
-            this.clmDataUltimaModifica.ReadOnly = true;
             // 
             // btnCarica
             // 
@@ -167,7 +154,6 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
         private System.Windows.Forms.DataGridViewTextBoxColumn clmDescrizione;
         private System.Windows.Forms.DataGridViewTextBoxColumn clmStato;
         private System.Windows.Forms.DataGridViewTextBoxColumn clmDataCreazione;
-        private System.Windows.Forms.DataGridViewTextBoxColumn clmDataUltimaModifica;
         private System.Windows.Forms.Button btnCarica;
         private System.Windows.Forms.Button btnAnnulla;
     }
