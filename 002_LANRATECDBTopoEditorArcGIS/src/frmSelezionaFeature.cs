@@ -65,16 +65,15 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         private void Evidenzia(bool zoom)
         {
             IFeature feature = FeatureSelezionata;
-            IHookActions actions = HookActions;
-            if (feature == null || actions == null) return;
+            if (feature == null || HookActions == null) return;
             try
             {
                 if (zoom)
                 {
-                    UiUtils.zoom(ref feature, ref actions);
+                    HookActions.DoAction(feature.Shape, esriHookActions.esriHookActionsZoom);
                     Application.DoEvents();
                 }
-                UiUtils.localizza(ref feature, ref actions);
+                HookActions.DoAction(feature.Shape, esriHookActions.esriHookActionsFlash);
             }
             catch (Exception ex)
             {
