@@ -775,7 +775,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
                 // The enumerator is a COM object and is released at once, so it does not hold the
                 // selection set until the garbage collector runs.
-                Marshal.FinalReleaseComObject(enumIDs);
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(enumIDs);
                 enumIDs = null;
 
                 IGeometry unionGeometry = null;
@@ -855,7 +855,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 string nomeGDB = estensione.PropostaCorrente.WorkspaceClassiEdit;
                 // Each call opens the proposal's edit geodatabase through the Access workspace
                 // factory by ProgID. Any error, including no current proposal, returns null.
-                Type Factorytype = Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+                Type Factorytype = typeof(ESRI.ArcGIS.DataSourcesGDB.AccessWorkspaceFactoryClass);
                 IWorkspaceFactory workspaceFactory = (IWorkspaceFactory)Activator.CreateInstance(Factorytype);
                 IWorkspace workspace = workspaceFactory.OpenFromFile(nomeGDB, 0);
 

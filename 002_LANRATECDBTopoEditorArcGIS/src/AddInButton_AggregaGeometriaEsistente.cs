@@ -234,7 +234,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS {
                 }
                 // The enumerator is a COM object, so it is released explicitly rather than left
                 // for the garbage collector to free at an unknown time.
-                Marshal.FinalReleaseComObject(ids);
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(ids);
                 ids = null;
             }
             catch (Exception ex) {
@@ -397,7 +397,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS {
                                 featOrigine = null;
                                 iFeatureId = ids.Next();
                             }
-                            Marshal.FinalReleaseComObject(ids);
+                            ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(ids);
                             ids = null;
                         }
                     }

@@ -281,7 +281,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             }
 
             // The COM enumerator is released explicitly so the mdb is not held open through it.
-            Marshal.FinalReleaseComObject(enumDataset);
+            ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(enumDataset);
             enumDataset = null;
             tableCollection = null;
         }
@@ -312,7 +312,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             }
 
             mdbFolder = fileMdb.FullName;
-            Type factoryType = Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+            Type factoryType = typeof(AccessWorkspaceFactoryClass);
             IWorkspaceFactory workspaceFactory = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
             
             // The Access factory needs the .mdb file path itself, so the folder variable is reused

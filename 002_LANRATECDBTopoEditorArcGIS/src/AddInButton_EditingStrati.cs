@@ -40,7 +40,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             try
             {
                 // carica il worskpace degli shape
-                System.Type shapeWSType = System.Type.GetTypeFromProgID("esriDataSourcesFile.ShapefileWorkspaceFactory");
+                System.Type shapeWSType = typeof(ESRI.ArcGIS.DataSourcesFile.ShapefileWorkspaceFactoryClass);
                 ESRI.ArcGIS.Geodatabase.IWorkspaceFactory shapeWSFactory = (ESRI.ArcGIS.Geodatabase.IWorkspaceFactory)Activator.CreateInstance(shapeWSType);
                 // WorkspaceStratiEdit must be a folder that the shapefile factory can open; the 0
                 // is the window handle passed to OpenFromFile.

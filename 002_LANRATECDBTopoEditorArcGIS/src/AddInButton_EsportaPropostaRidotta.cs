@@ -264,14 +264,14 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 				IEnumDataset pEnumDatasetChild = null;
 				IDataset pDatasetChild = null;
 
-				factoryType = Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+				factoryType = typeof(AccessWorkspaceFactoryClass);
 				pWorkspaceFact = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
 				pWorkspace = pWorkspaceFact.OpenFromFile(mdbPrincipale, 0);
 				pEnumDataset = pWorkspace.get_Datasets(esriDatasetType.esriDTFeatureDataset);
 				// Only the first feature dataset is inspected. If there is none, pFeatureDataset
 				// is null, the exception is caught and an empty string is returned.
 				pDataset = pEnumDataset.Next();
-				Marshal.FinalReleaseComObject(pEnumDataset);
+				ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(pEnumDataset);
 				pEnumDataset = null;
 				pFeatureDataset = pDataset as IFeatureDataset;
 
@@ -302,7 +302,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
 				// Releases the COM enumerator explicitly so the personal geodatabase is not kept
 				// locked by a pending RCW.
-				Marshal.FinalReleaseComObject(pEnumDatasetChild);
+				ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(pEnumDatasetChild);
 				pEnumDatasetChild = null;
 				pQueryFilter = null;
 				pFeatureDataset = null;
@@ -374,7 +374,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 				File.Copy(mdbPrincipale, mdbSecondaria);
 
 				// apre la mdb secondaria
-				factoryType = Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+				factoryType = typeof(AccessWorkspaceFactoryClass);
 				pWorkspaceFact = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
 				pWorkspace = pWorkspaceFact.OpenFromFile(mdbSecondaria, 0);
 
@@ -399,7 +399,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
 				List<string> nomiOriginali = new List<string>();
 
-				Marshal.FinalReleaseComObject(pEnumDataset);
+				ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(pEnumDataset);
 				pEnumDataset = null;
 
 				// esegue effettivamente la rinomina
@@ -510,7 +510,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 				pDS = pEnumDS.Next();
 			}
 
-			Marshal.FinalReleaseComObject(pEnumDS);
+			ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(pEnumDS);
 			pEnumDS = null;
 		}
 

@@ -66,7 +66,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             {
                 List<PropostaAggiornamento> proposte = new List<PropostaAggiornamento>();
                 IWorkspace workSpace;
-                Type engineWorkspaceFType = Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+                Type engineWorkspaceFType = typeof(ESRI.ArcGIS.DataSourcesGDB.AccessWorkspaceFactoryClass);
                 IWorkspaceFactory wsParentF = (IWorkspaceFactory)Activator.CreateInstance(engineWorkspaceFType);
                 string PathRepository = Path.Combine(Properties.Settings.Default.PathRepositoryLocale, Properties.Resources.REPOSITORY_MDB);
                 workSpace = wsParentF.OpenFromFile(PathRepository, 0) as IWorkspace;
@@ -120,7 +120,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 // The COM cursor is released in every path, including after an exception, so it
                 // does not hold the repository open.
                 if (featCursor != null)
-                    Marshal.FinalReleaseComObject(featCursor);
+                    ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(featCursor);
             }
         }
     }

@@ -86,7 +86,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
                 lineeSelezionate = iSelFeats.ToList();
                 // The selection enumerator is released once it has been copied into the list.
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(iSelFeats);
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(iSelFeats);
                 iSelFeats = null;
                 string classe = string.Empty;
                 foreach (IFeature feat in lineeSelezionate)

@@ -83,7 +83,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     featAccesso = null;
                     oidAccesso = enumIdsAccessi.Next();
                 }
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(enumIdsAccessi);
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(enumIdsAccessi);
                 enumIdsAccessi = null;
                 featEstGLI = null;
                 fcProiezioni = null;
@@ -169,7 +169,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                             feat.Store();
                             selProiezioni.Add(feat);
 
-                            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cur);
+                            ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cur);
                             cur = null;
                         }
                         catch (Exception e)

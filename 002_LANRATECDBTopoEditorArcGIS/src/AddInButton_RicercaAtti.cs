@@ -22,7 +22,7 @@ using ESRI.ArcGIS.esriSystem;
 
 namespace LANRATEC.DBTopo.EditorArcGIS
 {
-    public class AddInButton_RicercaAtti : Button
+    public class AddInButton_RicercaAtti : ESRI.ArcGIS.Desktop.AddIns.Button
     {
         AddInExtension_EditorDBTopo estensione = null;
         public static ConfigurazioneACI configACI = new ConfigurazioneACI();
@@ -78,7 +78,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
         public static void CaricaEntita(Dictionary<String, List<EntitaAci>> _categorie, Atto _atto, Boolean caricaDatiLocali, String path_dati_aci, String nameFile)
         {
-            Type factoryType = Type.GetTypeFromProgID("esriDataSourcesGDB.FileGDBWorkspaceFactory");
+            Type factoryType = typeof(ESRI.ArcGIS.DataSourcesGDB.FileGDBWorkspaceFactoryClass);
             IWorkspaceFactory workspaceFactory = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
             IGroupLayer xGroup = new GroupLayerClass();
 
@@ -860,8 +860,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             finally
             {
                 // Release the cursor.
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(featureBuffer);
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(featureCursor);
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(featureBuffer);
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(featureCursor);
             }
         }
 
@@ -945,8 +945,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             finally
             {
                 // Release the cursor.
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(featureCursor);
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(featureBuffer);
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(featureCursor);
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(featureBuffer);
             }
         }
 

@@ -106,7 +106,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     c.Add(oidOrigine);
                     oidOrigine = esIDOrigine.Next();
                 }
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(esIDOrigine);
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(esIDOrigine);
                 esIDOrigine = null;
             }
             catch (Exception ex)
@@ -184,7 +184,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                                     fselDestinazione.SelectFeatures(qfDest, esriSelectionResultEnum.esriSelectionResultAdd, false);
                                     rOrigine = cursOrigine.NextRow();
                                 }
-                                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cursOrigine);
+                                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursOrigine);
                                 cursOrigine = null;
                             }
                         }

@@ -208,7 +208,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             IWorkspaceEdit clWorkspaceEdit = null;
             try
             {
-                Type factoryType = Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+                Type factoryType = typeof(AccessWorkspaceFactoryClass);
                 IWorkspaceFactory workspaceFactory = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
                 clWorkspace = workspaceFactory.OpenFromFile(proposta.WorkspaceClassiEdit, 0) as IWorkspace2;
                 clWorkspaceEdit = clWorkspace as IWorkspaceEdit;
@@ -238,7 +238,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     }
                     finally
                     {
-                        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cursor);
+                        ComReleaser.ReleaseCOMObject(cursor);
                     }
                     // Returns true even when no row matches, so the following steps still run.
                     return true;
@@ -285,7 +285,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             IWorkspace2 classiWorkspace;
             try
             {
-                Type factoryType = Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+                Type factoryType = typeof(AccessWorkspaceFactoryClass);
                 IWorkspaceFactory workspaceFactory = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
                 classiWorkspace = workspaceFactory.OpenFromFile(proposta.WorkspaceClassiEdit, 0) as IWorkspace2;
 
@@ -303,7 +303,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 }
                 // The cursor is released, but the row found is still used below as the copy
                 // source.
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(classiAggCursor);
+                ComReleaser.ReleaseCOMObject(classiAggCursor);
                 // Without the metadata row nothing can be realigned, so the upload is stopped.
                 if (aggiornamentoRowClassi == null) {
                     UiUtils.log_error("Impossibile trovare la riga nella tabella AGGIORNAMENTO (classi) con ID_PROP_AGG = " + proposta.Id);
@@ -325,7 +325,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     }
                     selectedSezioneFeature = sezioneClassesFeatCursor.NextFeature();
                 }
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(sezioneClassesFeatCursor);
+                ComReleaser.ReleaseCOMObject(sezioneClassesFeatCursor);
             }
             catch (Exception ex)
             {
@@ -341,7 +341,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             IFeatureCursor sezione_cursor = null;
             try
             {
-                Type factoryType = Type.GetTypeFromProgID("esriDataSourcesFile.ShapefileWorkspaceFactory");
+                Type factoryType = typeof(ShapefileWorkspaceFactoryClass);
                 IWorkspaceFactory workspaceFactory = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
                 strati_workspace = workspaceFactory.OpenFromFile(proposta.WorkspaceStratiEdit, 0) as IWorkspace2;
                 strati_workspaceEdit = strati_workspace as IWorkspaceEdit;
@@ -377,7 +377,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 // Fields missing from the source are left at the shapefile default; see
                 // CopiaCampo.
                 aggiornamentoRowStrati.Store();
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(aggiornamentiTableCursor);
+                ComReleaser.ReleaseCOMObject(aggiornamentiTableCursor);
 
                 IFeatureClass sezioneFeatureClass = stratiFeatWorkspace.OpenFeatureClass("SEZIONE");
                 sezione_cursor = sezioneFeatureClass.Search(null, false);
@@ -424,8 +424,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             {
                 // Releases the cursors even when an exception happens partway through. The first
                 // cursor may already have been released above.
-                if (aggiornamentiTableCursor != null) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(aggiornamentiTableCursor);
-                if (sezione_cursor != null) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(sezione_cursor);
+                if (aggiornamentiTableCursor != null) ComReleaser.ReleaseCOMObject(aggiornamentiTableCursor);
+                if (sezione_cursor != null) ComReleaser.ReleaseCOMObject(sezione_cursor);
                 if (strati_workspaceEdit != null)
                 {
                     strati_workspaceEdit.StopEditOperation();

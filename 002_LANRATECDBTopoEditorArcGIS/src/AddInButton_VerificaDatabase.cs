@@ -179,7 +179,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 }
 
 
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(enumNomi);
+                ComReleaser.ReleaseCOMObject(enumNomi);
                 enumNomi = null;
                 featWork = null;
                 // tutti gli strati monitorati sono stati verificati e quindi è tutto OK

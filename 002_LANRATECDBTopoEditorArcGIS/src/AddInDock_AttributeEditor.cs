@@ -1361,7 +1361,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 }
                 destinazione.Nodes.Add(child); 
             }
-            Marshal.FinalReleaseComObject(cursore);
+            ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursore);
             cursore = null;
             qfEventi = null;
         }
@@ -1386,7 +1386,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 
                 row = cursore.NextRow();
             }
-            Marshal.FinalReleaseComObject(cursore);
+            ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursore);
             cursore = null;
             qfRelazione = null;
         }
@@ -1445,7 +1445,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                             destinazione.Nodes.Add(child);
                         }
                         foundFeature = null;
-                        Marshal.FinalReleaseComObject(cursore);
+                        ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursore);
                         cursore = null;
                         qfEventi = null;
                         ids = null;
@@ -1512,7 +1512,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                         destinazione.Nodes.Add(child);
                         foundFeature = cursore.NextFeature();
                     }
-                    Marshal.FinalReleaseComObject(cursore);
+                    ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursore);
                     cursore = null;
                     qfEventi = null;
                     ids = null;
@@ -1848,7 +1848,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                             rFeature.Store();
                             rFeature = cursore.NextFeature();
                         }
-                        Marshal.FinalReleaseComObject(cursore);
+                        ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursore);
                         cursore = null;
                     }
                     catch (Exception ex)
@@ -2519,7 +2519,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                                     {
                                         MessageBox.Show("Attenzione: non esiste una Feature originale per la Feature selezionata", "Feature Originale", MessageBoxButtons.OK, MessageBoxIcon.Information);                                    
                                     }
-                                    Marshal.FinalReleaseComObject(cursore);
+                                    ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursore);
                                     cursore = null;
                                     featOrig = null;
 
@@ -2610,7 +2610,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     listaOid.Add(oid);
                     oid = enumIDs.Next();
                 }
-                Marshal.FinalReleaseComObject(enumIDs);
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(enumIDs);
                 enumIDs = null;
                 pFSel = null;
             }
@@ -2938,7 +2938,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                         oid = enumIDs.Next();
 
                     }
-                    Marshal.FinalReleaseComObject(enumIDs);
+                    ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(enumIDs);
                     enumIDs = null;
                     pFC = null;
                     ids = null;

@@ -211,7 +211,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         private void btnSelectFonte_Click(object sender, EventArgs e)
         {
             // Istanzio il form di selezione delle fonti
-            Type factoryType = Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+            Type factoryType = typeof(AccessWorkspaceFactoryClass);
             IWorkspaceFactory wsFact = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
             // Sources are read from the proposal's edit-classes Access workspace.
             IWorkspace workspace = wsFact.OpenFromFile(this.estensione.PropostaCorrente.WorkspaceClassiEdit, 0);
@@ -630,7 +630,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             {
                 if (cursor != null)
                 {
-                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cursor);
+                    ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursor);
                     cursor = null;
                 }
             }
@@ -648,7 +648,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             // Accesso con workspace ESRI ACCESS al file classi SEMPRE in mdb
             ICursor cursor = null;
             IRow row= null;
-            Type factoryType = Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+            Type factoryType = typeof(AccessWorkspaceFactoryClass);
             IWorkspaceFactory wsFact = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
             IWorkspace ws = wsFact.OpenFromFile(this.estensione.PropostaCorrente.WorkspaceClassiEdit, 0);
 
@@ -673,7 +673,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 if (cursor != null)
                 {
                     // The COM cursor is released now rather than at garbage collection.
-                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cursor);
+                    ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursor);
                     cursor = null;
                 }
             }
@@ -780,7 +780,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 {
                     if (fCur != null)
                     {
-                        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(fCur);
+                        ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(fCur);
                         fCur = null;
                     }
                 }
@@ -795,7 +795,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         {
             try
             {
-                Type factoryType = Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+                Type factoryType = typeof(AccessWorkspaceFactoryClass);
                 IWorkspaceFactory wsFact = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
                 IWorkspace2 workspace2 = wsFact.OpenFromFile(this.estensione.PropostaCorrente.WorkspaceClassiEdit, 0) as IWorkspace2;
                 return ((IFeatureWorkspace)workspace2).OpenFeatureClass(nome);
@@ -955,7 +955,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             try
             {
                 // Apertura dei dati nel database locale di gestione delle proposte
-                Type factoryType = Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+                Type factoryType = typeof(AccessWorkspaceFactoryClass);
                 IWorkspaceFactory wsFact = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
                 string newAccessWorkspace = System.IO.Path.Combine(Properties.Settings.Default.PathRepositoryLocale,
                                                                    Properties.Resources.REPOSITORY_MDB);

@@ -688,7 +688,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                         featurePadre.Store();
                         featurePadre = cursorPadre.NextFeature();
                     }
-                    Marshal.FinalReleaseComObject(cursorPadre);
+                    ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursorPadre);
                     cursorPadre = null;
                 }
             }
@@ -733,7 +733,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                             row.Delete();
                             row = cursor.NextRow();
                         }
-                        Marshal.FinalReleaseComObject(cursor);
+                        ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursor);
                         cursor = null;
                         queryFilter = null;
                     }
@@ -798,7 +798,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                                 row.Delete();
                                 row = cursor.NextRow();
                             }
-                            Marshal.FinalReleaseComObject(cursor);
+                            ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursor);
                             cursor = null;
                             queryFilter = null;
                         }
@@ -843,7 +843,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                                     feat.Delete();
                                     feat = cursor.NextFeature();
                                 }
-                                Marshal.FinalReleaseComObject(cursor);
+                                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursor);
                                 cursor = null;
                                 queryFilter = null;
                             }
@@ -1254,7 +1254,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                                 }
                             }
                         }
-                        Marshal.FinalReleaseComObject(cursor);
+                        ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursor);
                         cursor = null;
                     }
                 }
@@ -1628,12 +1628,12 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     CreaBoundary(ref feature, ref fcDestinazione, geom1);
                     geom1 = null;
                 }
-                Marshal.FinalReleaseComObject(intRingColl);
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(intRingColl);
                 intRingColl = null;
                 intRingBag = null;
                 geom = null;
             }
-            Marshal.FinalReleaseComObject(extRingColl);
+            ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(extRingColl);
             extRingColl = null;
             extRingBag = null;
         }
@@ -1701,7 +1701,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                         int indexIdE = newPoint.Fields.FindField("ID_E");
                         if (indexIdE >= 0) valCampoRel = string.Format("{0}", newPoint.get_Value(indexIdE));
                     }
-                    Marshal.FinalReleaseComObject(cursor);
+                    ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursor);
                     cursor = null;
                 }
                 if (valCampoRel != string.Empty)

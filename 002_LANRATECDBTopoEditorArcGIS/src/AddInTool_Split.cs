@@ -82,7 +82,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     legit = false;
                 }
                 // rimuovo enumFeature
-                Marshal.FinalReleaseComObject(enumFeature);
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(enumFeature);
                 enumFeature = null;
             }
 

@@ -389,7 +389,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
                 // The enumerator is a COM object and is released here rather than left to the
                 // garbage collector.
-                Marshal.FinalReleaseComObject(enumIds);
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(enumIds);
                 enumIds = null;
             }
             catch (Exception ex)
@@ -632,7 +632,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                                 iIDTrovato = enumIds.Next();
                             }
 
-                            Marshal.FinalReleaseComObject(enumIds);
+                            ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(enumIds);
                             enumIds = null;
                         }
                     }

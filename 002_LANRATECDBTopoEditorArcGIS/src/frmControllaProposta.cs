@@ -317,7 +317,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                         avanzamentoControlliPrb.Value = 0;
                         avanzamentoControlliPrb.Refresh();
                         //annullo il GP
-                        Marshal.FinalReleaseComObject(gp);
+                        ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(gp);
                         gp = null;
                         if (edit_error)
                             MessageBox.Show("Controlli di validazione terminati, sono state rilevate delle segnalazioni", "Avviso", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -447,7 +447,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     }
                     layer = enumLayer.Next();
                 }
-                Marshal.FinalReleaseComObject(enumLayer);
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(enumLayer);
                 enumLayer = null;
                 // The group is rebuilt from scratch on every run, under the same name.
                 layer = new GroupLayerClass() { Name = Settings.Default.LayerGroupValidazioniClassi };
@@ -540,7 +540,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     classiConErrori.Add(type);
                     feature = errCursor.NextFeature();
                 }
-                Marshal.FinalReleaseComObject(errCursor);
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(errCursor);
                 errCursor = null;
                 q2 = null;
                 queryFilter = null;
@@ -583,7 +583,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                         sel.selection_type = "SWITCH_SELECTION";
                         if (gp.Execute(sel, null) != null)
                         {
-                            var factoryType = Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+                            var factoryType = typeof(ESRI.ArcGIS.DataSourcesGDB.AccessWorkspaceFactoryClass);
                             var f = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
                             var path_re = Path.Combine(Settings.Default.PathRepositoryLocale, Resources.REPOSITORY_MDB);
                             var repository = f.OpenFromFile(path_re, 0) as IWorkspace2;
@@ -635,9 +635,9 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                                             }
                                             selErrorFeature = selErrorsCursor.NextFeature();
                                         }
-                                        Marshal.FinalReleaseComObject(selErrorsCursor);
+                                        ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(selErrorsCursor);
                                         selErrorsCursor = null;
-                                        Marshal.FinalReleaseComObject(cursor);
+                                        ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursor);
                                         cursor = null;
                                         if (workspaceEdit != null)
                                         {

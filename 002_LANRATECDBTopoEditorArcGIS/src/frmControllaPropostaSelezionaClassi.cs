@@ -191,7 +191,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS {
         private bool ClasseConCancellazioni(Classe classe) {
             bool haRecordCancellati = false;
             //leggo la tabella OPERAZIONI_PROPOSTE per determinare l'elenco delle classi su cui ci sono state delle cancellazioni
-            Type factoryType = System.Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+            Type factoryType = typeof(ESRI.ArcGIS.DataSourcesGDB.AccessWorkspaceFactoryClass);
             IWorkspaceFactory wsFactory = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
             IWorkspace2 wsClassi = (IWorkspace2)wsFactory.OpenFromFile(estensione.PropostaCorrente.WorkspaceClassiEdit, 0);
             // A proposal with no OPERAZIONI_PROPOSTE table reports no deletions.

@@ -448,6 +448,16 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         }
         #region metodi di comparazione
 
+        /// <summary>
+        /// Points the template layer at the dataset of the same name in the layers workspace; throws
+        /// when the workspace has no such dataset.
+        /// </summary>
+        private void manageSimpleLayer(ESRI.ArcGIS.Carto.ILayer pLayer, IFeatureWorkspace mdbClassi)
+        {
+            ESRI.ArcGIS.Carto.IFeatureLayer featureLayer = (ESRI.ArcGIS.Carto.IFeatureLayer)pLayer;
+            featureLayer.FeatureClass = mdbClassi.OpenFeatureClass(((IDataset)featureLayer.FeatureClass).Name);
+        }
+
         private ESRI.ArcGIS.Carto.IGroupLayer manageCompositeLayer(ESRI.ArcGIS.Carto.ILayer pLayer, IFeatureWorkspace mdbClassi)
         {
             ESRI.ArcGIS.Carto.ICompositeLayer pGroupLayer = pLayer as ESRI.ArcGIS.Carto.ICompositeLayer;
@@ -704,7 +714,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 }
                 // The geoprocessor is released and a collection forced before the plain
                 // File.Delete pass below, so its references are not kept alive during it.
-                Marshal.FinalReleaseComObject(toolbox);
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(toolbox);
 
                 GC.Collect();
 
@@ -747,7 +757,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 doc = new MapDocumentClass();
                 doc.Open(System.IO.Path.Combine(Settings.Default.PathRepositoryLocale, Resources.TEMPLATE_MXD_STRATI_NAME), null);
 
-                Type shapefileWorkspaceFactoryType = Type.GetTypeFromProgID("esriDataSourcesFile.ShapefileWorkspaceFactory");
+                Type shapefileWorkspaceFactoryType = typeof(ESRI.ArcGIS.DataSourcesFile.ShapefileWorkspaceFactoryClass);
                 IWorkspaceFactory shapefileWorkspaceFactory = (IWorkspaceFactory)Activator.CreateInstance(shapefileWorkspaceFactoryType);
 
                 IWorkspace2 workspace = shapefileWorkspaceFactory.OpenFromFile(estensione.PropostaCorrente.WorkspaceStratiEdit, 0) as IWorkspace2;
@@ -932,7 +942,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     }
                     layerr = enumLayer.Next();
                 }
-                Marshal.FinalReleaseComObject(enumLayer);
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(enumLayer);
                 enumLayer = null;
             }
             catch (Exception e)
@@ -1008,7 +1018,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                             }
                             // The cursor is released before the break, so a matching class does
                             // not leave it open.
-                            Marshal.FinalReleaseComObject(pFCursor);
+                            ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(pFCursor);
                             pFCursor = null;
                             if(exist)
                             {
@@ -1066,7 +1076,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
                     if (enFC != null)
                     {
-                        Marshal.FinalReleaseComObject(enFC);
+                        ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(enFC);
                         enFC = null;
                     }
 
@@ -1094,7 +1104,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
                     if (enFC != null)
                     {
-                        Marshal.FinalReleaseComObject(enFC);
+                        ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(enFC);
                         enFC = null;
                     }
                 }

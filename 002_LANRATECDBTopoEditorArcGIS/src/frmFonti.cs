@@ -69,7 +69,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 					}
 					// The cursor is released here because it holds a geodatabase resource that
 					// .NET collection alone may not free in time.
-					System.Runtime.InteropServices.Marshal.FinalReleaseComObject(fcursor);
+					ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(fcursor);
 					fcursor = null;
 					
 					sortedList = new SGSortableBindingList<Fonte>(listaFonti);

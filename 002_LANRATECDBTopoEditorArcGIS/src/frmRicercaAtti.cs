@@ -739,7 +739,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         /// Returns a new list with the placeholder at index 0 followed by the items. The combo
         /// itself is not changed.
         /// </summary>
-        private List<string> PopolaCombo(ComboBox combo, IEnumerable<string> items)
+        private List<string> PopolaCombo(System.Windows.Forms.ComboBox combo, IEnumerable<string> items)
         {
             List<string> result = new List<string>(items);
             result.Insert(0, "- Selezionare -");

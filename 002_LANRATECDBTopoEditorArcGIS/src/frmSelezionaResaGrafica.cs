@@ -89,7 +89,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         /// <summary>
         /// Returns 0 when the combo has no items.
         /// </summary>
-        private int DropDownWidth(ComboBox combo)
+        private int DropDownWidth(System.Windows.Forms.ComboBox combo)
         {
             int maxWidth = 0;
             int temp = 0;

@@ -400,7 +400,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                         // next
                         r = cr.NextRow();
                     }
-                    Marshal.FinalReleaseComObject(cr);
+                    ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cr);
                     cr = null;
                     tableIstanzaFonte = null;
                     workspaceClasse = null;
@@ -426,7 +426,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     {
                         IFeatureCursor fcr = fonteRid.Search(query, false);
                         IFeature f = fcr.NextFeature();
-                        Marshal.FinalReleaseComObject(fcr);
+                        ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(fcr);
                         fcr = null;
 
                         if (f == null) 
@@ -697,7 +697,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 f = fc.NextFeature();
             }
 
-            Marshal.FinalReleaseComObject(fc);
+            ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(fc);
             fc = null;
             query = null;
 

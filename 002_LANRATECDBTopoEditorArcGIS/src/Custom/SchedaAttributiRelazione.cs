@@ -132,7 +132,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
                     // after the cursor is released below. Only the first matching row is read.
                     ICursor cur = tabella.Search(filter, false);
                     riga = cur.NextRow();
-                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cur);
+                    ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cur);
                     cur = null;
                     //Se esiste una riga allora procedo a caricare gli attributi
                     if (riga != null)

@@ -219,7 +219,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
                 }
 
                 // The cursor is released right after reading, not left to the garbage collector.
-                Marshal.FinalReleaseComObject(cursore);
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursore);
                 cursore = null;
 
                 flt = null;

@@ -197,14 +197,14 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
 
                     // Each lookup cursor is released before the next row is read, so cursors do
                     // not pile up while the outer cursor is open.
-                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cs);
+                    ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cs);
                     cs = null;
                     qf = null;
 
 
                     row = cursor.NextRow();
                 }
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cursor);
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursor);
                 cursor = null;
                 queryFilter = null;
                 #endregion
@@ -448,7 +448,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
                     IRow firstRow = cursor.NextRow();
                     esisteFontePrinc = (firstRow != null);
 
-                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cursor);
+                    ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursor);
                     cursor = null;
                     queryFilter = null;
                 }

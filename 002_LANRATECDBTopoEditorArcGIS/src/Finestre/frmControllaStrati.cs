@@ -266,7 +266,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
 				}
 				pLayer = enumlayer.Next();
 			}
-			System.Runtime.InteropServices.Marshal.FinalReleaseComObject(enumlayer);
+			ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(enumlayer);
 			enumlayer = null;
 
 			pLayer = new GroupLayerClass();
@@ -329,7 +329,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
 					if (!String.IsNullOrEmpty(value))
 						identificativi.Add(value);
 				}
-				System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cursor);
+				ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursor);
 				cursor = null;
 				queryFilterDef = null;
 				queryFilter = null;

@@ -185,7 +185,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
 
             try
             {
-                Type factoryType = System.Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+                Type factoryType = typeof(ESRI.ArcGIS.DataSourcesGDB.AccessWorkspaceFactoryClass);
                 IWorkspaceFactory workspaceFactory = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
                 string pathRp = Path.Combine(Properties.Settings.Default.PathRepositoryLocale,
                     Properties.Resources.REPOSITORY_MDB);
@@ -692,7 +692,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
 
                 List<PropostaAggiornamento> proposte = new List<PropostaAggiornamento>();
 
-                Type factoryType = System.Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+                Type factoryType = typeof(ESRI.ArcGIS.DataSourcesGDB.AccessWorkspaceFactoryClass);
                 IWorkspaceFactory workspaceFactory = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
                 string fullpath = Path.Combine(Properties.Settings.Default.PathRepositoryLocale,
                     Properties.Resources.REPOSITORY_MDB);
@@ -754,7 +754,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
             {
                 // The cursor is released explicitly so the COM object does not wait for garbage
                 // collection.
-                if (null != featCur) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(featCur);
+                if (null != featCur) ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(featCur);
             }
         }
 
@@ -768,7 +768,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
                 mxdMasterTemplate = new MapDocumentClass();
                 // open master template
                 mxdMasterTemplate.Open(System.IO.Path.Combine(Properties.Settings.Default.PathRepositoryLocale, Properties.Resources.TEMPLATE_MXD_CLASSI_NAME), "");
-                Type factoryType = System.Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+                Type factoryType = typeof(ESRI.ArcGIS.DataSourcesGDB.AccessWorkspaceFactoryClass);
                 IWorkspaceFactory workspaceFactory = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
                 IWorkspace2 mdbProp = workspaceFactory.OpenFromFile(mdbProposta, 0) as IWorkspace2;
                 IFeatureWorkspace mdbPropFW = (IFeatureWorkspace)mdbProp;
@@ -919,6 +919,18 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
             IGeoFeatureLayer sourceGeoLayer = source as IGeoFeatureLayer;
 
             AddInButton_RicercaAtti.CopyRenderer(sourceGeoLayer, ref destGeoLayer);
+        }
+
+        /// <summary>
+        /// Builds a new feature layer on the dataset of the same name in the proposal database,
+        /// with the template layer's attributes, then the caller's reference is replaced by it.
+        /// </summary>
+        private void manageSimpleLayer(ref ILayer pLayer, IFeatureWorkspace mdbClassi)
+        {
+            IFeatureLayer newLayer = new FeatureLayerClass();
+            newLayer.FeatureClass = mdbClassi.OpenFeatureClass(((IDataset)((IFeatureLayer)pLayer).FeatureClass).Name);
+            CopyLayerAttributes(newLayer, pLayer);
+            pLayer = newLayer;
         }
 
         /// <summary>
@@ -1343,7 +1355,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
                 // throws, the exception is logged and the check returns false.
                 tempDir = Path.Combine(tempDir, "zona");
 
-                Type factoryType = System.Type.GetTypeFromProgID("esriDataSourcesFile.ShapefileWorkspaceFactory");
+                Type factoryType = typeof(ESRI.ArcGIS.DataSourcesFile.ShapefileWorkspaceFactoryClass);
                 IWorkspaceFactory workspaceFactory = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
                 IWorkspace workspace = workspaceFactory.OpenFromFile(tempDir, 0);
                 IFeatureWorkspace fWorkspace = workspace as IFeatureWorkspace;

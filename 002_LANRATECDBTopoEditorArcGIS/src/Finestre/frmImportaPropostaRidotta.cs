@@ -159,7 +159,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
             IWorkspaceEdit pWSE=null;
             try
             {
-                Type factoryType = Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+                Type factoryType = typeof(ESRI.ArcGIS.DataSourcesGDB.AccessWorkspaceFactoryClass);
                 IWorkspaceFactory workspaceFactory = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
 
                 string dbPath = System.IO.Path.Combine(LANRATEC.DBTopo.EditorArcGIS.Properties.Settings.Default.PathRepositoryLocale, LANRATEC.DBTopo.EditorArcGIS.Properties.Resources.REPOSITORY_MDB);
@@ -950,7 +950,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
         /// </summary>
         private bool EsisteGia(string id)
         {
-            Type factoryType = Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+            Type factoryType = typeof(ESRI.ArcGIS.DataSourcesGDB.AccessWorkspaceFactoryClass);
             IWorkspaceFactory workspaceObject = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
             var dbPath = System.IO.Path.Combine(LANRATEC.DBTopo.EditorArcGIS.Properties.Settings.Default.PathRepositoryLocale, LANRATEC.DBTopo.EditorArcGIS.Properties.Resources.REPOSITORY_MDB);
             IWorkspace workspace  = workspaceObject.OpenFromFile(dbPath, 0);
@@ -980,7 +980,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
         private IGeometry CaricaZonaAggiornamentoDaShapefile()
         {
             //apertura workspace shapefile
-            Type factoryType = Type.GetTypeFromProgID("esriDataSourcesFile.ShapefileWorkspaceFactory");
+            Type factoryType = typeof(ESRI.ArcGIS.DataSourcesFile.ShapefileWorkspaceFactoryClass);
             IWorkspaceFactory workspaceFactory = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
 
             string workspacePath = System.IO.Path.Combine(_propostaRidotta.WorkspaceStratiOrig, "zona");
@@ -994,7 +994,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
             IFeature zonaFeature = cursor.NextFeature();
             // The cursor is released at once so it does not keep the shapefile open until garbage
             // collection. ShapeCopy gives a geometry independent of the feature read through it.
-            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cursor);
+            ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursor);
             cursor = null;
             if (zonaFeature != null)
                 return zonaFeature.ShapeCopy;
@@ -1165,7 +1165,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
             IWorkspaceEdit pWSE=null;
             try
             {
-                Type factoryType = Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+                Type factoryType = typeof(ESRI.ArcGIS.DataSourcesGDB.AccessWorkspaceFactoryClass);
                 IWorkspaceFactory workspaceFactory = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
 
                 string dbPath = System.IO.Path.Combine(LANRATEC.DBTopo.EditorArcGIS.Properties.Settings.Default.PathRepositoryLocale, LANRATEC.DBTopo.EditorArcGIS.Properties.Resources.REPOSITORY_MDB);
@@ -1249,7 +1249,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
             IFieldEdit2 newField = new FieldClass();
 
             // recupero il workspace delle classi personalizzate e apro il feature
-            Type factoryType = Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+            Type factoryType = typeof(ESRI.ArcGIS.DataSourcesGDB.AccessWorkspaceFactoryClass);
             IWorkspaceFactory workspaceFactory = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
             IWorkspace workspace = workspaceFactory.OpenFromFile(proposta.WorkspaceClassiEdit, 0);
             IFeatureClass featureClass = UiUtils.get_feature_class(workspace, OperazioniProposteNomeTabella);

@@ -681,7 +681,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
             {
                 // Opens the personal geodatabase through its ProgID, so the Access workspace
                 // factory must be registered on the machine.
-                Type t = Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+                Type t = typeof(ESRI.ArcGIS.DataSourcesGDB.AccessWorkspaceFactoryClass);
                 IWorkspaceFactory wsf = (IWorkspaceFactory)Activator.CreateInstance(t);
                 string mdbLocale = Path.Combine(LANRATEC.DBTopo.EditorArcGIS.Properties.Settings.Default.PathRepositoryLocale,
                         LANRATEC.DBTopo.EditorArcGIS.Properties.Resources.REPOSITORY_MDB);
@@ -755,7 +755,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
             IWorkspaceEdit wse = null;
             try
             {
-                Type t = Type.GetTypeFromProgID("esriDataSourcesGDB.AccessWorkspaceFactory");
+                Type t = typeof(ESRI.ArcGIS.DataSourcesGDB.AccessWorkspaceFactoryClass);
                 IWorkspaceFactory wsf = (IWorkspaceFactory)Activator.CreateInstance(t);
                 wsp = wsf.OpenFromFile(proposta.WorkspaceClassiEdit, 0) as IWorkspace2;
 

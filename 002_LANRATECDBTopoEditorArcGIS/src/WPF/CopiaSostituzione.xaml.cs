@@ -501,7 +501,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.WPF
                     if (quanteFonti > 0)
                         this.riepilogo.AppendLine(string.Format("{0} nuove fonti inserite", quanteFonti));
 
-                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(ids);
+                    ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(ids);
                     ids = null;
                 }
                 catch (Exception unaEcc)
@@ -772,12 +772,12 @@ namespace LANRATEC.DBTopo.EditorArcGIS.WPF
                             CopiaRelazione(pRowFrom, pFldsFrom, pRowTo, pFldsTo);
                             pRowFrom = pcursoreFrom.NextRow();
                         }
-						System.Runtime.InteropServices.Marshal.FinalReleaseComObject(pcursoreFrom);
+						ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(pcursoreFrom);
 						pcursoreFrom = null;
 					}
 					id = ids.Next();
 				}
-				System.Runtime.InteropServices.Marshal.FinalReleaseComObject(ids);
+				ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(ids);
 				ids = null;
 
 				pFeatClassFrom = null;
@@ -902,7 +902,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.WPF
                         pFeatureFrom = null;
                         id = ids.Next();
                     }
-                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(ids);
+                    ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(ids);
                     ids = null;
                     ArcMap.Editor.StopOperation("Aggiornamento attributi");
                     if (quanteClassiAcquisite > 0) this.riepilogo.AppendLine(String.Format("[{0}] attributi aggiornati per {1} features", pextFeatLayTo.Name, quanteClassiAcquisite));
@@ -1084,7 +1084,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.WPF
                         pFeatureFrom = null;
                         id = ids.Next();
                     }
-                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(ids);
+                    ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(ids);
                     ids = null;
                     // This is the geometry-only operation, though its undo label reads as an
                     // attribute update.
@@ -1173,7 +1173,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.WPF
                     pFeature = pFturCursor.NextFeature();
                 }
 
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(pFturCursor);
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(pFturCursor);
 				pFturCursor = null;
 
                 return true;
@@ -1337,7 +1337,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.WPF
                         pFeatureFrom = null;
                         id = ids.Next();
                     }
-                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(ids);
+                    ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(ids);
                     ids = null;
                     ArcMap.Editor.StopOperation("Aggiornamento attributi e geometria");
                 }
@@ -1449,7 +1449,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.WPF
                                 CopiaAttributi(ftrTransito, pFieldsFromSub, featNew, pFieldsToSub, true);
                                 ftrTransito = fCursorTransito.NextFeature();
                             }
-                            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(fCursorTransito);
+                            ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(fCursorTransito);
                             fCursorTransito = null;
                         }
                         else
