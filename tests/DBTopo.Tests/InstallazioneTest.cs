@@ -15,40 +15,9 @@ namespace DBTopo.Tests
 
         static string Installa(string allUsers)
         {
-            PosaFileMancanti(Path.Combine(Ambiente.CartellaTest, "Setup"));
             string target = Ambiente.NuovaCartella("target");
             InstallHost.Program.Installa(target, allUsers, "");
             return target;
-        }
-
-        // The files that later parts of the build produce, where the setup package doesn't hold them yet
-        static void PosaFileMancanti(string setup)
-        {
-            string repository = Path.Combine(setup, "LocalRepository");
-            if (!File.Exists(Path.Combine(repository, "Appoggio/Repository.mdb")))
-            {
-                Directory.CreateDirectory(Path.Combine(repository, "Appoggio"));
-                File.WriteAllText(Path.Combine(repository, "Appoggio/Repository.mdb"), "repository");
-            }
-            if (!File.Exists(Path.Combine(repository, "Template_Shapefile_DBTR.zip")))
-                using (ZipArchive zip = ZipFile.Open(Path.Combine(repository, "Template_Shapefile_DBTR.zip"), ZipArchiveMode.Create))
-                    using (var w = new StreamWriter(zip.CreateEntry("Template_Shapefile_DBTR/LEGGIMI.txt").Open())) w.Write("template");
-            if (!File.Exists(Path.Combine(setup, Pacchetto)))
-            {
-                Directory.CreateDirectory(Path.Combine(setup, "bin"));
-                using (ZipArchive zip = ZipFile.Open(Path.Combine(setup, Pacchetto), ZipArchiveMode.Create))
-                {
-                    using (var w = new StreamWriter(zip.CreateEntry("Config.xml").Open()))
-                        w.Write("<ESRI.Configuration xmlns=\"http://schemas.esri.com/Desktop/AddIns\"><AddInID>" + AddInID + "</AddInID></ESRI.Configuration>");
-                    using (var w = new StreamWriter(zip.CreateEntry("Install/LANRATEC.DBTopo.EditorArcGIS.dll").Open())) w.Write("dll");
-                    using (var w = new StreamWriter(zip.CreateEntry("Install/LANRATEC.DBTopo.EditorArcGIS.dll.config").Open()))
-                        w.Write("<configuration><configSections><sectionGroup name=\"applicationSettings\" type=\"System.Configuration.ApplicationSettingsGroup, System\">" +
-                                "<section name=\"LANRATEC.DBTopo.EditorArcGIS.Properties.Settings\" type=\"System.Configuration.ClientSettingsSection, System\" /></sectionGroup></configSections>" +
-                                "<applicationSettings><LANRATEC.DBTopo.EditorArcGIS.Properties.Settings>" +
-                                "<setting name=\"PathInstallazione\" serializeAs=\"String\"><value /></setting><setting name=\"PathRepositoryLocale\" serializeAs=\"String\"><value /></setting>" +
-                                "</LANRATEC.DBTopo.EditorArcGIS.Properties.Settings></applicationSettings></configuration>");
-                }
-            }
         }
 
         static string Impostazione(string target, string nome)
