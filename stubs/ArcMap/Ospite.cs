@@ -35,6 +35,14 @@ namespace ArcMap
             App = new Applicazione();
             Componenti.Hook = App;
             StrumentiInterni.Registra(App);
+            AppDomain.CurrentDomain.AssemblyResolve += LibreriaDegliAddIn;
+        }
+
+        /// <summary>A library an add-in asks for (in whatever version) that the host lacks: the one in the add-in's Install folder.</summary>
+        Assembly LibreriaDegliAddIn(object sender, ResolveEventArgs e)
+        {
+            string file = AddIn.Select(a => Path.Combine(a.Cartella, "Install", new AssemblyName(e.Name).Name + ".dll")).FirstOrDefault(File.Exists);
+            return file == null ? null : Assembly.LoadFrom(file);
         }
 
         public IApplication Applicazione => App;
@@ -107,7 +115,7 @@ namespace ArcMap
             Assembly assembly = Assembly.LoadFrom(Path.Combine(config.Cartella, "Install", config.Libreria));
             AddIn.Add(config);
 
-            foreach (Type tipo in assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(AddInEntryPoint)) && t.IsDefined(typeof(StartupObjectAttribute), false)))
+            foreach (Type tipo in Tipi(assembly).Where(t => t.IsSubclassOf(typeof(AddInEntryPoint)) && t.IsDefined(typeof(StartupObjectAttribute), false)))
             {
                 var ingresso = (AddInEntryPoint)Activator.CreateInstance(tipo, true);
                 ingresso.Inizializza(App);
@@ -143,6 +151,13 @@ namespace ArcMap
             {
                 Segnala(c.Id + ": " + (e is TargetInvocationException t ? t.InnerException : e));
             }
+        }
+
+        /// <summary>The assembly's types; those that can't be loaded here (WPF under Mono) are left out.</summary>
+        static IEnumerable<Type> Tipi(Assembly assembly)
+        {
+            try { return assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
         }
 
         static Type Tipo(Assembly assembly, string ns, string classe)
@@ -218,6 +233,7 @@ namespace ArcMap
             Componenti.Chiudi();
             foreach (AddInEntryPoint ingresso in ingressi) ingresso.Termina();
             ingressi.Clear();
+            AppDomain.CurrentDomain.AssemblyResolve -= LibreriaDegliAddIn;
         }
     }
 }

@@ -23,6 +23,9 @@ namespace DBTopo.Tests
             Directory.CreateDirectory(Home);
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Radice, "registry"));
             Environment.SetEnvironmentVariable("HOME", Home);
+            // Mono keeps this process's HOME as it started, but reads the user's data folder (LocalApplicationData:
+            // ArcMap's add-in cache, the add-in's log) from XDG_DATA_HOME each time
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Home, ".local", "share"));
             // ArcGIS Desktop 10.8 is on this machine: its setup records the release
             Esegui(Path.Combine(CartellaTest, "ArcGISSetup.exe"), "10.8.1");
         }
