@@ -20,6 +20,42 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         AddInDock_WmsWfsList.AddinImpl dockableWindow;
         IActiveViewEvents_Event m_events;
 
+        public AddInButton_CaricaWmsWfs()
+        {
+            try
+            {
+                estensione = FromID<AddInExtension_EditorDBTopo>(ThisAddIn.IDs.AddInExtension_EditorDBTopo);
+                dockableWindow = AddIn.FromID<AddInDock_WmsWfsList.AddinImpl>(ThisAddIn.IDs.AddInDock_WmsWfsList);
+
+                UID windowID = new UIDClass();
+                windowID.Value = ThisAddIn.IDs.AddInDock_WmsWfsList;
+                _DockWindow = ArcMap.DockableWindowManager.GetDockableWindow(windowID);
+
+                m_events = ArcMap.Document.FocusMap as IActiveViewEvents_Event;
+                m_events.ItemDeleted += m_events_ItemDeleted;
+            }
+            catch (System.Exception exc)
+            {
+                UiUtils.log_error("Errore inaspettato di caricamento WmsWfsList", exc);
+            }
+        }
+
+        protected override void OnClick()
+        {
+            if (_DockWindow == null)
+                return;
+
+            if (_DockWindow.IsVisible())
+            {
+                _DockWindow.Show(false);
+            }
+            else
+            {
+                _DockWindow.Show(true);
+                dockableWindow.CaricaWms();
+            }
+        }
+
         private void m_events_ItemDeleted(object Item)
         {
             // Only WMS map layers update the list, and only while the panel is visible.
