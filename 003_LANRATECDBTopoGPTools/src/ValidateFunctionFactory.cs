@@ -35,7 +35,7 @@ namespace LANRATEC.DBTopo.GPTools
         }
 
         /// <summary>
-        /// Builds the name object for one tool from its index. Indexes 0 to 23 are the only ones
+        /// Builds the name object for one tool from its index. Indexes 0 to 24 are the only ones
         /// with content. Each Name set here must equal the matching case string in GetFunction and
         /// GetFunctionName, or the tool is listed but cannot be created.
         /// </summary>
@@ -227,7 +227,15 @@ namespace LANRATEC.DBTopo.GPTools
                     ((IGPName)functionName).Name = ("ControllaRetiLineariDisconnesse");
                     ((IGPName)functionName).Factory = this;
                     break;
-                // An index outside 0 to 23 falls through and returns a name object with no Name,
+                // Tools of the editor that 002 runs by name outside the rules.
+                case 24:
+                    ((IGPName)functionName).Category = "Strumenti Editor";
+                    ((IGPName)functionName).Description = "Caricamento classi da shapefile in MDB";
+                    ((IGPName)functionName).DisplayName = "Caricamento classi da shapefile in MDB";
+                    ((IGPName)functionName).Name = ("AppendClassiFromSHPToMDB");
+                    ((IGPName)functionName).Factory = this;
+                    break;
+                // An index outside 0 to 24 falls through and returns a name object with no Name,
                 // Category or Factory set, not null.
                 default:
                     break;
@@ -343,6 +351,9 @@ namespace LANRATEC.DBTopo.GPTools
                 case "ControllaRetiLineariDisconnesse":
                     return new ControllaRetiLineariDisconnesse();
 
+                case "AppendClassiFromSHPToMDB":
+                    return new AppendClassiFromSHPToMDB();
+
                 default:
                     return null;
             }
@@ -428,6 +439,8 @@ namespace LANRATEC.DBTopo.GPTools
                     return (IGPName)CreateGPFunctionNames(22);
                 case "ControllaRetiLineariDisconnesse":
                     return (IGPName)CreateGPFunctionNames(23);
+                case "AppendClassiFromSHPToMDB":
+                    return (IGPName)CreateGPFunctionNames(24);
 
                 // An unknown name returns null here, while CreateGPFunctionNames returns an empty
                 // name for an unknown index.
@@ -437,7 +450,7 @@ namespace LANRATEC.DBTopo.GPTools
         }
 
         /// <summary>
-        /// Lists every tool the factory exposes, in index order 0 to 23. A tool missing from this
+        /// Lists every tool the factory exposes, in index order 0 to 24. A tool missing from this
         /// list does not appear in the toolbox even if GetFunction can create it.
         /// </summary>
         public IEnumGPName GetFunctionNames()
@@ -470,6 +483,7 @@ namespace LANRATEC.DBTopo.GPTools
             paArray.Add(CreateGPFunctionNames(21));
             paArray.Add(CreateGPFunctionNames(22));
             paArray.Add(CreateGPFunctionNames(23));
+            paArray.Add(CreateGPFunctionNames(24));
 
 
             return (IEnumGPName)paArray;
