@@ -35,7 +35,7 @@ namespace LANRATEC.DBTopo.GPTools
         }
 
         /// <summary>
-        /// Builds the name object for one tool from its index. Indexes 0 to 24 are the only ones
+        /// Builds the name object for one tool from its index. Indexes 0 to 25 are the only ones
         /// with content. Each Name set here must equal the matching case string in GetFunction and
         /// GetFunctionName, or the tool is listed but cannot be created.
         /// </summary>
@@ -235,7 +235,14 @@ namespace LANRATEC.DBTopo.GPTools
                     ((IGPName)functionName).Name = ("AppendClassiFromSHPToMDB");
                     ((IGPName)functionName).Factory = this;
                     break;
-                // An index outside 0 to 24 falls through and returns a name object with no Name,
+                case 25:
+                    ((IGPName)functionName).Category = "Strumenti Editor";
+                    ((IGPName)functionName).Description = "Calcolo resa grafica degli strati";
+                    ((IGPName)functionName).DisplayName = "Calcolo resa grafica";
+                    ((IGPName)functionName).Name = ("CalcoloRG");
+                    ((IGPName)functionName).Factory = this;
+                    break;
+                // An index outside 0 to 25 falls through and returns a name object with no Name,
                 // Category or Factory set, not null.
                 default:
                     break;
@@ -354,6 +361,9 @@ namespace LANRATEC.DBTopo.GPTools
                 case "AppendClassiFromSHPToMDB":
                     return new AppendClassiFromSHPToMDB();
 
+                case "CalcoloRG":
+                    return new CalcoloRG();
+
                 default:
                     return null;
             }
@@ -441,6 +451,8 @@ namespace LANRATEC.DBTopo.GPTools
                     return (IGPName)CreateGPFunctionNames(23);
                 case "AppendClassiFromSHPToMDB":
                     return (IGPName)CreateGPFunctionNames(24);
+                case "CalcoloRG":
+                    return (IGPName)CreateGPFunctionNames(25);
 
                 // An unknown name returns null here, while CreateGPFunctionNames returns an empty
                 // name for an unknown index.
@@ -450,7 +462,7 @@ namespace LANRATEC.DBTopo.GPTools
         }
 
         /// <summary>
-        /// Lists every tool the factory exposes, in index order 0 to 24. A tool missing from this
+        /// Lists every tool the factory exposes, in index order 0 to 25. A tool missing from this
         /// list does not appear in the toolbox even if GetFunction can create it.
         /// </summary>
         public IEnumGPName GetFunctionNames()
@@ -484,6 +496,7 @@ namespace LANRATEC.DBTopo.GPTools
             paArray.Add(CreateGPFunctionNames(22));
             paArray.Add(CreateGPFunctionNames(23));
             paArray.Add(CreateGPFunctionNames(24));
+            paArray.Add(CreateGPFunctionNames(25));
 
 
             return (IEnumGPName)paArray;

@@ -30,13 +30,43 @@ namespace ESRI.ArcGIS.DataSourcesFile
         }
     }
 
-    /// <summary>Each shapefile of the folder is a feature class (FID from 0, the shape, the dBASE fields).</summary>
+    /// <summary>
+    /// Each shapefile of the folder is a feature class (FID from 0, the shape, the dBASE fields); a
+    /// dBASE file with no shapefile of its name is a table (OID from 0, its fields).
+    /// </summary>
     internal class WorkspaceShapefile : Workspace
     {
         internal WorkspaceShapefile(string cartella) : base(cartella)
         {
             foreach (string file in Directory.GetFiles(cartella, "*.shp")) Leggi(file);
+            foreach (string file in Directory.GetFiles(cartella, "*.dbf").Where(f => !File.Exists(Path.ChangeExtension(f, ".shp")))) LeggiTabella(file);
             Dati.AcceptChanges();
+        }
+
+        void LeggiTabella(string file)
+        {
+            using (var lettore = new DbfReader(file))
+            {
+                var campi = new FieldsClass();
+                campi.AddField(new FieldClass { Name_2 = "OID", Type_2 = esriFieldType.esriFieldTypeOID, IsNullable_2 = false });
+                foreach (DbfField campo in lettore.Fields)
+                    campi.AddField(new FieldClass { Name_2 = campo.Name, Type_2 = TipoCampo(campo), Length_2 = campo.Length });
+                DataTable dati = Tabella.Schema(Path.GetFileNameWithoutExtension(file), campi, null, this);
+                for (int i = 1; i < dati.Columns.Count; i++)
+                    if (dati.Columns[i].DataType == typeof(string)) dati.Columns[i].DefaultValue = "";
+                Dati.Tables.Add(dati);
+                var tabella = Trova(dati.TableName);
+                while (lettore.Read(out bool cancellato))
+                {
+                    if (cancellato) continue;
+                    DataRow riga = dati.NewRow();
+                    riga[0] = tabella.NuovoOID();
+                    for (int i = 0; i < lettore.Fields.Count; i++)
+                        riga[i + 1] = lettore.Fields[i].Value == null ? (dati.Columns[i + 1].DataType == typeof(string) ? "" : (object)DBNull.Value)
+                                                                     : Convert.ChangeType(lettore.Fields[i].Value, dati.Columns[i + 1].DataType);
+                    dati.Rows.Add(riga);
+                }
+            }
         }
 
         internal override int PrimoOID => 0;

@@ -1,5 +1,7 @@
 using System.IO;
 using DBTopo.Tests.GPTools;
+using ESRI.ArcGIS.ArcMapUI;
+using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.DataSourcesGDB;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geodatabase;
@@ -39,6 +41,29 @@ namespace DBTopo.Tests.Pezzi
             Assert.Equal(new[] { "E1 G1", "E2 G2" }, Righe((ITable)stradeMdb, "ID_E", "GST_ID_E_INI"));
             Assert.Equal(20, ((IPolyline)stradeMdb.GetFeature(2).Shape).ToPoint.X);
             Assert.Equal(new[] { "7" }, Righe((ITable)zonaMdb, "ID_PROPOST"));
+        }
+    
+        [Fact]
+        public void CalcoloRG_CalcolaLaResaGraficaDegliStratiDellaMappaLasciandoQuellaImpostataAMano()
+        {
+            IFeatureWorkspace strati = Shapefile(Ambiente.NuovaCartella("proposta"), "StratiEdit");
+            IFeatureClass edifici = Classe(strati, "EDI", Tipo.esriGeometryPolygon, "ID_F", "ID_CV", "CODCS:int");
+            Gdb.Feature(edifici, Gdb.Quadrato(0, 0, 5), "ID_F", "F1", "ID_CV", "EDI", "CODCS", 101);     // no rendering yet
+            Gdb.Feature(edifici, Gdb.Quadrato(10, 0, 5), "ID_F", "F2", "ID_CV", "EDI", "CODCS", 102);    // computed before
+            Gdb.Feature(edifici, Gdb.Quadrato(20, 0, 5), "ID_F", "F3", "ID_CV", "EDI", "CODCS", 103);    // set by hand
+            Gdb.Feature(edifici, Gdb.Quadrato(30, 0, 5), "ID_F", "F4", "ID_CV", "EDI");                  // no code
+            ITable rg = strati.CreateTable("EDI_RG", Campi("ID_F", "ID_CV", "ID_SY:int", "SCALA:int", "ANGLE:double", "TIPO_SY:int"), null, null, "");
+            Gdb.Riga(rg, "ID_F", "F2", "ID_CV", "EDI", "ID_SY", 5, "SCALA", 1, "ANGLE", 30.0, "TIPO_SY", 0);
+            Gdb.Riga(rg, "ID_F", "F3", "ID_CV", "EDI", "ID_SY", 7, "SCALA", 2, "ANGLE", 45.0, "TIPO_SY", 1);
+
+            using (var arcMap = new ArcMap.Ospite())
+            {
+                ((IMxDocument)arcMap.Applicazione.Document).FocusMap.AddLayer(new FeatureLayerClass { FeatureClass = edifici, Name = "Edifici" });
+                IGPMessages messaggi = Strumento.Esegui("CalcoloRG", "Start");
+                Assert.Equal(new[] { "[W] EDI: l'elemento 3 non ha ID_F o CODCS, resa grafica non calcolata", "EDI: resa grafica calcolata per 2 elementi" },
+                             Strumento.Testi(messaggi));
+            }
+            Assert.Equal(new[] { "F1 EDI 101 3 0 0", "F2 EDI 102 3 0 0", "F3 EDI 7 2 45 1" }, Righe(rg, "ID_F", "ID_CV", "ID_SY", "SCALA", "ANGLE", "TIPO_SY"));
         }
     }
 }
