@@ -63,6 +63,38 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             return fabbrica.CreateGeometryFromWkt(wkt);
         }
 
+        /// <summary>
+        /// WKT di un punto o di un poligono (MULTIPOLYGON se ha più anelli esterni), le geometrie che ACI scambia
+        /// </summary>
+        public static string ConvertGeometryToWKT(IGeometry geometria)
+        {
+            System.Globalization.CultureInfo c = System.Globalization.CultureInfo.InvariantCulture;
+            if (geometria is IPoint)
+                return String.Format(c, "POINT ({0} {1})", ((IPoint)geometria).X, ((IPoint)geometria).Y);
+
+            IPolygon4 poligono = (IPolygon4)geometria;
+            IGeometryCollection esterni = (IGeometryCollection)poligono.ExteriorRingBag;
+            var parti = new System.Collections.Generic.List<string>();
+            for (int i = 0; i < esterni.GeometryCount; i++)
+            {
+                IRing esterno = (IRing)esterni.get_Geometry(i);
+                var anelli = new System.Collections.Generic.List<string> { AnelloWKT((IPointCollection)esterno, c) };
+                IGeometryCollection interni = (IGeometryCollection)poligono.get_InteriorRingBag(esterno);
+                for (int j = 0; j < interni.GeometryCount; j++)
+                    anelli.Add(AnelloWKT((IPointCollection)interni.get_Geometry(j), c));
+                parti.Add("(" + String.Join(", ", anelli) + ")");
+            }
+            return parti.Count == 1 ? "POLYGON " + parti[0] : "MULTIPOLYGON (" + String.Join(", ", parti) + ")";
+        }
+
+        private static string AnelloWKT(IPointCollection anello, IFormatProvider c)
+        {
+            var punti = new System.Collections.Generic.List<string>();
+            for (int i = 0; i < anello.PointCount; i++)
+                punti.Add(String.Format(c, "{0} {1}", anello.get_Point(i).X, anello.get_Point(i).Y));
+            return "(" + String.Join(", ", punti) + ")";
+        }
+
         public static ISpatialReference GetSpatialReferenceFromDataset(IDataset dataset)
         {
             return ((IGeoDataset)dataset).SpatialReference;

@@ -65,11 +65,22 @@ namespace LANRATEC.DBTopo.EditorArcGIS.ACI
     }
 
     /// <summary>
-    /// Elemento ACI dell'importazione, associato a un oggetto DBTR per UUID
+    /// Elemento ACI dell'importazione (una feature di un atto caricato in mappa), associato a un
+    /// oggetto DBTR per UUID: l'identificativo dell'oggetto, vuoto finché non è associato
     /// </summary>
     public class ElementoImportACI
     {
+        public string IdAtto { get; set; }
+        public string TipoImmobile { get; set; }
+        public int IdImmobile { get; set; }
+        public string Descrizione { get; set; }
+        /// <summary>Resources.IMPORT_ACI_CREAZIONE, IMPORT_ACI_MODIFICA o IMPORT_ACI_CANCELLAZIONE</summary>
+        public string Azione { get; set; }
         public string UUID { get; set; }
+        public bool Importato { get; set; }
+        /// <summary>La feature dell'atto: la sua classe nel geodatabase dell'atto e il suo OID</summary>
+        public ESRI.ArcGIS.Geodatabase.IFeatureClass ClasseAtto { get; set; }
+        public int OID { get; set; }
     }
 
     /// <summary>
