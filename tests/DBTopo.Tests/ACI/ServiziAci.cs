@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Xml.Linq;
 using LANRATEC.DBTopo.EditorArcGIS;
@@ -13,15 +15,51 @@ using LANRATEC.DBTopo.EditorArcGIS;
 namespace DBTopo.Tests.ACI
 {
     /// <summary>
+    /// The add-in's assembly for the tests' code: the one ArcMap's stand-in loaded from the package or,
+    /// before any ArcMap, the package's own. The tests carry no copy of it: a process has one, and
+    /// ArcMap would take a copy beside the tests in place of the installed one with its settings.
+    /// A test class that names the add-in's types registers this in its static constructor.
+    /// </summary>
+    static class AddInDeiTest
+    {
+        const string Nome = "LANRATEC.DBTopo.EditorArcGIS";
+        static bool registrato;
+
+        public static void Registra()
+        {
+            if (registrato) return;
+            registrato = true;
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+            {
+                if (new AssemblyName(e.Name).Name != Nome) return null;
+                Assembly caricato = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == Nome);
+                if (caricato != null) return caricato;
+                // unpacked where ArcMap unpacks it (<LocalApplicationData>/ESRI/Desktop<release>/AssemblyCache/<AddInID>),
+                // so that an ArcMap started later finds it there with the settings of the package it unpacks
+                string pacchetto = Path.Combine(ServiziAci.Installazione, "bin", Nome + ".esriAddIn");
+                string id;
+                using (ZipArchive zip = ZipFile.OpenRead(pacchetto))
+                using (Stream config = zip.GetEntry("Config.xml").Open())
+                    id = XDocument.Load(config).Root.Elements().First(x => x.Name.LocalName == "AddInID").Value;
+                string cartella = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ESRI", "Desktop" + ArcMap.Ospite.Release(), "AssemblyCache", id);
+                if (Directory.Exists(cartella)) Directory.Delete(cartella, true);
+                ZipFile.ExtractToDirectory(pacchetto, cartella);
+                return Assembly.LoadFrom(Path.Combine(cartella, "Install", Nome + ".dll"));
+            };
+        }
+    }
+
+    /// <summary>
     /// The services' stand-in started on a free loopback port with a copy of its data, and the add-in's
     /// settings pointed at it where the code reads them: the ACI services of ACI.xml in
-    /// AddInExtension_EditorDBTopo.Settings, the act search in Properties.Settings (in memory: the
-    /// shipped files stay as they are). The configuration is the one beside the tests.
+    /// AddInExtension_EditorDBTopo.Settings, the act search in Properties.Settings; the installed files
+    /// of the setup package and a local repository of its own (in memory: the shipped files stay as they are).
     /// </summary>
     sealed class ServiziAci : IDisposable
     {
         public readonly int Porta;
         public readonly string Dati = Ambiente.NuovaCartella("servizi");
+        public readonly string Repository = Ambiente.NuovaCartella("repository");
         readonly Process processo;
 
         public ServiziAci()
@@ -46,13 +84,26 @@ namespace DBTopo.Tests.ACI
             processo.BeginOutputReadLine();
             if (!pronto.Wait(20000)) { Dispose(); throw new TimeoutException("Services.exe non risponde sulla porta " + Porta); }
 
-            var impostazioni = (ApplicationSettingsBase)typeof(AddInExtension_EditorDBTopo).Assembly
-                .GetType("LANRATEC.DBTopo.EditorArcGIS.Properties.Settings").GetProperty("Default").GetValue(null);
-            impostazioni["PathInstallazione"] = Ambiente.CartellaTest;
-            impostazioni["Servizio_ACI_RicercaAtto"] = SullaPorta((string)impostazioni["Servizio_ACI_RicercaAtto"]);
+            File.Copy(Path.Combine(Installazione, "LocalRepository", "Repository.xml"), Path.Combine(Repository, "Repository.xml"));
+            Impostazioni["PathInstallazione"] = Installazione;
+            Impostazioni["PathRepositoryLocale"] = Repository;
+            Impostazioni["Servizio_ACI_RicercaAtto"] = SullaPorta((string)Impostazioni["Servizio_ACI_RicercaAtto"]);
+            PuntaServizi();
+        }
+
+        /// <summary>The installed files as the setup lays them (Configurazione, Simbologia, LocalRepository).</summary>
+        public static readonly string Installazione = Path.Combine(Ambiente.CartellaTest, "Setup");
+
+        /// <summary>The add-in's Properties.Settings.Default (an internal class).</summary>
+        public static ApplicationSettingsBase Impostazioni => (ApplicationSettingsBase)typeof(AddInExtension_EditorDBTopo).Assembly
+            .GetType("LANRATEC.DBTopo.EditorArcGIS.Properties.Settings").GetProperty("Default").GetValue(null);
+
+        /// <summary>The services of ACI.xml on this port (again after the extension's start-up has read the file).</summary>
+        public void PuntaServizi()
+        {
             if (AddInExtension_EditorDBTopo.Settings.settingsParticolari == null)
                 AddInExtension_EditorDBTopo.Settings.settingsParticolari = new Dictionary<string, object>();
-            foreach (XElement servizio in XDocument.Load(Path.Combine(Ambiente.CartellaTest, "Configurazione", "ACI.xml")).Descendants("servizio"))
+            foreach (XElement servizio in XDocument.Load(Path.Combine(Installazione, "Configurazione", "ACI.xml")).Descendants("servizio"))
                 AddInExtension_EditorDBTopo.Settings.settingsParticolari[(string)servizio.Attribute("name")] = SullaPorta((string)servizio.Attribute("value"));
         }
 
@@ -61,11 +112,19 @@ namespace DBTopo.Tests.ACI
         /// <summary>The acts and buildings the services keep now.</summary>
         public XElement Atti => XDocument.Load(Path.Combine(Dati, "aci", "atti.xml")).Root;
 
-        public void Dispose()
+        /// <summary>The services stop (the settings still point at their port).</summary>
+        public void Ferma()
         {
             if (!processo.HasExited) processo.Kill();
             processo.WaitForExit();
+        }
+
+        /// <summary>The services stop and the settings are read again from the add-in's files.</summary>
+        public void Dispose()
+        {
+            Ferma();
             processo.Dispose();
+            Impostazioni.Reload();
         }
     }
 }
