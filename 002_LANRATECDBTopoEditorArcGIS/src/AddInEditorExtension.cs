@@ -42,6 +42,27 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         {
 
         }
+        protected override void OnStartup()
+        {
+            // Aggancio gli eventi dell'editor
+            Events.OnStartEditing += Events_OnStartEditing;
+            Events.OnStopEditing += Events_OnStopEditing;
+            Events2.OnSaveEdits += Events2_OnSaveEdits;
+            Events.OnCreateFeature += Events_OnCreateFeature;
+            Events.OnChangeFeature += Events_OnChangeFeature;
+            Events.OnDeleteFeature += Events_OnDeleteFeature;
+            Events5.OnCurrentTemplateChanged += Events5_OnCurrentTemplateChanged;
+        }
+        protected override void OnShutdown()
+        {
+            Events.OnStartEditing -= Events_OnStartEditing;
+            Events.OnStopEditing -= Events_OnStopEditing;
+            Events2.OnSaveEdits -= Events2_OnSaveEdits;
+            Events.OnCreateFeature -= Events_OnCreateFeature;
+            Events.OnChangeFeature -= Events_OnChangeFeature;
+            Events.OnDeleteFeature -= Events_OnDeleteFeature;
+            Events5.OnCurrentTemplateChanged -= Events5_OnCurrentTemplateChanged;
+        }
         #region gestione startup
         private void GestioneStartup()
         {

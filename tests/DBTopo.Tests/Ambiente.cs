@@ -81,7 +81,7 @@ namespace DBTopo.Tests
             }
         }
 
-        static IEnumerable<Control> Controlli(Control padre)
+        internal static IEnumerable<Control> Controlli(Control padre)
         {
             foreach (Control figlio in padre.Controls)
             {

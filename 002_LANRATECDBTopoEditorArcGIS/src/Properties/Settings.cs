@@ -1,4 +1,5 @@
 using System.Configuration;
+using System.IO;
 
 namespace LANRATEC.DBTopo.EditorArcGIS.Properties {
 
@@ -10,7 +11,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Properties {
 
     /// <summary>
     /// Legge la sezione applicationSettings del .dll.config accanto all'assembly; un valore assente
-    /// resta quello di default del designer.
+    /// resta quello di default del designer. I percorsi scritti con il separatore di Windows (l'installazione
+    /// aggiunge \LocalRepository) si leggono con quello del sistema, come i percorsi dei workspace.
     /// </summary>
     internal class ProviderImpostazioniDll : LocalFileSettingsProvider {
 
@@ -21,7 +23,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Properties {
             foreach (SettingsProperty proprieta in properties) {
                 SettingsPropertyValue valore = new SettingsPropertyValue(proprieta);
                 SettingElement elemento = sezione != null ? sezione.Settings.Get(proprieta.Name) : null;
-                if (elemento != null) valore.SerializedValue = elemento.Value.ValueXml.InnerText;
+                if (elemento != null) valore.SerializedValue = elemento.Value.ValueXml.InnerText.Replace('\\', Path.DirectorySeparatorChar);
                 valori.Add(valore);
             }
             return valori;
