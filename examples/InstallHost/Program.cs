@@ -81,7 +81,7 @@ namespace InstallHost
             azione.Context = new InstallContext();
             EseguiDaCommonFiles(() => azione.Uninstall(stato));
 
-            // Windows Installer rimuove poi i file che ha posato
+            // Windows Installer rimuove poi i file che ha posato e le cartelle rimaste vuote, compresa quella di destinazione
             string setup = Path.Combine(CartellaHost, "Setup");
             foreach (string file in Directory.GetFiles(setup, "*", SearchOption.AllDirectories))
                 File.Delete(Path.Combine(targetDir, file.Substring(setup.Length + 1)));
@@ -91,6 +91,7 @@ namespace InstallHost
                 string posata = Path.Combine(targetDir, cartella.Substring(setup.Length + 1));
                 if (Directory.Exists(posata) && !Directory.EnumerateFileSystemEntries(posata).Any()) Directory.Delete(posata);
             }
+            if (!Directory.EnumerateFileSystemEntries(targetDir).Any()) Directory.Delete(targetDir);
         }
 
         // Sotto Mono la cartella CommonProgramFiles è vuota: l'azione trova ArcGIS\bin a partire dalla
