@@ -268,10 +268,9 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                                 string idcv = string.Empty;
                                 List<string> idFeaturesSelezionate = new List<string>();
                                 IEnumIDs enumIDs = featureSelection.SelectionSet.IDs;
-                                // Walks the selection by object ID; the loop stops at the first
-                                // value that is not positive.
+                                // Walks the selection by object ID until the enumeration ends (-1).
                                 int FeatId = enumIDs.Next();
-                                while (FeatId > 0)
+                                while (FeatId != -1)
                                 {
                                     IFeature feature = featureClass.GetFeature(FeatId);
                                     string idf = feature.getValue<string>(IDFNomeCampo);

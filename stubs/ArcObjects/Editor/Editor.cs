@@ -215,7 +215,7 @@ namespace ESRI.ArcGIS.Editor
                         if (c.Distance(punto.Coordinate) <= tolleranza && (!vertice || c.Distance(punto.Coordinate) < distanza))
                         { scelto = c; distanza = c.Distance(punto.Coordinate); vertice = true; }
                     if (vertice) continue;
-                    var vicino = NetTopologySuite.Operation.Distance.DistanceOp.NearestPoints(g, punto)[0];
+                    var vicino = NetTopologySuite.Operation.Distance.DistanceOp.NearestPoints(g is NetTopologySuite.Geometries.IPolygonal ? g.Boundary : g, punto)[0];   // a polygon's edges are its boundary
                     if (vicino.Distance(punto.Coordinate) <= tolleranza && vicino.Distance(punto.Coordinate) < distanza)
                     { scelto = vicino; distanza = vicino.Distance(punto.Coordinate); }
                 }

@@ -92,7 +92,7 @@ namespace DBTopo.Tests.Avvio
                 Assert.True(Guid.TryParse((string)area.get_Value(area.Fields.FindField("ID_E")), out Guid _));
                 Assert.Equal("ARS", area.get_Value(area.Fields.FindField("TY_E")));
                 Assert.Equal((short)1, area.get_Value(area.Fields.FindField("ARS_TY")));
-                Assert.Equal((short)1, area.get_Value(area.Fields.FindField("TP_MODIF")));
+                Assert.Equal(1, area.get_Value(area.Fields.FindField("TP_MODIF")));
                 // and the edit is logged in the proposal's operations
                 ITable operazioni = ((IFeatureWorkspace)((IDataset)aree).Workspace).OpenTable("OPERAZIONI_PROPOSTE");
                 IRow log = operazioni.Search(null, false).NextRow();
