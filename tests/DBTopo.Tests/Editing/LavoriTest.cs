@@ -68,7 +68,7 @@ namespace DBTopo.Tests.Editing
             using (var p = new PropostaInMappa(sessione))
             {
                 IFeature edificio = p.Carica("EDI", Quadrato(50, 50, 10), "ID_E", "E1", "TY_E", "EDI", "EDI_TY", (short)1);
-                p.Carica("FAB", Quadrato(50, 50, 10), "ID_E", "F1", "TY_E", "FAB", "EDI_ID_E", "E1");
+                p.Carica("FAB", Quadrato(70, 50, 10), "ID_E", "F1", "TY_E", "FAB", "EDI_ID_E", "E1");
                 p.AvviaModifiche();
                 p.Seleziona("EDI", edificio);
 
@@ -98,6 +98,13 @@ namespace DBTopo.Tests.Editing
                 fabbricati.Expand();
                 Attendi(() => fabbricati.Nodes[0].Text != "Loading...");
                 Assert.Equal("F1", fabbricati.Nodes.Cast<TreeNode>().Single().Text);
+
+                // while it shows, what the user selects on the map replaces it; the button hides it
+                p.SelezionaNelRiquadro(72, 52, 78, 58);
+                Assert.Contains("Fabbricati (1)", albero.Nodes.Cast<TreeNode>().Select(n => n.Text));
+                Assert.DoesNotContain("Edifici (1)", albero.Nodes.Cast<TreeNode>().Select(n => n.Text));
+                p.Comando("AddInButton_AttributeEditor").Execute();
+                Assert.False(p.ArcMap.FinestraAncorabile("Obrarel_LANRATEC_DBTopo_EditorArcGIS_AddInDock_AttributeEditor").IsVisible());
                 Assert.Empty(p.ErroriLog);
             }
         }

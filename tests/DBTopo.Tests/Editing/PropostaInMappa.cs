@@ -144,6 +144,14 @@ namespace DBTopo.Tests.Editing
             ArcMap.MouseMappa(Ospite.Evento.Rilasciato, MouseButtons.Left, Pixel(x, true), Pixel(y, false));
         }
 
+        /// <summary>The user selects with ArcMap's selection tool what a box drawn on the map touches.</summary>
+        public void SelezionaNelRiquadro(double x1, double y1, double x2, double y2)
+        {
+            ArcMap.Comando("ArcMap_SelezionaElementi").Execute();
+            ArcMap.MouseMappa(Ospite.Evento.Premuto, MouseButtons.Left, Pixel(x1, true), Pixel(y1, false));
+            ArcMap.MouseMappa(Ospite.Evento.Rilasciato, MouseButtons.Left, Pixel(x2, true), Pixel(y2, false));
+        }
+
         /// <summary>The pixel of the map panel at a coordinate of the map.</summary>
         int Pixel(double valore, bool x)
         {
