@@ -69,6 +69,8 @@ namespace DBTopo.Tests.Editing
             {
                 IFeature edificio = p.Carica("EDI", Quadrato(50, 50, 10), "ID_E", "E1", "TY_E", "EDI", "EDI_TY", (short)1);
                 p.Carica("FAB", Quadrato(70, 50, 10), "ID_E", "F1", "TY_E", "FAB", "EDI_ID_E", "E1");
+                p.Carica("FONTE", Quadrato(0, 0, 100), "ID_FONTE", 7, "TIPO_FONTE", "Rilievo");
+                p.CaricaRiga("ISTANZA_FONTE_AS", "ID_E", "E1", "TY_E", "EDI", "ID_FONTE", 7, "FONTE_PRIN", (short)1);
                 p.AvviaModifiche();
                 p.Seleziona("EDI", edificio);
 
@@ -86,10 +88,13 @@ namespace DBTopo.Tests.Editing
                 Func<string, DataGridViewCell> valore = campo => griglia.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[0].Value == campo).Cells[1];
                 Assert.Equal("Civile", valore("EDI_TY").Value);
                 Assert.True(valore("ID_E").ReadOnly);
-                Assert.Subset(((TabControl)Campo(dock, "tcAttributi")).TabPages.Cast<TabPage>().Select(t => t.Text).ToHashSet(), new[] { "Attributi", "Metadati", "Fonti" }.ToHashSet());
-                // a value changed in the grid is written, and the change flagged
+                var schede = ((TabControl)Campo(dock, "tcAttributi")).TabPages.Cast<TabPage>().ToDictionary(t => t.Text, t => Risposte.Controlli(t).OfType<DataGridView>().Single());
+                Assert.Equal(new[] { "Attributi", "Rif. catastali", "Metadati", "Fonti", "Coll. ACI" }, schede.Keys);
+                Assert.Equal("Rilievo", schede["Fonti"].Rows[0].Cells[1].Value);
+                // values changed in the grids are written, and the change flagged
                 valore("EDI_USO").Value = "Produttivo";
-                Assert.Equal("2 3", string.Join(" ", p.Righe("EDI", "EDI_USO", "TP_MODIF")));
+                schede["Rif. catastali"].Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[0].Value == "CT_PARTIC").Cells[1].Value = "77";
+                Assert.Equal("2 77 3", string.Join(" ", p.Righe("EDI", "EDI_USO", "CT_PARTIC", "TP_MODIF")));
 
                 // opened, the building shows its cadastral buildings
                 nodo.Expand();
