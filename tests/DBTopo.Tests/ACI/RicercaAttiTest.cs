@@ -39,8 +39,7 @@ namespace DBTopo.Tests.ACI
         {
             using (new ServiziAci())
             {
-                var config = new ConfigurazioneACI();
-                UtilsACI.CaricaConfigurazione(config);
+                var config = ServiziAci.Configurazione();
                 using (var form = new frmRicercaAtti(config))
                 {
                     form.Show();
@@ -87,8 +86,7 @@ namespace DBTopo.Tests.ACI
         {
             using (var servizi = new ServiziAci())
             {
-                var config = new ConfigurazioneACI();
-                UtilsACI.CaricaConfigurazione(config);
+                var config = ServiziAci.Configurazione();
                 using (var form = new frmRicercaAtti(config))
                 {
                     form.Show();

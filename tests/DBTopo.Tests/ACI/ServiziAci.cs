@@ -11,6 +11,7 @@ using System.Reflection;
 using System.Threading;
 using System.Xml.Linq;
 using LANRATEC.DBTopo.EditorArcGIS;
+using LANRATEC.DBTopo.EditorArcGIS.ACI;
 
 namespace DBTopo.Tests.ACI
 {
@@ -18,7 +19,8 @@ namespace DBTopo.Tests.ACI
     /// The add-in's assembly for the tests' code: the one ArcMap's stand-in loaded from the package or,
     /// before any ArcMap, the package's own. The tests carry no copy of it: a process has one, and
     /// ArcMap would take a copy beside the tests in place of the installed one with its settings.
-    /// A test class that names the add-in's types registers this in its static constructor.
+    /// A test class that names the add-in's types registers this in its static constructor, and names
+    /// them in its methods' bodies only: xunit reads the signatures when it looks for the tests, before.
     /// </summary>
     static class AddInDeiTest
     {
@@ -52,14 +54,13 @@ namespace DBTopo.Tests.ACI
     /// <summary>
     /// The services' stand-in started on a free loopback port with a copy of its data, and the add-in's
     /// settings pointed at it where the code reads them: the ACI services of ACI.xml in
-    /// AddInExtension_EditorDBTopo.Settings, the act search in Properties.Settings; the installed files
-    /// of the setup package and a local repository of its own (in memory: the shipped files stay as they are).
+    /// AddInExtension_EditorDBTopo.Settings, the act search in Properties.Settings (in memory: the
+    /// shipped files stay as they are; at the end the settings are the files' again).
     /// </summary>
     sealed class ServiziAci : IDisposable
     {
         public readonly int Porta;
         public readonly string Dati = Ambiente.NuovaCartella("servizi");
-        public readonly string Repository = Ambiente.NuovaCartella("repository");
         readonly Process processo;
 
         public ServiziAci()
@@ -84,27 +85,33 @@ namespace DBTopo.Tests.ACI
             processo.BeginOutputReadLine();
             if (!pronto.Wait(20000)) { Dispose(); throw new TimeoutException("Services.exe non risponde sulla porta " + Porta); }
 
-            File.Copy(Path.Combine(Installazione, "LocalRepository", "Repository.xml"), Path.Combine(Repository, "Repository.xml"));
-            Impostazioni["PathInstallazione"] = Installazione;
-            Impostazioni["PathRepositoryLocale"] = Repository;
             Impostazioni["Servizio_ACI_RicercaAtto"] = SullaPorta((string)Impostazioni["Servizio_ACI_RicercaAtto"]);
-            PuntaServizi();
+            PuntaServizi(SullaPorta);
         }
 
-        /// <summary>The installed files as the setup lays them (Configurazione, Simbologia, LocalRepository).</summary>
+        /// <summary>The files of the setup package as the setup lays them (bin, Configurazione, LocalRepository).</summary>
         public static readonly string Installazione = Path.Combine(Ambiente.CartellaTest, "Setup");
+
+        /// <summary>The ACI configuration the buttons load, from the configuration of the setup package.</summary>
+        public static ConfigurazioneACI Configurazione()
+        {
+            Impostazioni["PathInstallazione"] = Installazione;
+            var config = new ConfigurazioneACI();
+            UtilsACI.CaricaConfigurazione(config);
+            return config;
+        }
 
         /// <summary>The add-in's Properties.Settings.Default (an internal class).</summary>
         public static ApplicationSettingsBase Impostazioni => (ApplicationSettingsBase)typeof(AddInExtension_EditorDBTopo).Assembly
             .GetType("LANRATEC.DBTopo.EditorArcGIS.Properties.Settings").GetProperty("Default").GetValue(null);
 
-        /// <summary>The services of ACI.xml on this port (again after the extension's start-up has read the file).</summary>
-        public void PuntaServizi()
+        /// <summary>The services of ACI.xml, their URLs as given.</summary>
+        static void PuntaServizi(Func<string, string> url)
         {
             if (AddInExtension_EditorDBTopo.Settings.settingsParticolari == null)
                 AddInExtension_EditorDBTopo.Settings.settingsParticolari = new Dictionary<string, object>();
             foreach (XElement servizio in XDocument.Load(Path.Combine(Installazione, "Configurazione", "ACI.xml")).Descendants("servizio"))
-                AddInExtension_EditorDBTopo.Settings.settingsParticolari[(string)servizio.Attribute("name")] = SullaPorta((string)servizio.Attribute("value"));
+                AddInExtension_EditorDBTopo.Settings.settingsParticolari[(string)servizio.Attribute("name")] = url((string)servizio.Attribute("value"));
         }
 
         string SullaPorta(string url) => new UriBuilder(url) { Port = Porta }.Uri.ToString();
@@ -119,12 +126,13 @@ namespace DBTopo.Tests.ACI
             processo.WaitForExit();
         }
 
-        /// <summary>The services stop and the settings are read again from the add-in's files.</summary>
+        /// <summary>The services stop and the settings are the add-in's files' again.</summary>
         public void Dispose()
         {
             Ferma();
             processo.Dispose();
             Impostazioni.Reload();
+            PuntaServizi(url => url);
         }
     }
 }
