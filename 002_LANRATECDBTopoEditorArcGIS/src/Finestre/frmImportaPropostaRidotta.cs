@@ -987,7 +987,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
             IWorkspace pWs = workspaceFactory.OpenFromFile(workspacePath, 0);
             IFeatureWorkspace pFWorkspace = pWs as IFeatureWorkspace;
 
-            IFeatureClass pZonaFeatureClass = pFWorkspace.OpenFeatureClass(LANRATEC.DBTopo.EditorArcGIS.Properties.Resources.FC_ZONA_AGGIORNAMENTO);
+            IFeatureClass pZonaFeatureClass = pFWorkspace.OpenFeatureClass("dt_zona_aggiornamento");
 
             IFeatureCursor cursor;
             cursor = pZonaFeatureClass.Search(null, false);
