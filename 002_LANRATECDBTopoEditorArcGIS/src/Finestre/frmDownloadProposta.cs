@@ -113,6 +113,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
             // The step method is called directly, so every step runs on the UI thread. The grid
             // and the progress bar repaint only through the Application.DoEvents calls.
             backgroundWorker1_DoWork(null, null);
+            // whichever step stopped the procedure, the form can be closed again
+            disableWindowClose = false;
         }
 
         private void frmDownloadProposta_Load(object sender, EventArgs e)

@@ -375,12 +375,12 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Utils
                 {
                     zipBuffer.CompressionLevel = Ionic.Zlib.CompressionLevel.BestCompression; // livello di compressione
 
-                    // Windows file matching ignores case, so "*.SHP" also finds ".shp". Entries go
-                    // to the archive root.
-                    zipBuffer.AddFiles(Directory.GetFiles(cartellaStratiTemp, "*.SHP"), string.Empty);
-                    zipBuffer.AddFiles(Directory.GetFiles(cartellaStratiTemp, "*.SHX"), string.Empty);
-                    zipBuffer.AddFiles(Directory.GetFiles(cartellaStratiTemp, "*.DBF"), string.Empty);
-                    zipBuffer.AddFiles(Directory.GetFiles(cartellaStratiTemp, "*.PRJ"), string.Empty);
+                    // The same extensions the temporary folder was filled with. Entries go to the
+                    // archive root.
+                    zipBuffer.AddFiles(Directory.GetFiles(cartellaStratiTemp, "*.shp"), string.Empty);
+                    zipBuffer.AddFiles(Directory.GetFiles(cartellaStratiTemp, "*.shx"), string.Empty);
+                    zipBuffer.AddFiles(Directory.GetFiles(cartellaStratiTemp, "*.dbf"), string.Empty);
+                    zipBuffer.AddFiles(Directory.GetFiles(cartellaStratiTemp, "*.prj"), string.Empty);
 
                     zipBuffer.Save(buffFilePath);
                     return buffFilePath;

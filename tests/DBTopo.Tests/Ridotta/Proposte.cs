@@ -29,7 +29,7 @@ namespace DBTopo.Tests.Ridotta
             File.Copy(Path.Combine(repository, "Template_Classi.mdb"), Path.Combine(cartella, "Classi", "DBTR_Classi.mdb"));
             IFeatureWorkspace classi = Classi(repository, nome);
             Gdb.Feature(classi.OpenFeatureClass("ZONA_AGGIORNAMENTO"), Zona, "ID_AGG", id);
-            Gdb.Riga(classi.OpenTable("AGGIORNAMENTO"), "ID_AGG", id, "ENTE", "Regione");
+            Gdb.Riga(classi.OpenTable("AGGIORNAMENTO"), "ID_AGG", int.Parse(id.TrimStart('P')), "ENTE", "Regione");   // the update's id is the proposal's number
             IFeatureClass edifici = classi.OpenFeatureClass("EDI");
             for (int i = 1; i <= 3; i++) Gdb.Feature(edifici, Gdb.Quadrato(20 * i, 10, 10), "ID_E", "E" + i, "TY_E", "EDI", "EDI_USO", 1, "ID_AGG", id);
             Gdb.Feature(classi.OpenFeatureClass("FONTE"), Zona, "ID_FONTE", 1, "TIPO_FONTE", "Rilievo");
