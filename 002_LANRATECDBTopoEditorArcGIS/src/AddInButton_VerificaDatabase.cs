@@ -197,10 +197,9 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         {
             try
             {
-                // Fields are added only when neither DATA_CREAZIONE nor DATA_MODIFICA exists. A
-                // second run, which already finds DT_CREAZ, tries AddField again, and the error is
-                // only logged.
-                if (fc.FindField("DATA_CREAZIONE") < 0 && fc.FindField("DATA_MODIFICA") < 0)
+                // Fields are added only when neither DT_CREAZ nor DT_MODIF exists, so a second run
+                // leaves the class as it is.
+                if (fc.FindField("DT_CREAZ") < 0 && fc.FindField("DT_MODIF") < 0)
                 {
                     IField f = new FieldClass();
                     IFieldEdit fe = (IFieldEdit)f;

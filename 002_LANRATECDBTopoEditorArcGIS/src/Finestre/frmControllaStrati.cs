@@ -130,17 +130,17 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
 										else
 											throw new Exception("Errore nei parametri di input\nVerificare l'integrità del database");
 
-										// Relies on the tool's message layout: the third-last
-										// message is the finding count, and the fourth-last is a
+										// Relies on the tool's message layout: the second-last
+										// message is the finding count, and the third-last is a
 										// force-stop flag. A non-numeric count throws
 										// FormatException, which the generic handler below
 										// reports.
-										parziale += int.Parse(gp.GetMessage(gp.MessageCount - 3));
-										// A fourth-last message that is not a boolean leaves
+										parziale += int.Parse(gp.GetMessage(gp.MessageCount - 2));
+										// A third-last message that is not a boolean leaves
 										// tryForce false. After the loop it holds only the last
 										// item's value.
-										if (bool.TryParse(gp.GetMessage(gp.MessageCount - 4), out tryForce))
-											tryForce = bool.Parse(gp.GetMessage(gp.MessageCount - 4));
+										if (bool.TryParse(gp.GetMessage(gp.MessageCount - 3), out tryForce))
+											tryForce = bool.Parse(gp.GetMessage(gp.MessageCount - 3));
 										Application.DoEvents();
 									}
 									dgvr.Cells[4].Value = parziale;

@@ -1,5 +1,6 @@
-// Stand-in of ArcObjects' Data Management tools (Merge, MakeFeatureLayer, SelectLayerByLocation,
-// SelectLayerByAttribute) for the managed Geoprocessor, working on stand-in data.
+// Stand-in of ArcObjects' Data Management tools (Merge, MakeFeatureLayer, SelectLayerByLocation
+// (intersecting, completely within), SelectLayerByAttribute) for the managed Geoprocessor, working
+// on stand-in data.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -99,13 +100,13 @@ namespace ESRI.ArcGIS.DataManagementTools
         internal override IEnumerable<int> Trovate(IFeatureClass classe)
         {
             string relazione = Convert.ToString(overlap_type ?? "INTERSECT");
-            if (relazione != "INTERSECT") throw new NotSupportedException("SelectLayerByLocation with overlap_type " + relazione);
+            if (relazione != "INTERSECT" && relazione != "COMPLETELY_WITHIN") throw new NotSupportedException("SelectLayerByLocation with overlap_type " + relazione);
             var forme = new List<IGeometry>();
             for (IFeatureCursor c = Dati.Classe(select_features).Search(null, false); c.NextFeature() is IFeature f;) forme.Add(f.Shape);
             var trovate = new List<int>();
             foreach (IGeometry forma in forme)
                 for (IFeatureCursor c = classe.Search(new SpatialFilterClass { Geometry = forma, SpatialRel = esriSpatialRelEnum.esriSpatialRelIntersects }, false); c.NextFeature() is IFeature f;)
-                    trovate.Add(f.OID);
+                    if (relazione == "INTERSECT" || Geometria.N(forma).Covers(Geometria.N(f.Shape))) trovate.Add(f.OID);
             return trovate.Distinct();
         }
     }

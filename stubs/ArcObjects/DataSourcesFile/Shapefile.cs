@@ -1,5 +1,6 @@
 // Stand-in of ArcObjects' shapefile workspace: a folder of real shapefiles, read and written
-// through NetTopologySuite.IO.Esri.Shapefile.
+// through NetTopologySuite.IO.Esri.Shapefile; read again when opened after its files were changed
+// from outside.
 using System;
 using System.Data;
 using System.IO;
@@ -41,7 +42,20 @@ namespace ESRI.ArcGIS.DataSourcesFile
             foreach (string file in Directory.GetFiles(cartella, "*.shp")) Leggi(file);
             foreach (string file in Directory.GetFiles(cartella, "*.dbf").Where(f => !File.Exists(Path.ChangeExtension(f, ".shp")))) LeggiTabella(file);
             Dati.AcceptChanges();
+            firma = Firma();
         }
+
+        string firma;
+
+        /// <summary>The folder's data files as they are now (names, sizes, times).</summary>
+        string Firma()
+        {
+            if (!Directory.Exists(PathName)) return null;
+            return string.Join("|", Directory.GetFiles(PathName).Where(f => new[] { ".shp", ".dbf" }.Contains(Path.GetExtension(f).ToLowerInvariant()))
+                                             .OrderBy(f => f).Select(f => f + " " + new FileInfo(f).Length + " " + File.GetLastWriteTimeUtc(f).Ticks));
+        }
+
+        internal override bool Cambiato => !IsBeingEdited() && Firma() != firma;
 
         void LeggiTabella(string file)
         {
@@ -140,6 +154,7 @@ namespace ESRI.ArcGIS.DataSourcesFile
                         scrittore.Write();
                     }
             }
+            firma = Firma();
         }
 
         /// <summary>A table of the folder (not a feature class) is a dBASE file of its own.</summary>

@@ -1,4 +1,5 @@
-// Stand-in of ArcGIS's catalog: opens workspaces and datasets by path, one workspace object per path.
+// Stand-in of ArcGIS's catalog: opens workspaces and datasets by path, one workspace object per path
+// (read again when its files were changed from outside).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,7 +22,7 @@ namespace ESRI.ArcGIS.Geodatabase
             lock (aperti)
             {
                 Workspace ws;
-                if (aperti.TryGetValue(chiave, out ws)) return ws;
+                if (aperti.TryGetValue(chiave, out ws) && !ws.Cambiato) return ws;
                 if (!nuovo && !File.Exists(chiave) && !Directory.Exists(chiave))
                     throw new COMException("Workspace non trovato: " + percorso, unchecked((int)0x80040228));
                 return aperti[chiave] = crea(chiave);
@@ -41,9 +42,10 @@ namespace ESRI.ArcGIS.Geodatabase
             {
                 if (gdb >= 0 && gdb < parti.Length - 1)
                     return ApriGeodatabase(string.Join("/", parti.Take(gdb + 1))).Trova(parti.Last());
-                string shp = p.EndsWith(".shp", StringComparison.OrdinalIgnoreCase) ? p : p + ".shp";
-                if (File.Exists(shp))
-                    return Apri(Path.GetDirectoryName(Path.GetFullPath(shp)), c => new DataSourcesFile.WorkspaceShapefile(c)).Trova(Path.GetFileNameWithoutExtension(shp));
+                string file = p.EndsWith(".shp", StringComparison.OrdinalIgnoreCase) || p.EndsWith(".dbf", StringComparison.OrdinalIgnoreCase) ? p
+                            : File.Exists(p + ".shp") ? p + ".shp" : p + ".dbf";   // a shapefile, or a dBASE table of a folder
+                if (File.Exists(file))
+                    return Apri(Path.GetDirectoryName(Path.GetFullPath(file)), c => new DataSourcesFile.WorkspaceShapefile(c)).Trova(Path.GetFileNameWithoutExtension(file));
             }
             catch (COMException) { }
             return null;

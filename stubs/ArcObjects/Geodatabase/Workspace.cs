@@ -41,6 +41,8 @@ namespace ESRI.ArcGIS.Geodatabase
         }
 
         protected virtual void Salva() { }
+        /// <summary>Its data on disk were changed from outside since it read or wrote them (a folder of shapefiles).</summary>
+        internal virtual bool Cambiato => false;
         protected virtual bool DistingueMaiuscole => true;
         internal virtual int PrimoOID => 1;
 
