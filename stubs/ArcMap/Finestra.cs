@@ -47,11 +47,10 @@ namespace ArcMap
             destra.Panel2Collapsed = true;
             Controls.Add(principale);
 
-            var barre = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true, WrapContents = true };
+            // the toolbars one under the other, each as wide as the window, their commands going on to a new row when they don't fit
             var elenco = new[] { Barra("Strumenti", new[] { StrumentiInterni.Seleziona, StrumentiInterni.Rettangolo, StrumentiInterni.Poligono }.Select(id => new KeyValuePair<string, bool>(id, false))) }
                          .Concat(ospite.AddIn.SelectMany(a => a.Barre).Where(b => b.Visibile).Select(b => Barra(b.Caption, b.Voci))).ToList();
-            foreach (ToolStrip barra in elenco) { barra.Dock = DockStyle.None; barra.AutoSize = true; barre.Controls.Add(barra); }
-            Controls.Add(barre);
+            foreach (ToolStrip barra in Enumerable.Reverse(elenco)) { barra.Dock = DockStyle.Top; barra.LayoutStyle = ToolStripLayoutStyle.Flow; Controls.Add(barra); }
             Controls.Add(Menu());
             var stato = new StatusStrip();
             stato.Items.AddRange(new ToolStripItem[] { messaggio, coordinate, errori });
@@ -105,11 +104,22 @@ namespace ArcMap
             foreach (var v in elenco)
             {
                 var voce = (VoceComando)ospite.Comando(v.Key);
-                if (voce == null) continue;
+                string nonCreato = ospite.NonCreato(v.Key);
+                if (voce == null && nonCreato == null) continue;
                 if (v.Value) barra.Items.Add(new ToolStripSeparator());
                 ToolStripItem elemento;
+                if (voce == null)
+                {
+                    // a command the add-in declares that could not be made: shown, never enabled, with the reason
+                    string caption = ospite.AddIn.SelectMany(a => a.Componenti).First(c => c.Id == v.Key).Caption ?? v.Key;
+                    barra.Items.Add(new ToolStripButton(caption) { Enabled = false, ToolTipText = "Non disponibile: " + nonCreato, DisplayStyle = ToolStripItemDisplayStyle.Text });
+                    continue;
+                }
                 if (voce.Componente is AddInComboBox combo)
                 {
+                    var etichetta = new ToolStripLabel(voce.Caption);
+                    voci[etichetta] = voce;
+                    barra.Items.Add(etichetta);
                     var tendina = new ToolStripComboBox { ToolTipText = voce.Caption, DropDownStyle = ComboBoxStyle.DropDownList };
                     Action riempi = () =>
                     {
@@ -257,7 +267,7 @@ namespace ArcMap
                 if (pagina == null)
                 {
                     pagina = new TabPage(f.Caption) { Tag = f };
-                    Control figlio = f.Errore == null ? f.Componente.Figlio : new Label { Text = "Il contenuto di questa finestra non può essere mostrato:\n" + f.Errore.Message };
+                    Control figlio = f.Errore == null ? f.Componente.Figlio : new Label { Text = "Il contenuto di questa finestra non può essere mostrato:\n" + (ospite.NonCreato(f.Id) ?? f.Errore.Message) };
                     if (figlio != null) { figlio.Dock = DockStyle.Fill; pagina.Controls.Add(figlio); }
                     pannelli.TabPages.Add(pagina);
                 }

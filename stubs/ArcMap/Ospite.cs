@@ -22,6 +22,8 @@ namespace ArcMap
         internal readonly Applicazione App;
         readonly List<AddInEntryPoint> ingressi = new List<AddInEntryPoint>();
         readonly HashSet<string> falliti = new HashSet<string>();
+        readonly Dictionary<string, string> nonCreati = new Dictionary<string, string>();
+        readonly Dictionary<Assembly, string> librerieMancanti = new Dictionary<Assembly, string>();
 
         /// <summary>The add-ins loaded, in the order they were found.</summary>
         public List<ConfigAddIn> AddIn { get; } = new List<ConfigAddIn>();
@@ -36,6 +38,17 @@ namespace ArcMap
             Componenti.Hook = App;
             StrumentiInterni.Registra(App);
             AppDomain.CurrentDomain.AssemblyResolve += LibreriaDegliAddIn;
+            System.Windows.Forms.Application.ThreadException += EccezioneInterfaccia;
+        }
+
+        /// <summary>
+        /// An exception that an add-in's window lets out while it handles a message (a paint, a click):
+        /// ArcMap reports it and goes on (Mono's default would close every window). Each is told once.
+        /// </summary>
+        void EccezioneInterfaccia(object sender, System.Threading.ThreadExceptionEventArgs e)
+        {
+            if (falliti.Add(e.Exception.GetType() + e.Exception.Message + e.Exception.TargetSite))
+                Segnala("Eccezione non gestita nell'interfaccia: " + e.Exception);
         }
 
         /// <summary>A library an add-in asks for (in whatever version) that the host lacks: the one in the add-in's Install folder.</summary>
@@ -130,12 +143,12 @@ namespace ArcMap
             }
             foreach (string tipo in new[] { "Extension", "EditorExtension", "Button", "Tool", "ComboBox", "DockableWindow" })
                 foreach (ComponenteAddIn c in config.Componenti.Where(c => c.Tipo == tipo && (tipo != "Extension" || c.AutoLoad)))
-                    Crea(c);
+                    Crea(c, assembly);
             return config;
         }
 
         /// <summary>Creates a component (if nothing asked for it yet) and gives it its place: a command item, a dockable window.</summary>
-        void Crea(ComponenteAddIn c)
+        void Crea(ComponenteAddIn c, Assembly assembly)
         {
             if (!Componenti.Dichiarato(c.Id)) return;
             try
@@ -145,13 +158,41 @@ namespace ArcMap
                             : c.Tipo == "DockableWindow" ? o is DockableWindow : o is Extension;
                 if (!giusto) throw new InvalidCastException(o.GetType().FullName + " non è un " + c.Tipo);
                 if (o is Comando comando) App.Barre.Voci.Add(new VoceComando(c.Id, c.Caption ?? c.Id, comando) { Attiva = v => App.CurrentTool = v });
-                if (o is DockableWindow && App.Finestra(c.Id).Errore is Exception errore) Segnala(c.Id + ": contenuto della finestra non disponibile: " + errore.Message);
+                if (o is DockableWindow && App.Finestra(c.Id).Errore is Exception errore) NonCreato(c, Spiega(errore, assembly));
             }
             catch (Exception e)
             {
-                Segnala(c.Id + ": " + (e is TargetInvocationException t ? t.InnerException : e));
+                NonCreato(c, Spiega(e, assembly));
+                if (c.Tipo == "DockableWindow") App.Finestra(c.Id);   // ArcMap's window stays, empty
             }
         }
+
+        void NonCreato(ComponenteAddIn c, string motivo)
+        {
+            nonCreati[c.Id] = motivo;
+            Segnala(c.Id + ": " + (c.Tipo == "DockableWindow" ? "contenuto della finestra non disponibile: " : "non creato: ") + motivo);
+        }
+
+        /// <summary>Why a component could not be made: a type the runtime can't load is told with the libraries of its add-in that this system lacks.</summary>
+        string Spiega(Exception e, Assembly assembly)
+        {
+            e = e is TargetInvocationException t ? t.InnerException : e;
+            return e is TypeLoadException ? e.Message + " (librerie dell'add-in mancanti su questo sistema: " + LibrerieMancanti(assembly) + ")" : e.ToString();
+        }
+
+        string LibrerieMancanti(Assembly assembly)
+        {
+            if (!librerieMancanti.TryGetValue(assembly, out string mancanti))
+                librerieMancanti[assembly] = mancanti = string.Join(", ", assembly.GetReferencedAssemblies().Where(n =>
+                {
+                    try { Assembly.Load(n); return false; }
+                    catch (FileNotFoundException) { return true; }
+                }).Select(n => n.Name));
+            return mancanti;
+        }
+
+        /// <summary>Why a component an add-in declares was not made, or its window has no content (null if it was made).</summary>
+        public string NonCreato(string id) => nonCreati.TryGetValue(id, out string motivo) ? motivo : null;
 
         /// <summary>The assembly's types; those that can't be loaded here (WPF under Mono) are left out.</summary>
         static IEnumerable<Type> Tipi(Assembly assembly)
@@ -234,6 +275,7 @@ namespace ArcMap
             foreach (AddInEntryPoint ingresso in ingressi) ingresso.Termina();
             ingressi.Clear();
             AppDomain.CurrentDomain.AssemblyResolve -= LibreriaDegliAddIn;
+            System.Windows.Forms.Application.ThreadException -= EccezioneInterfaccia;
         }
     }
 }

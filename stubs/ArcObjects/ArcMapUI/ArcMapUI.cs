@@ -229,9 +229,12 @@ namespace ESRI.ArcGIS.ArcMapUI
         {
             FinestraAncorabile finestra = Finestre.FirstOrDefault(f => f.Id == id);
             if (finestra != null || !FinestreDichiarate.ContainsKey(id)) return finestra;
-            var componente = Desktop.AddIns.AddIn.FromID<Desktop.AddIns.DockableWindow>(id);
+            Desktop.AddIns.DockableWindow componente = null;
+            Exception errore = null;
+            try { componente = Desktop.AddIns.AddIn.FromID<Desktop.AddIns.DockableWindow>(id); }
+            catch (Exception e) { errore = e is global::System.Reflection.TargetInvocationException t ? t.InnerException : e; }   // the window is ArcMap's: it stays, empty
             finestra = Finestre.FirstOrDefault(f => f.Id == id);   // made meanwhile by the window's own requests
-            if (finestra == null) Finestre.Add(finestra = new FinestraAncorabile(id, FinestreDichiarate[id], componente));
+            if (finestra == null) Finestre.Add(finestra = new FinestraAncorabile(id, FinestreDichiarate[id], componente, errore));
             return finestra;
         }
 

@@ -131,16 +131,19 @@ namespace ESRI.ArcGIS.Framework
         /// <summary>Raised when Show or Caption changes what the host shows.</summary>
         internal event Action Cambiata;
 
-        internal FinestraAncorabile(string id, string caption, DockableWindow componente)
+        /// <summary>A window of a component that could not be made has none, and its error.</summary>
+        internal FinestraAncorabile(string id, string caption, DockableWindow componente, Exception errore)
         {
             Id = id;
             titolo = caption;
             Componente = componente;
+            Errore = errore;
+            if (componente == null) return;
             try { var contenuto = componente.Figlio; }   // ArcMap asks the window for its content when it creates it
             catch (Exception e) { Errore = e; }
         }
 
-        /// <summary>Why the window's content could not be made (it has none then; the window still shows and hides).</summary>
+        /// <summary>Why the window's component or content could not be made (it has none then; the window still shows and hides).</summary>
         internal readonly Exception Errore;
 
         public string Caption
