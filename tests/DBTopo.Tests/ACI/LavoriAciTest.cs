@@ -155,7 +155,7 @@ namespace DBTopo.Tests.ACI
                 Assert.Empty(p.Righe("FAB", "ID_E"));
                 // the act's buildings imported into the proposal, each with its object
                 var atto = (IFeatureWorkspace)new FileGDBWorkspaceFactoryClass().OpenFromFile(Path.Combine(DatiAci, "Atto_43_2015.gdb"), 0);
-                Assert.Equal(new[] { "true " + p.Nome + " " + Valore(civico, "ID_E"), "true " + p.Nome + " EDI-1", "true " + p.Nome + " FAB-1" },
+                Assert.Equal(new[] { "true " + p.Id + " " + Valore(civico, "ID_E"), "true " + p.Id + " EDI-1", "true " + p.Id + " FAB-1" },
                     new[] { "Civico", "Edificio", "Lotto" }.Select(c => Features(atto.OpenFeatureClass(c)).Single())
                         .Select(f => Valore(f, "Import") + " " + Valore(f, "IDProposta") + " " + Valore(f, "UUID")));
                 Assert.Empty(p.ErroriLog);

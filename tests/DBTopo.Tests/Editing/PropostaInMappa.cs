@@ -28,6 +28,9 @@ namespace DBTopo.Tests.Editing
         public readonly Ospite ArcMap;
         public readonly object Estensione;
         public readonly string Nome = "Prova " + Guid.NewGuid().ToString("N").Substring(0, 6);
+        /// <summary>The proposal's id, a number as the server's booking gives it.</summary>
+        public readonly string Id = System.Threading.Interlocked.Increment(ref ultimoId).ToString();
+        static int ultimoId = 1000;
         public readonly IFeatureWorkspace Classi;
         readonly IFeatureClass proposte;
         readonly long inizioLog = ArcMapConAddIn.InizioLog();
@@ -41,16 +44,21 @@ namespace DBTopo.Tests.Editing
             // the proposal's folder and class MDB, where the add-in's own class puts them
             object proposta = Activator.CreateInstance(addIn.GetType("LANRATEC.DBTopo.EditorArcGIS.Utils.PropostaAggiornamento"));
             proposta.GetType().GetProperty("Nome").SetValue(proposta, Nome);
+            proposta.GetType().GetProperty("Id").SetValue(proposta, Id);
             object impostazioni = addIn.GetType("LANRATEC.DBTopo.EditorArcGIS.Properties.Settings").GetProperty("Default", BindingFlags.Static | BindingFlags.Public).GetValue(null);
             string repository = (string)Valore(impostazioni, "PathRepositoryLocale");
             string mdb = (string)Valore(proposta, "PathMdbClassiEdit");
+            // the folders the proposal's creation makes (frmNuovaProposta), which the download fills
             Directory.CreateDirectory(Path.GetDirectoryName(mdb));
+            foreach (string cartella in new[] { "WorkspaceClassiOrig", "WorkspaceStratiOrig", "WorkspaceStratiEdit", "CartellaAllegati", "CartellaUpload", "CartellaDownload" })
+                Directory.CreateDirectory((string)Valore(proposta, cartella));
             File.Copy(Path.Combine(repository, "Template_Classi.mdb"), mdb);
             Classi = (IFeatureWorkspace)new AccessWorkspaceFactoryClass().OpenFromFile(mdb, 0);
             IGeometry zona = Quadrato(0, 0, 100);
-            Feature(Classi.OpenFeatureClass("ZONA_AGGIORNAMENTO"), zona, "ID_AGG", Nome);
+            Feature(Classi.OpenFeatureClass("ZONA_AGGIORNAMENTO"), zona, "ID_AGG", Id);
+            Riga(Classi.OpenTable("AGGIORNAMENTO"), "ID_AGG", Id, "TIPO_AGG", 1, "ID_PROP_AG", Id, "DT_INI", DateTime.Today);   // as the creation writes it
             proposte = ((IFeatureWorkspace)new AccessWorkspaceFactoryClass().OpenFromFile(Path.Combine(repository, "Repository.mdb"), 0)).OpenFeatureClass("PROPOSTE");
-            Feature(proposte, zona, "ID", Nome, "Nome", Nome, "Stato", 1, "Tipo", 1, "Ridotta", 0, "DataCreazione", DateTime.Today);
+            Feature(proposte, zona, "ID", Id, "Nome", Nome, "Stato", 1, "Tipo", 1, "Ridotta", 0, "DataCreazione", DateTime.Today);
 
             // the project: the template's layers and tables over the proposal's MDB, saved with relative paths
             ArcMap.Applicazione.NewDocument(false, Path.Combine(repository, "Template_Classi.mxd"));
