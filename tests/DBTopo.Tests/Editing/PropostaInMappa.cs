@@ -56,7 +56,7 @@ namespace DBTopo.Tests.Editing
             Classi = (IFeatureWorkspace)new AccessWorkspaceFactoryClass().OpenFromFile(mdb, 0);
             IGeometry zona = Quadrato(0, 0, 100);
             Feature(Classi.OpenFeatureClass("ZONA_AGGIORNAMENTO"), zona, "ID_AGG", Id);
-            Riga(Classi.OpenTable("AGGIORNAMENTO"), "ID_AGG", Id, "TIPO_AGG", 1, "ID_PROP_AG", Id, "DT_INI", DateTime.Today);   // as the creation writes it
+            Riga(Classi.OpenTable("AGGIORNAMENTO"), "ID_AGG", int.Parse(Id), "TIPO_AGG", 1, "ID_PROP_AG", int.Parse(Id), "DT_INI", DateTime.Today);   // as the creation writes it
             proposte = ((IFeatureWorkspace)new AccessWorkspaceFactoryClass().OpenFromFile(Path.Combine(repository, "Repository.mdb"), 0)).OpenFeatureClass("PROPOSTE");
             Feature(proposte, zona, "ID", Id, "Nome", Nome, "Stato", 1, "Tipo", 1, "Ridotta", 0, "DataCreazione", DateTime.Today);
 
