@@ -3,7 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
 
 namespace DBTopo.Tests
 {
@@ -48,6 +52,39 @@ namespace DBTopo.Tests
                 if (p.ExitCode != 0) throw new InvalidOperationException(Path.GetFileName(programma) + " " + argomenti + ": " + output);
                 return output;
             }
+        }
+
+        /// <summary>A copy of the services' stand-in data (the folder Dati beside the tests) in a folder of its own.</summary>
+        public static string DatiServizi()
+        {
+            string dati = NuovaCartella("servizi");
+            string origine = Path.Combine(CartellaTest, "Dati");
+            foreach (string file in Directory.GetFiles(origine, "*", SearchOption.AllDirectories))
+            {
+                string copia = Path.Combine(dati, file.Substring(origine.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(copia));
+                File.Copy(file, copia);
+            }
+            return dati;
+        }
+
+        /// <summary>The services' stand-in started on a free loopback port with the given data, once it says it listens.</summary>
+        public static Process AvviaServizi(string dati, out int porta)
+        {
+            var libera = new TcpListener(IPAddress.Loopback, 0);
+            libera.Start();
+            porta = ((IPEndPoint)libera.LocalEndpoint).Port;
+            libera.Stop();
+
+            var pronto = new ManualResetEventSlim();
+            var servizi = new Process { StartInfo = new ProcessStartInfo(Path.Combine(CartellaTest, "Services.exe"), porta + " \"" + dati + "\"") { UseShellExecute = false, RedirectStandardOutput = true } };
+            servizi.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("Servizi su")) pronto.Set(); };
+            servizi.Start();
+            servizi.BeginOutputReadLine();
+            if (pronto.Wait(20000)) return servizi;
+            if (!servizi.HasExited) servizi.Kill();
+            servizi.Dispose();
+            throw new TimeoutException("Services.exe non risponde sulla porta " + porta);
         }
     }
 

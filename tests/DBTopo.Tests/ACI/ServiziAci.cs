@@ -5,10 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Threading;
 using System.Xml.Linq;
 using LANRATEC.DBTopo.EditorArcGIS;
 using LANRATEC.DBTopo.EditorArcGIS.ACI;
@@ -60,30 +57,12 @@ namespace DBTopo.Tests.ACI
     sealed class ServiziAci : IDisposable
     {
         public readonly int Porta;
-        public readonly string Dati = Ambiente.NuovaCartella("servizi");
+        public readonly string Dati = Ambiente.DatiServizi();
         readonly Process processo;
 
         public ServiziAci()
         {
-            var libera = new TcpListener(IPAddress.Loopback, 0);
-            libera.Start();
-            Porta = ((IPEndPoint)libera.LocalEndpoint).Port;
-            libera.Stop();
-
-            string origine = Path.Combine(Ambiente.CartellaTest, "Dati");
-            foreach (string file in Directory.GetFiles(origine, "*", SearchOption.AllDirectories))
-            {
-                string copia = Path.Combine(Dati, file.Substring(origine.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(copia));
-                File.Copy(file, copia);
-            }
-
-            var pronto = new ManualResetEventSlim();
-            processo = new Process { StartInfo = new ProcessStartInfo(Path.Combine(Ambiente.CartellaTest, "Services.exe"), Porta + " \"" + Dati + "\"") { UseShellExecute = false, RedirectStandardOutput = true } };
-            processo.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("Servizi su")) pronto.Set(); };
-            processo.Start();
-            processo.BeginOutputReadLine();
-            if (!pronto.Wait(20000)) { Dispose(); throw new TimeoutException("Services.exe non risponde sulla porta " + Porta); }
+            processo = Ambiente.AvviaServizi(Dati, out Porta);
 
             Impostazioni["Servizio_ACI_RicercaAtto"] = SullaPorta((string)Impostazioni["Servizio_ACI_RicercaAtto"]);
             PuntaServizi(SullaPorta);

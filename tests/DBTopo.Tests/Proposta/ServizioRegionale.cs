@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using ArcMap;
@@ -35,7 +32,7 @@ namespace DBTopo.Tests.Proposta
     public sealed class ServizioRegionale : IDisposable
     {
         public const string Utente = "operatore", Password = "password", AltroUtente = "altro", AltraPassword = "segreta";
-        public readonly string Dati = Ambiente.NuovaCartella("servizi");
+        public readonly string Dati = Ambiente.DatiServizi();
         public readonly string Repository = Ambiente.NuovaCartella("LocalRepository");
         public readonly int Porta;
         readonly Process server;
@@ -48,27 +45,11 @@ namespace DBTopo.Tests.Proposta
         public ServizioRegionale()
         {
             AddInDeiTest.Registra();
-            var libera = new TcpListener(IPAddress.Loopback, 0);
-            libera.Start();
-            Porta = ((IPEndPoint)libera.LocalEndpoint).Port;
-            libera.Stop();
-            string origine = Path.Combine(Ambiente.CartellaTest, "Dati");
-            foreach (string file in Directory.GetFiles(origine, "*", SearchOption.AllDirectories))
-            {
-                string copia = Path.Combine(Dati, file.Substring(origine.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(copia));
-                File.Copy(file, copia);
-            }
             File.AppendAllText(Path.Combine(Dati, "utenti.txt"), "\n" + AltroUtente + ":" + AltraPassword + "\n");
             Riferimento(Path.Combine(Dati, "riferimento", "classi", "EDI.shp"), "ID_E");
             Riferimento(Path.Combine(Dati, "riferimento", "EDI.shp"), "ID_F");
 
-            var pronto = new ManualResetEventSlim();
-            server = new Process { StartInfo = new ProcessStartInfo(Path.Combine(Ambiente.CartellaTest, "Services.exe"), Porta + " \"" + Dati + "\"") { UseShellExecute = false, RedirectStandardOutput = true } };
-            server.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("Servizi su")) pronto.Set(); };
-            server.Start();
-            server.BeginOutputReadLine();
-            if (!pronto.Wait(20000)) { Dispose(); throw new TimeoutException("Services.exe non risponde sulla porta " + Porta); }
+            server = Ambiente.AvviaServizi(Dati, out Porta);
         }
 
         static void Riferimento(string file, string chiave)

@@ -76,23 +76,14 @@ namespace DBTopo.Tests.Proposta
             throw new MissingFieldException(oggetto.GetType().Name, nome);
         }
 
-        public static Button Bottone(Control padre, string testo) => Controlli(padre).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == testo);
-
-        static IEnumerable<Control> Controlli(Control padre)
-        {
-            foreach (Control figlio in padre.Controls)
-            {
-                yield return figlio;
-                foreach (Control nipote in Controlli(figlio)) yield return nipote;
-            }
-        }
+        public static Button Bottone(Control padre, string testo) => Risposte.Controlli(padre).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == testo);
 
         /// <summary>A message box's text (Mono keeps it in a field of its form), else the form's labels.</summary>
         static string Testo(Form f)
         {
             FieldInfo campo = f.GetType().GetField("msgbox_text", Privato);
             if (campo != null) return (string)campo.GetValue(f);
-            return string.Join(" ", Controlli(f).OfType<Label>().Select(l => l.Text));
+            return string.Join(" ", Risposte.Controlli(f).OfType<Label>().Select(l => l.Text));
         }
 
         void Agisci(object sender, EventArgs e)

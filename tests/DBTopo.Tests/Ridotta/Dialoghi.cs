@@ -70,8 +70,7 @@ namespace DBTopo.Tests.Ridotta
         static string Testo(Form form) =>
             form.Text + ": " + form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(form);
 
-        static IEnumerable<Button> Bottoni(Control padre) =>
-            padre.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Bottoni(c))).OfType<Button>();
+        static IEnumerable<Button> Bottoni(Control padre) => Risposte.Controlli(padre).OfType<Button>();
 
         /// <summary>The button with this text in a message box (or any modal window).</summary>
         public static Passo Premi(string bottone) => new Passo

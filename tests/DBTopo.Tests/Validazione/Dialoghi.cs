@@ -47,7 +47,7 @@ namespace DBTopo.Tests.Validazione
 
         static IEnumerable<string> Righe(Form form)
         {
-            DataGridView elenco = Controlli(form).OfType<DataGridView>().Single();
+            DataGridView elenco = Risposte.Controlli(form).OfType<DataGridView>().Single();
             return elenco.Rows.Cast<DataGridViewRow>().Select(r => string.Join(" | ", new[] { 1, 2, 4 }.Select(i => Convert.ToString(r.Cells[i].Value)))).ToList();
         }
 
@@ -82,7 +82,7 @@ namespace DBTopo.Tests.Validazione
                 new[] { "OK", "No", "Cancel" }.Any(b => Premi(form, b, true));
         }
 
-        static Button Bottone(Form form, string testo) => Controlli(form).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == testo && b.Enabled && b.Visible);
+        static Button Bottone(Form form, string testo) => Risposte.Controlli(form).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == testo && b.Enabled && b.Visible);
 
         bool Premi(Form form, string testo, bool messaggio)
         {
@@ -93,15 +93,6 @@ namespace DBTopo.Tests.Validazione
             ultima = DateTime.Now;
             form.BeginInvoke((Action)bottone.PerformClick);   // after this tick: a timer doesn't tick again while its handler runs
             return true;
-        }
-
-        public static IEnumerable<Control> Controlli(Control padre)
-        {
-            foreach (Control figlio in padre.Controls)
-            {
-                yield return figlio;
-                foreach (Control nipote in Controlli(figlio)) yield return nipote;
-            }
         }
 
         public void Dispose() => timer.Dispose();

@@ -222,7 +222,7 @@ namespace DBTopo.Tests.Validazione
 
                 arcMap.Clicca("AddInButton_Info");
                 Form info = Application.OpenForms.Cast<Form>().Last(f => f.Name == "frmInfo");
-                string[] testi = Dialoghi.Controlli(info).Select(c => c.Text).ToArray();
+                string[] testi = Risposte.Controlli(info).Select(c => c.Text).ToArray();
                 info.Close();
                 Assert.Subset(new HashSet<string>(testi), new HashSet<string> { "LANRATEC.DBTopo.EditorArcGIS", "Versione 4.0.0.0", "Editor ArcGIS per il DB Topografico Regionale" });
                 int finestre = Application.OpenForms.Count;

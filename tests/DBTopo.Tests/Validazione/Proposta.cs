@@ -81,7 +81,7 @@ namespace DBTopo.Tests.Validazione
         }
 
         /// <summary>The controls of ArcMap's window (the dockable windows shown in it).</summary>
-        public IEnumerable<Control> Finestra => Dialoghi.Controlli(Application.OpenForms.OfType<FinestraArcMap>().Single());
+        public IEnumerable<Control> Finestra => Risposte.Controlli(Application.OpenForms.OfType<FinestraArcMap>().Single());
 
         /// <summary>The lines the add-in logged as errors during the test.</summary>
         public string[] ErroriLog => ArcMapConAddIn.ErroriLog(inizioLog);
