@@ -200,8 +200,10 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 UiUtils.log_error("Errore imprevisto di merge", exc);
                 ArcMap.Editor.AbortOperation();
             }
-
-            estensione.CustomMergeInCorso = false;
+            finally
+            {
+                estensione.CustomMergeInCorso = false;
+            }
         }
 
         private void EliminaVecchieGiunzioni(IEnumerable<IFeature> elencoVecchieGiunzioni, IFeature linea, string classe)

@@ -130,14 +130,5 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Properties {
                 return ((string)(this["LayerGroupValidazioniClassi"]));
             }
         }
-        
-        [global::System.Configuration.ApplicationScopedSettingAttribute()]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:8765/aci/RicercaAtto")]
-        public string Servizio_ACI_RicercaAtto {
-            get {
-                return ((string)(this["Servizio_ACI_RicercaAtto"]));
-            }
-        }
     }
 }

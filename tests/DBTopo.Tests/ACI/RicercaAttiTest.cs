@@ -37,9 +37,9 @@ namespace DBTopo.Tests.ACI
         [Fact]
         public void RicercaEVisure_DannoLAttoEISuoiImmobiliConLeGeometrie()
         {
+            var config = ServiziAci.Configurazione();
             using (new ServiziAci())
             {
-                var config = ServiziAci.Configurazione();
                 using (var form = new frmRicercaAtti(config))
                 {
                     form.Show();
@@ -84,9 +84,9 @@ namespace DBTopo.Tests.ACI
         [Fact]
         public void Ricerca_SenzaAttiNelPeriodo_ChiedeAltriParametri_SenzaServizi_NonLiRaggiunge()
         {
+            var config = ServiziAci.Configurazione();
             using (var servizi = new ServiziAci())
             {
-                var config = ServiziAci.Configurazione();
                 using (var form = new frmRicercaAtti(config))
                 {
                     form.Show();

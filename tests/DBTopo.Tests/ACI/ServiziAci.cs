@@ -49,23 +49,28 @@ namespace DBTopo.Tests.ACI
     }
 
     /// <summary>
-    /// The services' stand-in started on a free loopback port with a copy of its data, and the add-in's
-    /// settings pointed at it where the code reads them: the ACI services of ACI.xml in
-    /// AddInExtension_EditorDBTopo.Settings, the act search in Properties.Settings (in memory: the
-    /// shipped files stay as they are; at the end the settings are the files' again).
+    /// The services' stand-in started on a free loopback port with a copy of its data, and the ACI.xml
+    /// of the installation the add-in reads (PathInstallazione) pointed at it as a user points it, read
+    /// again by the add-in's own loader as at ArcMap's start; at the end the file is as installed, read again.
     /// </summary>
     sealed class ServiziAci : IDisposable
     {
         public readonly int Porta;
         public readonly string Dati = Ambiente.DatiServizi();
         readonly Process processo;
+        readonly string aci, installato;
 
         public ServiziAci()
         {
             processo = Ambiente.AvviaServizi(Dati, out Porta);
 
-            Impostazioni["Servizio_ACI_RicercaAtto"] = SullaPorta((string)Impostazioni["Servizio_ACI_RicercaAtto"]);
-            PuntaServizi(SullaPorta);
+            aci = Path.Combine((string)Impostazioni["PathInstallazione"], "Configurazione", "ACI.xml");
+            installato = File.ReadAllText(aci);
+            XDocument config = XDocument.Parse(installato);
+            foreach (XElement servizio in config.Descendants("servizio"))
+                servizio.SetAttributeValue("value", new UriBuilder((string)servizio.Attribute("value")) { Port = Porta }.Uri.ToString());
+            config.Save(aci);
+            RileggiAci();
         }
 
         /// <summary>The files of the setup package as the setup lays them (bin, Configurazione, LocalRepository).</summary>
@@ -84,34 +89,34 @@ namespace DBTopo.Tests.ACI
         public static ApplicationSettingsBase Impostazioni => (ApplicationSettingsBase)typeof(AddInExtension_EditorDBTopo).Assembly
             .GetType("LANRATEC.DBTopo.EditorArcGIS.Properties.Settings").GetProperty("Default").GetValue(null);
 
-        /// <summary>The services of ACI.xml, their URLs as given.</summary>
-        static void PuntaServizi(Func<string, string> url)
+        /// <summary>The loader of the extension's start reads ACI.xml (its keys are first-wins: the services' go first).</summary>
+        void RileggiAci()
         {
             if (AddInExtension_EditorDBTopo.Settings.settingsParticolari == null)
                 AddInExtension_EditorDBTopo.Settings.settingsParticolari = new Dictionary<string, object>();
-            foreach (XElement servizio in XDocument.Load(Path.Combine(Installazione, "Configurazione", "ACI.xml")).Descendants("servizio"))
-                AddInExtension_EditorDBTopo.Settings.settingsParticolari[(string)servizio.Attribute("name")] = url((string)servizio.Attribute("value"));
+            foreach (XElement servizio in XDocument.Parse(installato).Descendants("servizio"))
+                AddInExtension_EditorDBTopo.Settings.settingsParticolari.Remove((string)servizio.Attribute("name"));
+            typeof(AddInExtension_EditorDBTopo).GetMethod("CaricaACI", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new AddInExtension_EditorDBTopo(), null);
         }
-
-        string SullaPorta(string url) => new UriBuilder(url) { Port = Porta }.Uri.ToString();
 
         /// <summary>The acts and buildings the services keep now.</summary>
         public XElement Atti => XDocument.Load(Path.Combine(Dati, "aci", "atti.xml")).Root;
 
-        /// <summary>The services stop (the settings still point at their port).</summary>
+        /// <summary>The services stop (the configuration still points at their port).</summary>
         public void Ferma()
         {
             if (!processo.HasExited) processo.Kill();
             processo.WaitForExit();
         }
 
-        /// <summary>The services stop and the settings are the add-in's files' again.</summary>
+        /// <summary>The services stop and the add-in's settings and ACI.xml are as installed again.</summary>
         public void Dispose()
         {
             Ferma();
             processo.Dispose();
+            File.WriteAllText(aci, installato);
             Impostazioni.Reload();
-            PuntaServizi(url => url);
+            RileggiAci();
         }
     }
 }

@@ -20,7 +20,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.ACI.Service.RicercaAtto {
         
         /// <remarks/>
         public RicercaAttoServiceImplService() {
-            this.Url = Properties.Settings.Default.Servizio_ACI_RicercaAtto;
+            this.Url = AddInExtension_EditorDBTopo.Settings.Servizio_ACI_RicercaAtto;
             if ((this.IsLocalFileSystemWebService(this.Url) == true)) {
                 this.UseDefaultCredentials = true;
                 this.useDefaultCredentialsSetExplicitly = false;
