@@ -31,8 +31,10 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 windowID.Value = ThisAddIn.IDs.AddInDock_WmsWfsList;
                 _DockWindow = ArcMap.DockableWindowManager.GetDockableWindow(windowID);
 
-                m_events = ArcMap.Document.FocusMap as IActiveViewEvents_Event;
-                m_events.ItemDeleted += m_events_ItemDeleted;
+                // il pannello mostra la mappa attiva: quella di un nuovo documento o di uno aperto
+                ArcMap.Events.NewDocument += SeguiMappa;
+                ArcMap.Events.OpenDocument += SeguiMappa;
+                SeguiMappa();
             }
             catch (System.Exception exc)
             {
@@ -52,8 +54,19 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             else
             {
                 _DockWindow.Show(true);
-                dockableWindow.CaricaWms();
+                SeguiMappa();
             }
+        }
+
+        /// <summary>
+        /// La rimozione dei layer si ascolta sulla mappa attiva, che il pannello, se visibile, elenca
+        /// </summary>
+        private void SeguiMappa()
+        {
+            if (m_events != null) m_events.ItemDeleted -= m_events_ItemDeleted;
+            m_events = ArcMap.Document.FocusMap as IActiveViewEvents_Event;
+            m_events.ItemDeleted += m_events_ItemDeleted;
+            if (dockableWindow != null && _DockWindow.IsVisible()) dockableWindow.CaricaWms();
         }
 
         private void m_events_ItemDeleted(object Item)

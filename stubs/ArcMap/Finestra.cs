@@ -1,6 +1,7 @@
-// Stand-in of ArcMap's window: the add-ins' toolbars (captions as text; enabled and checked from each
-// command's OnUpdate, on a timer), a table of contents, a blank map panel that hands mouse events to
-// the current tool, the dockable windows as panels, the Editor menu, table windows. Nothing is drawn.
+// Stand-in of ArcMap's window: the add-ins' toolbars (captions as text, beside the image a command sets
+// on its face; enabled and checked from each command's OnUpdate, on a timer), a table of contents (a
+// layer's context menu removes it), a blank map panel that hands mouse events to the current tool, the
+// dockable windows as panels, the Editor menu, table windows. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -60,6 +61,10 @@ namespace ArcMap
             Shown += (s, e) => { principale.SplitterDistance = 260; destra.SplitterDistance = Math.Max(100, destra.Width - 420); Dimensiona(); };
             toc.AfterSelect += (s, e) => { if (!tocInCostruzione) app.Doc.Contenuti.SelectedItem = e.Node.Tag; };
             toc.AfterCheck += (s, e) => { if (!tocInCostruzione && e.Node.Tag is ILayer strato) { strato.Visible = e.Node.Checked; } };
+            // a layer's context menu: Rimuovi takes it out of the map
+            toc.NodeMouseClick += (s, e) => { if (e.Button == MouseButtons.Right) toc.SelectedNode = e.Node; };
+            toc.ContextMenuStrip = new ContextMenuStrip();
+            toc.ContextMenuStrip.Items.Add("Rimuovi", null, (s, e) => { if (toc.SelectedNode?.Tag is ILayer strato) Prova(() => app.Doc.FocusMap.DeleteLayer(strato), "Rimuovi"); });
             mappa.Resize += (s, e) => Dimensiona();
             mappa.MouseDown += (s, e) => Mouse(Ospite.Evento.Premuto, e);
             mappa.MouseMove += (s, e) => { Mouse(Ospite.Evento.Mosso, e); var p = app.Doc.ActiveView.ScreenDisplay.DisplayTransformation.ToMapPoint(e.X, e.Y); coordinate.Text = p.X.ToString("0.###") + "  " + p.Y.ToString("0.###"); };
@@ -159,7 +164,9 @@ namespace ArcMap
             foreach (var v in voci)
             {
                 v.Key.Enabled = v.Value.Componente.Enabled;
-                if (v.Key is ToolStripButton b) b.Checked = v.Value.Componente.Checked || app.CurrentTool == v.Value;
+                if (!(v.Key is ToolStripButton b)) continue;
+                b.Checked = v.Value.Componente.Checked || app.CurrentTool == v.Value;
+                if (v.Value.FaceID is Image faccia && b.Image != faccia) { b.Image = faccia; b.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText; }
             }
         }
 

@@ -385,7 +385,10 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
         public override void InitializeEditingControl(int rowIndex, object initialFormattedValue, DataGridViewCellStyle dataGridViewCellStyle)
         {
             // Set the value of the editing control to the current cell value.
-            base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
+            // Under Mono the text box cell puts its own text box in the grid in place of (and
+            // disposing) this combo: there the base of DataGridViewCell only checks the control.
+            if (Type.GetType("Mono.Runtime") == null)
+                base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
             ComboBoxEditingControl ctl = DataGridView.EditingControl as ComboBoxEditingControl;
             string curText = "";
 

@@ -119,6 +119,9 @@ namespace ESRI.ArcGIS.ArcMapUI
         {
             this.app = app;
             Contenuti.Cambiata += () => Cambiato?.Invoke();
+            // ArcMap tells a map's SelectionChanged for every change of its layers' selection, a deleted feature's too
+            FeatureLayerClass.SelezioneModificata += s => Mappe.ForEach(m => m.SelezioneDi(s));
+            Geodatabase.Workspace.Cancellazione += r => Mappe.ForEach(m => m.Cancellata(r));
             Sostituisci(new List<Mappa> { new Mappa() }, null, false);
         }
 

@@ -88,7 +88,7 @@ namespace ESRI.ArcGIS.Carto
         internal void SelezionaConForma(IGeometry forma, bool aggiungi)
         {
             foreach (FeatureLayerClass strato in StratiFeature.Where(s => s.Visible && s.Selectable))
-                strato.SelectFeatures(new SpatialFilterClass { Geometry = forma, SpatialRel = esriSpatialRelEnum.esriSpatialRelIntersects },
+                strato.Seleziona(new SpatialFilterClass { Geometry = forma, SpatialRel = esriSpatialRelEnum.esriSpatialRelIntersects },
                                       aggiungi ? esriSelectionResultEnum.esriSelectionResultAdd : esriSelectionResultEnum.esriSelectionResultNew, false);
             SelezioneCambiata();
         }
@@ -97,6 +97,21 @@ namespace ESRI.ArcGIS.Carto
         {
             SelectionChanged?.Invoke();
             Cambiata?.Invoke();
+        }
+
+        /// <summary>A layer's selection changed: the map tells it when the layer is one of its own.</summary>
+        internal void SelezioneDi(FeatureLayerClass strato)
+        {
+            if (StratiFeature.Contains(strato)) SelezioneCambiata();
+        }
+
+        /// <summary>A deleted feature leaves the selection of the map's layers of its class.</summary>
+        internal void Cancellata(IRow riga)
+        {
+            bool cambiata = false;
+            foreach (FeatureLayerClass strato in StratiFeature.Where(s => s.FeatureClass == riga.Table))
+                cambiata |= ((InsiemeSelezione)((IFeatureSelection)strato).SelectionSet).Oid.Remove(riga.OID);
+            if (cambiata) SelezioneCambiata();
         }
 
         /// <summary>The envelope of every feature of the map's feature layers (the view's extent until one is set).</summary>

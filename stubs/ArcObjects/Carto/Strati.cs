@@ -157,10 +157,20 @@ namespace ESRI.ArcGIS.Carto
             return new QueryFilterClass { WhereClause = where, SubFields = filtro?.SubFields ?? "*" };
         }
 
-        public void Add(IFeature Feature) => Selezione.Add(Feature.OID);
+        /// <summary>For the document: a layer's selection changed by code (ArcMap then tells the map's SelectionChanged).</summary>
+        internal static event Action<FeatureLayerClass> SelezioneModificata;
+
+        public void Add(IFeature Feature) { Selezione.Add(Feature.OID); SelezioneModificata?.Invoke(this); }
         public void Clear() => Selezione.Oid.Clear();
 
         public void SelectFeatures(IQueryFilter Filter, esriSelectionResultEnum Method, bool justOne)
+        {
+            Seleziona(Filter, Method, justOne);
+            SelezioneModificata?.Invoke(this);
+        }
+
+        /// <summary>The selection by a filter, told by whoever asks for it.</summary>
+        internal void Seleziona(IQueryFilter Filter, esriSelectionResultEnum Method, bool justOne)
         {
             var trovate = new List<int>();
             IFeatureCursor cursore = FeatureClass.Search(Filtro(Filter), true);

@@ -25,10 +25,13 @@ namespace ESRI.ArcGIS.Geodatabase
 
         /// <summary>Every creation, change and deletion of a row passes here: an editor hooks its events on this.</summary>
         internal event Action<IRow, Modifica> RigaModificata;
+        /// <summary>For the maps: a row of any workspace is deleted (ArcMap takes it out of the layers' selection).</summary>
+        internal static event Action<IRow> Cancellazione;
 
         internal void Registra(IRow riga, Modifica modifica, bool rinvia = false)
         {
             RigaModificata?.Invoke(riga, modifica);
+            if (modifica == Modifica.Cancellata) Cancellazione?.Invoke(riga);
             if (!rinvia) Conferma();
         }
 

@@ -13,8 +13,10 @@ namespace DBTopo.Tests.ACI
 {
     /// <summary>
     /// The act search and an act's views as the search form runs them: the requests of UtilsACI, the
-    /// proxies, the parsers of frmRicercaAtti and UtilsACI, against the services' stand-in.
+    /// proxies, the parsers of frmRicercaAtti and UtilsACI, against the services' stand-in. In the session's
+    /// collection: the add-in is the one its ArcMap loaded, with the installed settings.
     /// </summary>
+    [Collection("ArcMap")]
     public class RicercaAttiTest
     {
         const BindingFlags Privato = BindingFlags.NonPublic | BindingFlags.Instance;

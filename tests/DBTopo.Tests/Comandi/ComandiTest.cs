@@ -1,8 +1,12 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using ArcMap;
 using DBTopo.Tests.Avvio;
 using DBTopo.Tests.Editing;
+using ESRI.ArcGIS.ArcMapUI;
+using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Framework;
 using ESRI.ArcGIS.SystemUI;
 using Xunit;
@@ -40,6 +44,32 @@ namespace DBTopo.Tests.Comandi
                 Assert.Empty(p.ErroriLog);
             }
             Assert.Empty(ArcMapConAddIn.ErroriLog(inizioLog));
+        }
+
+        [Fact]
+        public void ServiziWms_UnLayerTolto_DallaMappaDiUnDocumentoAperto_LasciaLElenco()
+        {
+            ICommandItem wms = sessione.ArcMap.Comando(Prefisso + "AddInButton_CaricaWmsWfs");
+            wms.Execute();
+            try
+            {
+                // while the list shows, the user opens a document with two WMS layers (File > Apri)
+                string documento = Path.Combine(Ambiente.NuovaCartella("wms"), "wms.mxd");
+                File.WriteAllText(documento, "<DocumentoMappa><Mappa nome=\"Layers\"><Wms nome=\"Ortofoto\"/><Wms nome=\"Catasto\"/></Mappa></DocumentoMappa>");
+                sessione.ArcMap.ApriDocumento(documento);
+                var elenco = Risposte.Controlli((Control)PropostaInMappa.Campo(sessione.ArcMap.Componente(Prefisso + "AddInDock_WmsWfsList"), "m_windowUI")).OfType<ListBox>().Single();
+                Assert.Equal(new[] { "Ortofoto", "Catasto" }, elenco.Items.Cast<string>());
+
+                // and removes one from the map (the table of contents' Rimuovi)
+                IMap mappa = ((IMxDocument)sessione.ArcMap.Applicazione.Document).FocusMap;
+                mappa.DeleteLayer(mappa.get_Layer(0));
+                Assert.Equal(new[] { "Catasto" }, elenco.Items.Cast<string>());
+            }
+            finally
+            {
+                wms.Execute();
+                sessione.ArcMap.Applicazione.NewDocument(false, null);
+            }
         }
 
         /// <summary>

@@ -91,8 +91,12 @@ namespace DBTopo.Tests.Editing
                 var schede = ((TabControl)Campo(dock, "tcAttributi")).TabPages.Cast<TabPage>().ToDictionary(t => t.Text, t => Risposte.Controlli(t).OfType<DataGridView>().Single());
                 Assert.Equal(new[] { "Attributi", "Rif. catastali", "Metadati", "Fonti", "Coll. ACI" }, schede.Keys);
                 Assert.Equal("Rilievo", schede["Fonti"].Rows[0].Cells[1].Value);
-                // values changed in the grids are written, and the change flagged
-                valore("EDI_USO").Value = "Produttivo";
+                // values changed in the grids are written, and the change flagged: a coded value chosen in its combo
+                griglia.CurrentCell = valore("EDI_USO");
+                Assert.True(griglia.BeginEdit(true));
+                var combo = (ComboBox)griglia.EditingControl;
+                combo.SelectedIndex = combo.FindStringExact("Produttivo");
+                griglia.EndEdit();
                 schede["Rif. catastali"].Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[0].Value == "CT_PARTIC").Cells[1].Value = "77";
                 Assert.Equal("2 77 3", string.Join(" ", p.Righe("EDI", "EDI_USO", "CT_PARTIC", "TP_MODIF")));
 
