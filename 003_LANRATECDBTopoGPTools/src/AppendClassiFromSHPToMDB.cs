@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 using ESRI.ArcGIS.DataSourcesFile;
 using ESRI.ArcGIS.DataSourcesGDB;
@@ -13,7 +14,8 @@ namespace LANRATEC.DBTopo.GPTools
 {
     /// <summary>
     /// Geoprocessing tool that loads the downloaded data of a zone into the proposal's class MDB:
-    /// every shapefile of the class folder is appended to the MDB class of the same name, and the
+    /// every shapefile of the class folder is appended to the MDB class of the same name (and every
+    /// table of it, a dBASE file with no shapefile, to the MDB table of the same name), and the
     /// zone of the layers folder (zona\dt_zona_aggiornamento) replaces the content of
     /// ZONA_AGGIORNAMENTO. Fields are matched by name; a shapefile keeps only the first ten
     /// characters of a name, so an MDB field also takes the shapefile field named by its first ten.
@@ -185,20 +187,21 @@ namespace LANRATEC.DBTopo.GPTools
                 try
                 {
                     int caricate = 0;
-                    foreach (string shape in Directory.GetFiles(cartellaClassi, "*.shp"))
+                    IEnumerable<string> tabelle = Directory.GetFiles(cartellaClassi, "*.dbf").Where(f => !File.Exists(Path.ChangeExtension(f, ".shp")));
+                    foreach (string file in Directory.GetFiles(cartellaClassi, "*.shp").Concat(tabelle))
                     {
-                        string nome = Path.GetFileNameWithoutExtension(shape);
-                        IFeatureClass destinazione;
+                        string nome = Path.GetFileNameWithoutExtension(file);
+                        ITable destinazione;
                         try
                         {
-                            destinazione = mdb.OpenFeatureClass(nome);
+                            destinazione = mdb.OpenTable(nome);
                         }
                         catch (COMException)
                         {
                             message.AddWarning(string.Format("La classe {0} non è nel modello a classi: non caricata", nome));
                             continue;
                         }
-                        int elementi = Accoda(classi.OpenFeatureClass(nome), destinazione);
+                        int elementi = Accoda(classi.OpenTable(nome), destinazione);
                         caricate++;
                         if (debug) message.AddMessage(string.Format("{0}: {1} elementi caricati", nome, elementi));
                     }
@@ -206,7 +209,7 @@ namespace LANRATEC.DBTopo.GPTools
                     // la zona di aggiornamento della proposta è solo quella scaricata
                     IFeatureClass zonaMdb = mdb.OpenFeatureClass(ClasseZona);
                     ((ITable)zonaMdb).DeleteSearchedRows(null);
-                    int zone = Accoda(zona.OpenFeatureClass(ShapeZona), zonaMdb);
+                    int zone = Accoda((ITable)zona.OpenFeatureClass(ShapeZona), (ITable)zonaMdb);
                     if (debug) message.AddMessage(string.Format("{0}: {1} elementi caricati", ClasseZona, zone));
 
                     mdbEdit.StopEditOperation();
@@ -229,9 +232,9 @@ namespace LANRATEC.DBTopo.GPTools
         #endregion
 
         /// <summary>
-        /// Appends every feature of the shapefile class to the MDB class; returns how many.
+        /// Appends every row (feature) of the shapefile table (class) to the MDB one; returns how many.
         /// </summary>
-        static int Accoda(IFeatureClass origine, IFeatureClass destinazione)
+        static int Accoda(ITable origine, ITable destinazione)
         {
             // indice del campo MDB -> indice del campo shapefile
             Dictionary<int, int> campi = new Dictionary<int, int>();
@@ -248,12 +251,14 @@ namespace LANRATEC.DBTopo.GPTools
             }
 
             int elementi = 0;
-            foreach (IFeature feature in origine.SearchIter(null, false))
+            ICursor cursore = origine.Search(null, false);
+            for (IRow riga = cursore.NextRow(); riga != null; riga = cursore.NextRow())
             {
-                IFeature nuova = destinazione.CreateFeature();
-                nuova.Shape = feature.ShapeCopy;
+                IRow nuova = destinazione.CreateRow();
+                if (nuova is IFeature)
+                    ((IFeature)nuova).Shape = ((IFeature)riga).ShapeCopy;
                 foreach (KeyValuePair<int, int> campo in campi)
-                    nuova.set_Value(campo.Key, feature.get_Value(campo.Value));
+                    nuova.set_Value(campo.Key, riga.get_Value(campo.Value));
                 nuova.Store();
                 elementi++;
             }

@@ -5,7 +5,9 @@
 //   proposte/<id>/proposta.xml      la prenotazione (utente, tipo, srid, descrizione, zona in WKT)
 //   proposte/<id>/consegne, formale gli zip ricevuti
 //   riferimento/**.shp              i dati di riferimento da cui si ritaglia il pacchetto della zona
+//   riferimento/**.dbf              le tabelle (senza .shp): le righe che riferiscono gli elementi ritagliati
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.IO.Compression;
@@ -14,6 +16,7 @@ using System.Xml.Linq;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
 using NetTopologySuite.IO.Esri;
+using NetTopologySuite.IO.Esri.Dbf;
 using NetTopologySuite.IO.Esri.Shapefiles.Writers;
 
 namespace Services
@@ -169,7 +172,8 @@ namespace Services
         /// <summary>
         /// Il pacchetto della zona prenotata, null se la proposta non c'è: zona/dt_zona_aggiornamento con il poligono
         /// e ID_PROPOST, e ogni shapefile di riferimento/ (allo stesso percorso relativo) con i soli elementi che
-        /// intersecano la zona; classi/ c'è sempre.
+        /// intersecano la zona, e ogni tabella (dBASE senza shapefile) con le sole righe che hanno in un campo
+        /// l'ID_E di uno di quegli elementi; classi/ c'è sempre.
         /// </summary>
         public byte[] PacchettoZona(long id)
         {
@@ -197,6 +201,7 @@ namespace Services
                 }
 
                 string riferimento = Path.Combine(cartella, "riferimento");
+                var ritagliati = new HashSet<string>();
                 foreach (string shp in Directory.GetFiles(riferimento, "*.shp", SearchOption.AllDirectories))
                 {
                     string destinazione = Path.Combine(temp, shp.Substring(riferimento.Length + 1));
@@ -211,9 +216,27 @@ namespace Services
                                 continue;
                             scrittore.Geometry = lettore.Geometry;
                             for (int i = 0; i < lettore.Fields.Count; i++)
+                            {
                                 scrittore.Fields[i].Value = lettore.Fields[i].Value;
+                                if (lettore.Fields[i].Name == "ID_E" && lettore.Fields[i].Value is string chiave)
+                                    ritagliati.Add(chiave);
+                            }
                             scrittore.Write();
                         }
+                    }
+                }
+                foreach (string dbf in Directory.GetFiles(riferimento, "*.dbf", SearchOption.AllDirectories).Where(f => !File.Exists(Path.ChangeExtension(f, ".shp"))))
+                {
+                    string destinazione = Path.Combine(temp, dbf.Substring(riferimento.Length + 1));
+                    Directory.CreateDirectory(Path.GetDirectoryName(destinazione));
+                    using (var lettore = new DbfReader(dbf))
+                    using (var scrittore = new DbfWriter(destinazione, lettore.Fields, lettore.Encoding))
+                    {
+                        // i campi sono gli stessi: il valore letto è quello che si scrive
+                        bool eliminato;
+                        while (lettore.Read(out eliminato))
+                            if (!eliminato && lettore.Fields.Any(c => c.Value is string chiave && ritagliati.Contains(chiave)))
+                                scrittore.Write();
                     }
                 }
 

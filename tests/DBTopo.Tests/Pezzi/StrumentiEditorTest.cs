@@ -20,17 +20,21 @@ namespace DBTopo.Tests.Pezzi
         {
             string proposta = Ambiente.NuovaCartella("proposta");
             // the zone's package as the download leaves it: the classes' shapefiles (a field name cut to
-            // ten characters) and the zone among the layers
-            IFeatureClass strade = Classe(Shapefile(proposta, "ClassiOrig"), "EST_GLI", Tipo.esriGeometryPolyline, "ID_E", "GST_ID_E_I");
+            // ten characters) and tables, and the zone among the layers
+            IFeatureWorkspace classi = Shapefile(proposta, "ClassiOrig");
+            IFeatureClass strade = Classe(classi, "EST_GLI", Tipo.esriGeometryPolyline, "ID_E", "GST_ID_E_I");
             Gdb.Feature(strade, Gdb.Linea(0, 0, 10, 0), "ID_E", "E1", "GST_ID_E_I", "G1");
             Gdb.Feature(strade, Gdb.Linea(10, 0, 20, 0), "ID_E", "E2", "GST_ID_E_I", "G2");
+            Gdb.Riga(classi.CreateTable("STR_EST", Campi("STR_ID_E", "EST_ID_E"), null, null, ""), "STR_ID_E", "S1", "EST_ID_E", "E1");
             Directory.CreateDirectory(Path.Combine(proposta, "Strati"));
             IFeatureClass zona = Classe(Shapefile(Path.Combine(proposta, "Strati"), "zona"), "dt_zona_aggiornamento", Tipo.esriGeometryPolygon, "ID_PROPOST:int");
             Gdb.Feature(zona, Gdb.Quadrato(0, 0, 50), "ID_PROPOST", 7);
             // the proposal's class MDB, the template's copy: the classes in DM_EC_FD, a zone of before
             Directory.CreateDirectory(Path.Combine(proposta, "Classi"));
             IWorkspaceName mdb = new AccessWorkspaceFactoryClass().Create(Path.Combine(proposta, "Classi"), "DBTR_Classi.mdb", null, 0);
-            IFeatureDataset dataset = ((IFeatureWorkspace)((IName)mdb).Open()).CreateFeatureDataset("DM_EC_FD", null);
+            var classiMdb = (IFeatureWorkspace)((IName)mdb).Open();
+            IFeatureDataset dataset = classiMdb.CreateFeatureDataset("DM_EC_FD", null);
+            ITable aggregazioni = classiMdb.CreateTable("STR_EST", Campi("STR_ID_E", "EST_ID_E"), null, null, "");
             IFeatureClass stradeMdb = dataset.CreateFeatureClass("EST_GLI", Campi(Tipo.esriGeometryPolyline, "ID_E", "GST_ID_E_INI"), null, null, esriFeatureType.esriFTSimple, "SHAPE", "");
             IFeatureClass zonaMdb = dataset.CreateFeatureClass("ZONA_AGGIORNAMENTO", Campi(Tipo.esriGeometryPolygon, "ID_PROPOST:int"), null, null, esriFeatureType.esriFTSimple, "SHAPE", "");
             Gdb.Feature(zonaMdb, Gdb.Quadrato(100, 100, 5), "ID_PROPOST", 1);
@@ -40,6 +44,7 @@ namespace DBTopo.Tests.Pezzi
             Assert.False(((IGPMessage)messaggi).IsError(), string.Join("\n", Strumento.Testi(messaggi)));
             Assert.Equal(new[] { "E1 G1", "E2 G2" }, Righe((ITable)stradeMdb, "ID_E", "GST_ID_E_INI"));
             Assert.Equal(20, ((IPolyline)stradeMdb.GetFeature(2).Shape).ToPoint.X);
+            Assert.Equal(new[] { "S1 E1" }, Righe(aggregazioni, "STR_ID_E", "EST_ID_E"));
             Assert.Equal(new[] { "7" }, Righe((ITable)zonaMdb, "ID_PROPOST"));
         }
     

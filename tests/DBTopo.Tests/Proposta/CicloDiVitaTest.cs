@@ -99,7 +99,8 @@ namespace DBTopo.Tests.Proposta
                 // the zone's package unpacked, its classes appended to the MDB with the zone
                 Assert.True(File.Exists(Path.Combine(proposta.WorkspaceStratiOrig, "zona", "dt_zona_aggiornamento.shp")));
                 Assert.True(File.Exists(Path.Combine(proposta.WorkspaceClassiOrig, "EDI.shp")));
-                Assert.Equal("EDI-RIF-1", Valore(Assert.Single(Righe(Mdb(proposta), "EDI")), "ID_E"));
+                Assert.Equal(ServizioRegionale.Edificio, Valore(Assert.Single(Righe(Mdb(proposta), "EDI")), "ID_E"));
+                Assert.Equal(ServizioRegionale.Edificio, Valore(Assert.Single(Righe(Mdb(proposta), "ISTANZA_FONTE_AS")), "ID_E"));   // the tables' rows of the zone's features
                 EnvelopeUguale(Zona, ((IFeature)Assert.Single(Righe(Mdb(proposta), "ZONA_AGGIORNAMENTO"))).Shape);
                 // the map made from the classes' template on the proposal's MDB, saved as the proposal's project
                 Assert.Equal(Path.GetFullPath(proposta.PathMdbClassiEdit), Path.GetFullPath(((IDataset)Edifici(arcMap).FeatureClass).Workspace.PathName));

@@ -14,16 +14,13 @@ using ESRI.ArcGIS.Display;
 using ESRI.ArcGIS.Geometry;
 using ESRI.ArcGIS.SystemUI;
 using LANRATEC.DBTopo.EditorArcGIS;
-using NetTopologySuite.Geometries;
-using NetTopologySuite.IO.Esri;
-using NetTopologySuite.IO.Esri.Shapefiles.Writers;
 using Xunit;
 
 namespace DBTopo.Tests.Proposta
 {
     /// <summary>
     /// The regional server's stand-in for the proposal's jobs, on a free loopback port with a copy of its
-    /// data: a second user, and a building of reference (class and layer) in the zone the tests book.
+    /// data (its reference data as shipped) and a second user.
     /// While it runs, the installed Configurazione/DBTRServices.xml of the session's ArcMap points at it,
     /// read again by the add-in's own loader as at ArcMap's start; at the end the file is as installed.
     /// The proposals the tests make go to a local repository of their own (Repository), laid as the
@@ -39,30 +36,14 @@ namespace DBTopo.Tests.Proposta
         string servizi, installati;
         object estensione;
 
-        /// <summary>The building of reference the server holds, in the zone the tests draw (EPSG:32632).</summary>
-        public static readonly Envelope Edificio = new Envelope(514010, 514030, 5034010, 5034030);
+        /// <summary>The ID_E of the one building of the shipped reference data in the zone the tests draw.</summary>
+        public const string Edificio = "8ca1a752-8ca1-4dd2-9b82-f524f145b6cb";
 
         public ServizioRegionale()
         {
             AddInDeiTest.Registra();
             File.AppendAllText(Path.Combine(Dati, "utenti.txt"), "\n" + AltroUtente + ":" + AltraPassword + "\n");
-            Riferimento(Path.Combine(Dati, "riferimento", "classi", "EDI.shp"), "ID_E");
-            Riferimento(Path.Combine(Dati, "riferimento", "EDI.shp"), "ID_F");
-
             server = Ambiente.AvviaServizi(Dati, out Porta);
-        }
-
-        static void Riferimento(string file, string chiave)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            var opzioni = new ShapefileWriterOptions(ShapeType.Polygon);
-            opzioni.AddCharacterField(chiave, 40);
-            using (var scrittore = Shapefile.OpenWrite(file, opzioni))
-            {
-                scrittore.Geometry = new GeometryFactory().ToGeometry(Edificio);
-                scrittore.Fields[chiave].Value = "EDI-RIF-1";
-                scrittore.Write();
-            }
         }
 
         /// <summary>The session's installed service configuration on this server's port, read again by the add-in.</summary>
