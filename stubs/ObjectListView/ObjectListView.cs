@@ -1,7 +1,7 @@
 // Stand-in of the ObjectListView library (namespace BrightIdeasSoftware), which this machine's NuGet
 // registry does not serve: the members that AddInDock_AzioniEditor uses, over a WinForms ListView.
 // A list of model objects shown in columns by property name (AspectName), grouped by the value of
-// one column, sorted by a column.
+// one column, sorted by a column; the columns keep their minimum width, and fill the free space if so set.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -54,6 +54,7 @@ namespace BrightIdeasSoftware
     {
         List<object> oggetti = new List<object>();
         OLVColumn colonnaOrdinamento;
+        bool adattando;   // Larghezze is setting the columns' widths
 
         public List<OLVColumn> AllColumns { get; } = new List<OLVColumn>();
         public OLVColumn AlwaysGroupByColumn { get; set; }
@@ -120,6 +121,44 @@ namespace BrightIdeasSoftware
                 }
             }
             EndUpdate();
+        }
+
+        // The library draws its rows, their cells and the column headers itself, whatever OwnerDraw
+        // says: here the ListView's own drawing does it.
+        protected override void OnDrawColumnHeader(DrawListViewColumnHeaderEventArgs e) { e.DrawDefault = true; base.OnDrawColumnHeader(e); }
+        protected override void OnDrawItem(DrawListViewItemEventArgs e) { e.DrawDefault = true; base.OnDrawItem(e); }
+        protected override void OnDrawSubItem(DrawListViewSubItemEventArgs e) { e.DrawDefault = true; base.OnDrawSubItem(e); }
+
+        // A row is activated (double click, Enter) once it is selected: Mono's ListView also raises
+        // ItemActivate for a double click off the rows, which has cleared the selection.
+        protected override void OnItemActivate(EventArgs e)
+        {
+            if (SelectedIndices.Count > 0) base.OnItemActivate(e);
+        }
+
+        protected override void OnColumnWidthChanged(ColumnWidthChangedEventArgs e)
+        {
+            base.OnColumnWidthChanged(e);
+            Larghezze();
+        }
+
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            Larghezze();
+        }
+
+        // No column narrower than its MinimumWidth; the columns that fill the free space share what the
+        // others leave of the list's width.
+        void Larghezze()
+        {
+            if (adattando) return;
+            adattando = true;
+            List<OLVColumn> colonne = Columns.Cast<OLVColumn>().ToList(), riempiono = colonne.Where(c => c.FillsFreeSpace).ToList();
+            foreach (OLVColumn c in colonne.Where(c => c.Width < c.MinimumWidth)) c.Width = c.MinimumWidth;
+            int libero = ClientSize.Width - colonne.Where(c => !c.FillsFreeSpace).Sum(c => c.Width);
+            foreach (OLVColumn c in riempiono) c.Width = Math.Max(c.MinimumWidth, libero / riempiono.Count);
+            adattando = false;
         }
 
         void ISupportInitialize.BeginInit() { }
