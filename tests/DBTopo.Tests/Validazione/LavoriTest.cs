@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using DBTopo.Tests.ACI;
 using DBTopo.Tests.Avvio;
 using DBTopo.Tests.GPTools;
 using ESRI.ArcGIS.Carto;
@@ -133,22 +135,48 @@ namespace DBTopo.Tests.Validazione
         }
 
         [Fact]
-        public void Azioni_MostraENascondeLElencoDelleAzioniConfigurate()
+        public void Azioni_ElencaLAzioneConfigurataNellaSuaCategoriaEAttivataEsegueIlSuoStrumentoSullaPropostaCorrente()
         {
             using (var arcMap = new Sessione(sessione))
             {
-                new Proposta(arcMap).Carica();
-                var dock = arcMap.Ospite.FinestraAncorabile(Sessione.Id + "AddInDock_AzioniEditor");
-                Assert.False(dock.IsVisible());
+                var proposta = new Proposta(arcMap).Carica();
+                // the site's action and its tool, in a copy of the installed configuration the add-in reads
+                ApplicationSettingsBase impostazioni = ServiziAci.Impostazioni;
+                string installazione = (string)impostazioni["PathInstallazione"], copia = Ambiente.NuovaCartella("DBTopo");
+                string configurazione = Directory.CreateDirectory(Path.Combine(copia, "Configurazione")).FullName;
+                foreach (string file in Directory.GetFiles(Path.Combine(installazione, "Configurazione")))
+                    File.Copy(file, Path.Combine(configurazione, Path.GetFileName(file)));
+                File.WriteAllText(Path.Combine(configurazione, "ActionRules.xml"), "<ActionRules><Azione><NomeAzione>Dati della proposta</NomeAzione><Categoria>Prove</Categoria>" +
+                                  "<Descrizione>Scrive i dati della proposta</Descrizione><NomeTool>" + FabbricaAzione.Strumento + "</NomeTool></Azione></ActionRules>");
+                File.WriteAllText(Path.Combine(configurazione, "AzioniEditorToolbox.xml"), "<Toolbox name=\"AzioniEditor\"><Tool name=\"" + FabbricaAzione.Strumento + "\"/></Toolbox>");
+                impostazioni["PathInstallazione"] = copia;
+                List<string> visti;
+                try
+                {
+                    arcMap.Clicca("AddInButton_Azioni");
+                    Application.DoEvents();
+                    ListView azioni = arcMap.Finestra.OfType<ListView>().Single(l => l.Name == "azioniView");
+                    ListViewItem riga = azioni.Items.Cast<ListViewItem>().Single();
+                    Assert.Equal(new[] { "Dati della proposta", "Prove", "Scrive i dati della proposta" }, riga.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(c => c.Text));
+                    Assert.Equal("Prove (1)", riga.Group.Header);
 
-                arcMap.Clicca("AddInButton_Azioni");
-                Application.DoEvents();
+                    // the user picks the row and activates it (Home, Enter: the keys the list gets as ArcMap's window passes them on)
+                    using (var dialoghi = new Dialoghi("Yes"))
+                    {
+                        foreach (Keys tasto in new[] { Keys.Home, Keys.Enter })
+                        {
+                            Message tastiera = Message.Create(azioni.Handle, 0x100, (IntPtr)tasto, IntPtr.Zero);   // WM_KEYDOWN
+                            azioni.PreProcessMessage(ref tastiera);
+                        }
+                        visti = dialoghi.Visti;
+                    }
+                }
+                finally { impostazioni["PathInstallazione"] = installazione; }
 
-                Assert.True(dock.IsVisible());
-                ListView azioni = arcMap.Finestra.OfType<ListView>().Single(l => l.Name == "azioniView");
-                Assert.Empty(azioni.Items);   // ActionRules.xml names no action
-                arcMap.Clicca("AddInButton_Azioni");
-                Assert.False(dock.IsVisible());
+                Assert.Equal(new[] { "Attenzione: L'operazione selezionata applicherà delle modifiche grafiche al progetto della proposta di aggionamento corrente, continuare ?",
+                                     "Info: Elaborazione terminata correttamente" }, visti);
+                Assert.Equal(new[] { proposta.Nome, proposta.IdProposta, "1", Path.GetFullPath(proposta.Cartella) },
+                             File.ReadAllLines(Path.Combine(proposta.Cartella, "Azione.txt")).Select((v, i) => i == 3 ? Path.GetFullPath(v) : v));
                 Assert.Empty(arcMap.ErroriLog);
             }
         }

@@ -20,15 +20,16 @@ using LANRATEC.DBTopo.EditorArcGIS.Utils;
 namespace DBTopo.Tests.Validazione
 {
     /// <summary>
-    /// The session's ArcMap for a job of validation or processing: the region's converter AUTOMA
-    /// registered once, as the setup registers 003's tools; visual styles on, as the ArcMap program has
-    /// them; at the end editing stopped, the add-in's windows closed, a new document, the default classes
-    /// to check as they were (the class selection of a proposal without its own file changes them).
+    /// The session's ArcMap for a job of validation or processing: the region's converter AUTOMA and the
+    /// tool of a site's action (FabbricaAzione) registered once, as the setup registers 003's tools;
+    /// visual styles on, as the ArcMap program has them; at the end editing stopped, the add-in's windows
+    /// closed, a new document, the default classes to check as they were (the class selection of a
+    /// proposal without its own file changes them).
     /// </summary>
     sealed class Sessione : IDisposable
     {
         public const string Id = "Obrarel_LANRATEC_DBTopo_EditorArcGIS_";
-        static bool automa;
+        static bool registrati;
 
         public readonly Ospite Ospite;
         readonly long inizioLog = ArcMapConAddIn.InizioLog();
@@ -36,10 +37,10 @@ namespace DBTopo.Tests.Validazione
 
         public Sessione(ArcMapConAddIn sessione)
         {
-            if (!automa)
-                Ambiente.Esegui(Path.Combine(Ambiente.CartellaTest, "CommonFiles", "ArcGIS", "bin", "ESRIRegAsm.exe"),
-                                "\"" + typeof(Automa.FabbricaAutoma).Assembly.Location + "\" /p:desktop");
-            automa = true;
+            if (!registrati)
+                foreach (System.Reflection.Assembly strumenti in new[] { typeof(Automa.FabbricaAutoma).Assembly, typeof(FabbricaAzione).Assembly })
+                    Ambiente.Esegui(Path.Combine(Ambiente.CartellaTest, "CommonFiles", "ArcGIS", "bin", "ESRIRegAsm.exe"), "\"" + strumenti.Location + "\" /p:desktop");
+            registrati = true;
             Application.EnableVisualStyles();
             Ospite = sessione.ArcMap;
             daVerificare = Estensione.ClassiPrincipali.ToDictionary(c => c, c => c.DaVerificare);
