@@ -21,11 +21,13 @@ namespace Notepad
                 return 1;
             }
             var form = new Form { Text = Path.GetFileName(file) + " - Blocco note", Size = new Size(900, 600) };
-            form.Controls.Add(new TextBox
+            var casella = new TextBox
             {
                 Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, WordWrap = false,
                 Font = new Font(FontFamily.GenericMonospace, 9), Text = testo.Replace("\r\n", "\n").Replace("\n", Environment.NewLine)
-            });
+            };
+            form.Controls.Add(casella);
+            form.Shown += (s, e) => casella.Select(0, 0);
             Application.Run(form);
             return 0;
         }
