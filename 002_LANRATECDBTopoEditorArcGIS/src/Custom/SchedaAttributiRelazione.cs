@@ -387,9 +387,11 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
             // Set the value of the editing control to the current cell value.
             // Under Mono the text box cell puts its own text box in the grid in place of (and
             // disposing) this combo: there the base of DataGridViewCell only checks the control.
+            // Mono also hands the grid to the control only after this method, .NET before it.
             if (Type.GetType("Mono.Runtime") == null)
                 base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
             ComboBoxEditingControl ctl = DataGridView.EditingControl as ComboBoxEditingControl;
+            ctl.EditingControlDataGridView = DataGridView;
             string curText = "";
 
             #region Fix combo text

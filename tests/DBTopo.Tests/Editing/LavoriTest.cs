@@ -67,7 +67,7 @@ namespace DBTopo.Tests.Editing
         {
             using (var p = new PropostaInMappa(sessione))
             {
-                IFeature edificio = p.Carica("EDI", Quadrato(50, 50, 10), "ID_E", "E1", "TY_E", "EDI", "EDI_TY", (short)1);
+                IFeature edificio = p.Carica("EDI", Quadrato(50, 50, 10), "ID_E", "E1", "TY_E", "EDI", "EDI_TY", (short)1, "EDI_USO", (short)1);
                 p.Carica("FAB", Quadrato(70, 50, 10), "ID_E", "F1", "TY_E", "FAB", "EDI_ID_E", "E1");
                 p.Carica("FONTE", Quadrato(0, 0, 100), "ID_FONTE", 7, "TIPO_FONTE", "Rilievo");
                 p.CaricaRiga("ISTANZA_FONTE_AS", "ID_E", "E1", "TY_E", "EDI", "ID_FONTE", 7, "FONTE_PRIN", (short)1);
