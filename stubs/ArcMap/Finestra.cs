@@ -48,7 +48,7 @@ namespace ArcMap
             Controls.Add(principale);
 
             // the toolbars one under the other, each as wide as the window, their commands going on to a new row when they don't fit
-            var elenco = new[] { Barra("Strumenti", new[] { StrumentiInterni.Seleziona, StrumentiInterni.Rettangolo, StrumentiInterni.Poligono }.Select(id => new KeyValuePair<string, bool>(id, false))) }
+            var elenco = new[] { Barra("Strumenti", new[] { StrumentiInterni.Seleziona, StrumentiInterni.Rettangolo, StrumentiInterni.Poligono, StrumentiInterni.Crea }.Select(id => new KeyValuePair<string, bool>(id, false))) }
                          .Concat(ospite.AddIn.SelectMany(a => a.Barre).Where(b => b.Visibile).Select(b => Barra(b.Caption, b.Voci))).ToList();
             foreach (ToolStrip barra in Enumerable.Reverse(elenco)) { barra.Dock = DockStyle.Top; barra.LayoutStyle = ToolStripLayoutStyle.Flow; Controls.Add(barra); }
             Controls.Add(Menu());
@@ -61,7 +61,8 @@ namespace ArcMap
             toc.AfterSelect += (s, e) => { if (!tocInCostruzione) app.Doc.Contenuti.SelectedItem = e.Node.Tag; };
             toc.AfterCheck += (s, e) => { if (!tocInCostruzione && e.Node.Tag is ILayer strato) { strato.Visible = e.Node.Checked; } };
             mappa.Resize += (s, e) => Dimensiona();
-            mappa.MouseDown += (s, e) => Mouse(Ospite.Evento.Premuto, e);
+            mappa.MouseDown += (s, e) => { Mouse(Ospite.Evento.Premuto, e); mappa.Focus(); };   // the keys to the map, after what the tool showed
+            mappa.KeyDown += (s, e) => { if (e.KeyCode == Keys.Delete && app.Editor.SelectionCount > 0) Prova(ospite.Elimina, "Elimina"); };
             mappa.MouseMove += (s, e) => { Mouse(Ospite.Evento.Mosso, e); var p = app.Doc.ActiveView.ScreenDisplay.DisplayTransformation.ToMapPoint(e.X, e.Y); coordinate.Text = p.X.ToString("0.###") + "  " + p.Y.ToString("0.###"); };
             mappa.MouseUp += (s, e) => Mouse(Ospite.Evento.Rilasciato, e);
             app.Doc.Cambiato += () => Invoca(Contenuti);
@@ -184,7 +185,8 @@ namespace ArcMap
                 if (r != DialogResult.Cancel) Prova(() => app.Editor.StopEditing(r == DialogResult.Yes), "Termina modifiche");
             });
             var modello = new ToolStripMenuItem("Modello di creazione");
-            editor.DropDownItems.AddRange(new ToolStripItem[] { avvia, salva, termina, modello });
+            var elimina = new ToolStripMenuItem("Elimina", null, (s, e) => Prova(ospite.Elimina, "Elimina")) { ShortcutKeyDisplayString = "Canc" };
+            editor.DropDownItems.AddRange(new ToolStripItem[] { avvia, salva, termina, modello, elimina });
             editor.DropDownOpening += (s, e) =>
             {
                 bool inModifica = app.Editor.EditWorkspace != null;
@@ -193,6 +195,7 @@ namespace ArcMap
                     avvia.DropDownItems.Add(ws.PathName, null, (o, a) => Prova(() => app.Editor.StartEditing(ws), "Avvia modifiche"));
                 avvia.Enabled = !inModifica && avvia.DropDownItems.Count > 0;
                 salva.Enabled = termina.Enabled = modello.Enabled = inModifica;
+                elimina.Enabled = app.Editor.SelectionCount > 0;
                 modello.DropDownItems.Clear();
                 if (inModifica)
                     foreach (FeatureLayerClass strato in ((Mappa)app.Doc.FocusMap).StratiFeature.Where(f => ((IDataset)f.FeatureClass).Workspace == app.Editor.EditWorkspace))

@@ -238,6 +238,9 @@ namespace ArcMap
         /// <summary>The Editor menu's Save Edits: the edits are saved and editing goes on.</summary>
         public void SalvaModifiche() => App.Editor.SalvaModifiche();
 
+        /// <summary>The Editor menu's Delete (the Delete key on the map): the selected features of the edited workspace are deleted.</summary>
+        public void Elimina() => App.Editor.EliminaSelezionati();
+
         /// <summary>The layer the editor creates features in (its current template); null for none.</summary>
         public void ScegliModello(ESRI.ArcGIS.Carto.ILayer strato) => App.Editor.ImpostaModello(strato);
 

@@ -157,6 +157,42 @@ namespace ESRI.ArcGIS.Editor
             inOperazione = false;
         }
 
+        /// <summary>
+        /// Deletes the selected features of the edited workspace's layers in one edit operation (the host's
+        /// Editor menu, Delete); their layers' selection is cleared.
+        /// </summary>
+        internal void EliminaSelezionati()
+        {
+            var mappa = (Mappa)app.Doc.FocusMap;
+            var strati = mappa.StratiFeature.Where(s => ((IDataset)s.FeatureClass).Workspace == ws).ToList();
+            var elementi = new List<IRow>();
+            foreach (IFeatureSelection strato in strati)
+            {
+                strato.SelectionSet.Search(null, false, out ICursor cursore);
+                for (IRow r = cursore.NextRow(); r != null; r = cursore.NextRow()) elementi.Add(r);
+            }
+            Operazione("Elimina", () =>
+            {
+                // one the listeners deleted with another (a dependent) is gone already
+                foreach (IRow r in elementi.Where(r => (((Riga)r).R.RowState & (DataRowState.Deleted | DataRowState.Detached)) == 0)) r.Delete();
+                foreach (FeatureLayerClass strato in strati) strato.Clear();
+            });
+            mappa.SelezioneCambiata();
+        }
+
+        /// <summary>An edit of the host's own (its tools, its Delete) in one edit operation, aborted if it fails.</summary>
+        internal void Operazione(string menuText, Action modifica)
+        {
+            StartOperation();
+            try { modifica(); }
+            catch
+            {
+                AbortOperation();
+                throw;
+            }
+            StopOperation(menuText);
+        }
+
         /// <summary>The current template: the layer features are created in (the host's Editor menu chooses it).</summary>
         internal void ImpostaModello(ILayer strato)
         {
