@@ -157,7 +157,6 @@ namespace ArcMap
                     mappa.ClearSelection();
                     ((IFeatureSelection)strato).Add(elemento);
                 });
-                mappa.SelezioneCambiata();
             }
         }
     }

@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using Timer = System.Windows.Forms.Timer;
 
 namespace DBTopo.Tests
@@ -66,6 +67,17 @@ namespace DBTopo.Tests
                 File.Copy(file, copia);
             }
             return dati;
+        }
+
+        /// <summary>An installed service configuration (its servizio elements) pointed at a port, as a user points it; gives the file as it was.</summary>
+        public static string PuntaServizi(string file, int porta)
+        {
+            string prima = File.ReadAllText(file);
+            XDocument config = XDocument.Parse(prima);
+            foreach (XElement servizio in config.Descendants("servizio"))
+                servizio.SetAttributeValue("value", new UriBuilder((string)servizio.Attribute("value")) { Port = porta }.Uri.ToString());
+            config.Save(file);
+            return prima;
         }
 
         /// <summary>The services' stand-in started on a free loopback port with the given data, once it says it listens.</summary>

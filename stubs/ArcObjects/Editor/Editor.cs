@@ -159,14 +159,12 @@ namespace ESRI.ArcGIS.Editor
 
         /// <summary>
         /// Deletes the selected features of the edited workspace's layers in one edit operation (the host's
-        /// Editor menu, Delete); their layers' selection is cleared.
+        /// Editor menu, Delete); each deleted feature leaves the selection, as the map tells.
         /// </summary>
         internal void EliminaSelezionati()
         {
-            var mappa = (Mappa)app.Doc.FocusMap;
-            var strati = mappa.StratiFeature.Where(s => ((IDataset)s.FeatureClass).Workspace == ws).ToList();
             var elementi = new List<IRow>();
-            foreach (IFeatureSelection strato in strati)
+            foreach (IFeatureSelection strato in ((Mappa)app.Doc.FocusMap).StratiFeature.Where(s => ((IDataset)s.FeatureClass).Workspace == ws))
             {
                 strato.SelectionSet.Search(null, false, out ICursor cursore);
                 for (IRow r = cursore.NextRow(); r != null; r = cursore.NextRow()) elementi.Add(r);
@@ -175,9 +173,7 @@ namespace ESRI.ArcGIS.Editor
             {
                 // one the listeners deleted with another (a dependent) is gone already
                 foreach (IRow r in elementi.Where(r => (((Riga)r).R.RowState & (DataRowState.Deleted | DataRowState.Detached)) == 0)) r.Delete();
-                foreach (FeatureLayerClass strato in strati) strato.Clear();
             });
-            mappa.SelezioneCambiata();
         }
 
         /// <summary>An edit of the host's own (its tools, its Delete) in one edit operation, aborted if it fails.</summary>

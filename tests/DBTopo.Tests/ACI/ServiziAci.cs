@@ -65,11 +65,7 @@ namespace DBTopo.Tests.ACI
             processo = Ambiente.AvviaServizi(Dati, out Porta);
 
             aci = Path.Combine((string)Impostazioni["PathInstallazione"], "Configurazione", "ACI.xml");
-            installato = File.ReadAllText(aci);
-            XDocument config = XDocument.Parse(installato);
-            foreach (XElement servizio in config.Descendants("servizio"))
-                servizio.SetAttributeValue("value", new UriBuilder((string)servizio.Attribute("value")) { Port = Porta }.Uri.ToString());
-            config.Save(aci);
+            installato = Ambiente.PuntaServizi(aci, Porta);
             RileggiAci();
         }
 

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using System.Xml.Linq;
 using ArcMap;
 using DBTopo.Tests.ACI;
 using DBTopo.Tests.Avvio;
@@ -60,11 +59,7 @@ namespace DBTopo.Tests.Proposta
             File.Copy(Path.Combine(Ambiente.CartellaTest, "Setup", "LocalRepository", "Appoggio", "Repository.mdb"), Path.Combine(Repository, "Repository.mdb"));
 
             servizi = Path.Combine(sessione.Installazione, "Configurazione", "DBTRServices.xml");
-            installati = File.ReadAllText(servizi);
-            XDocument config = XDocument.Parse(installati);
-            foreach (XElement servizio in config.Descendants("servizio"))
-                servizio.SetAttributeValue("value", new UriBuilder((string)servizio.Attribute("value")) { Port = Porta }.Uri.ToString());
-            config.Save(servizi);
+            installati = Ambiente.PuntaServizi(servizi, Porta);
             estensione = sessione.ArcMap.Componente(ArcMapConAddIn.Estensione);
             RileggiServizi();
         }
