@@ -555,6 +555,9 @@ namespace LANRATEC.DBTopo.EditorArcGIS.ACI
 			}
 			catch (System.Exception)
 			{
+				var elem = (from el in xml.Descendants(ns + "InfoAmministrativeStadio").Elements(ns + "DataCessazioneStadio")
+							select el).FirstOrDefault();
+
 				var edifici = from ed in xml.Descendants(ns + "InfoSpecificheStadioEdificio")
 							  select new
 							  {
@@ -573,6 +576,11 @@ namespace LANRATEC.DBTopo.EditorArcGIS.ACI
 					edificio.NomeEdificio = ed.nomeEdificio;
 					edificio.GeometriaWKT = ed.geometria;
 					edificio.SistemaRiferimento = ed.sistemaRif;
+					if (edificio.Azione == -1 && elem != null)
+					{
+						DateTime data = default(DateTime);
+						edificio.DataCessazione = DateTime.TryParse(elem.Value, out data) ? (DateTime?)data : null;
+					}
 				}
 			}
 		}
