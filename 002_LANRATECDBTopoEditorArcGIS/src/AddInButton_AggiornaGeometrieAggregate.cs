@@ -63,6 +63,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         /// </summary>
         protected override void OnClick()
         {
+            bool operazioneAperta = false;
             try
             {
                 DialogResult confermaAvvioAggiornamento = MessageBox.Show("Tutte le geometrie aggregate che risultano soggette a modifica verrano automaticamente aggiornate.\n\nVuoi continuare ?", "Info", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
@@ -99,6 +100,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     // A single edit operation wraps the whole cascade, so the user can undo every
                     // recomputed geometry as one step.
                     editor.StartOperation();
+                    operazioneAperta = true;
 
                     // faccio l'update di ogni elemento aggregato che ne risulta coinvolto dopo l'aggiornamento dell'elemento aggregante
                     elementiDaAggiornare.ToList().ForEach(elementoAggregato => AggiornaElementoAggregato(elementoAggregato));
@@ -108,6 +110,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     // Stopped before the failed elements are selected and the message shown, so
                     // selection changes are not part of the undoable operation.
                     editor.StopOperation("Aggiornamento features aggregate");
+                    operazioneAperta = false;
 
                     logger.Logga("Fine elaborazione elementi aggregati.");
 
@@ -142,9 +145,10 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             }
             catch (Exception exc)
             {
-                // Any exception escaping the batch aborts the open operation, rolling back every
-                // geometry already stored in this run.
-                editor.AbortOperation();
+                // Any exception escaping the batch aborts the operation if it is still open, rolling
+                // back every geometry already stored in this run.
+                if (operazioneAperta)
+                    editor.AbortOperation();
                 UiUtils.log_error("AddInButton_AggiornaGeometrieAggregate.OnClick: Errore inaspettato", exc);
             }
 
@@ -940,9 +944,10 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
                 string classe = grp.Key;
                 var layer = UiUtils.get_feature_layer(ArcMap.Document.FocusMap, classe);
-                // If the class has no layer in the focus map, layer is null. The selection is
-                // added to any existing one.
+                // If the class has no layer in the focus map, layer is null and the class is
+                // skipped. The selection is added to any existing one.
                 var fs = layer as IFeatureSelection;
+                if (fs == null) continue;
 
                 QueryFilterClass qf = new QueryFilterClass();
                 // Example: failed Ids "X1" and "l'a" give ID_E IN ('X1','l''a').
