@@ -159,12 +159,13 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         /// </summary>
         public static FontFamily LoadFontFamily(byte[] buffer)
         {
-            // The buffer is pinned so the address passed to AddMemoryFont stays valid while the
-            // font is added.
+            // The buffer is pinned while its content is copied to unmanaged memory for
+            // AddMemoryFont.
             System.Runtime.InteropServices.GCHandle gcHandle = System.Runtime.InteropServices.GCHandle.Alloc(buffer, System.Runtime.InteropServices.GCHandleType.Pinned);
             try
             {
-                IntPtr ptr = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(buffer, 0);
+                IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(buffer.Length);
+                System.Runtime.InteropServices.Marshal.Copy(buffer, 0, ptr, buffer.Length);
                 // The PrivateFontCollection is never disposed, and the returned FontFamily is tied
                 // to it.
                 PrivateFontCollection privateFontCollection = new PrivateFontCollection();
@@ -173,8 +174,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             }
             finally
             {
-                // The pin is released after AddMemoryFont; the font collection keeps the data from
-                // that point.
+                // The pin is released after AddMemoryFont; the font collection uses the unmanaged
+                // copy, which is never freed, like the collection itself.
                 gcHandle.Free();
             }
         }
