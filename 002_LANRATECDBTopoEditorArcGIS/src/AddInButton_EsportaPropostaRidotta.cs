@@ -476,11 +476,15 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
 					if (pDS.CanDelete())
 						pDS.Delete();
+
+					ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(pFC2);
+					ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(pFC1);
 				}
 				#endregion
 
 				pGP = null;
 				pFeatureWorkspace = null;
+				ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(pWorkspace);
 				pWorkspace = null;
 				pWorkspaceFact = null;
 
@@ -490,6 +494,13 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 			{
 				UiUtils.log_error("Errore imprevisto copia e rinomina classi", ex);
 				result = string.Empty;
+			}
+			finally
+			{
+				if (pWorkspace != null)
+					ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(pWorkspace);
+				GC.Collect();
+				GC.WaitForPendingFinalizers();
 			}
 
 			return result;
