@@ -142,6 +142,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 // Caricamento dati necessari alle successive operazioni
                 string classe = UiUtils.GetNome(lineeSelezionate.First().Class);
                 IGeometry unione = UnionGeometrie(lineeSelezionate);
+                if (unione == null || unione.IsEmpty)
+                    throw new Exception("Unione delle geometrie non riuscita");
                 bool isTopologia = estensione.Networks.Any(n => n.EdgeClass == classe);
                 List<IFeature> elencoVecchieGiunzioni = new List<IFeature>();
                 
