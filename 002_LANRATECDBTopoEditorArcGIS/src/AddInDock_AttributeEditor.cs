@@ -355,8 +355,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                                             }
                                             else
                                             {
-                                                pkAddress = string.Format("{0}", pFeature.get_Value(pFeature.Fields.FindField(tagParPar.Relazione.PKOrigine)));
-                                                pkFeature = string.Format("{0}", addressFeature.get_Value(addressFeature.Fields.FindField(tagParPar.Relazione.PKDestinazione)));
+                                                pkAddress = string.Format("{0}", pFeature.get_Value(pFeature.Fields.FindField(tagParPar.Relazione.PKDestinazione)));
+                                                pkFeature = string.Format("{0}", addressFeature.get_Value(addressFeature.Fields.FindField(tagParPar.Relazione.PKOrigine)));
                                             }
                                             
 
@@ -441,9 +441,9 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
             foreach (DataGridViewRow row in dgAttributi.Rows)
             {
-                // Column 0 holds the field alias, lower-cased here, so the read-only list and the
-                // field lookup are matched against the alias text.
-                string campo = row.Cells[0].Value.ToString().ToLower();
+                // The row Tag holds the IField, whose name is lower-cased here, so the read-only
+                // list and the field lookup are matched against the field name.
+                string campo = ((IField)row.Tag).Name.ToLower();
 
                 if (!campiReadOnly.Contains(campo))
                 {
@@ -488,7 +488,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
             foreach (DataGridViewRow row in dgAttributi.Rows)
             {
-                string campo = row.Cells[0].Value.ToString().ToLower();
+                string campo = ((IField)row.Tag).Name.ToLower();
                 // A qualified name such as "tab.campo" keeps only the part after the first dot, so
                 // it can match the read-only list and the layer field info.
                 if (campo.IndexOf(".") > 0)
@@ -873,6 +873,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                         return Convert.ToString(Value);
                     case esriFieldType.esriFieldTypeDouble:
                         return Convert.ToDouble(Value);
+                    case esriFieldType.esriFieldTypeSingle:
+                        return Convert.ToSingle(Value);
                     case esriFieldType.esriFieldTypeInteger:
                         return Convert.ToInt32(Value);
                     case esriFieldType.esriFieldTypeSmallInteger:
