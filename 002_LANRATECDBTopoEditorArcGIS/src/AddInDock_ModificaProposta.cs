@@ -349,9 +349,10 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             }
 
             IWorkspaceEdit wsEdit = (fClass as IDataset).Workspace as IWorkspaceEdit;
-            // The session is started only if none is open. The finally block stops the operation
-            // and saves the session on every path, including after an exception.
+            // The session is started only if none is open. The finally block stops the operation,
+            // or aborts it after an exception, and saves the session on every path.
             if (!wsEdit.IsBeingEdited()) wsEdit.StartEditing(false);
+            bool creata = false;
             try
             {
                 wsEdit.StartEditOperation();
@@ -370,6 +371,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 // property access throws, and the catch logs it.
                 fSez.set_Value(fSez.Fields.FindField("SCALA"),   ((ComboItem)this.cbScalaAgg.SelectedItem).Value);
                 fSez.Store();
+                creata = true;
                 
                 // After creation the section fields become editable, and a second click cannot
                 // create another feature.
@@ -387,7 +389,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             {
                 if (wsEdit != null)
                 {
-                    wsEdit.StopEditOperation();
+                    if (creata) wsEdit.StopEditOperation();
+                    else wsEdit.AbortEditOperation();
                     wsEdit.StopEditing(true);
                 }
             }
