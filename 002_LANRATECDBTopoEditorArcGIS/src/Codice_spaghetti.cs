@@ -285,7 +285,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                         featureNuova.Shape = geometriaAggregata;
                         featureNuova.Store();
                         // If CreateFeature or Store throws, this reset is skipped and the
-                        // suppression stays set.
+                        // suppression is lifted in the catch block instead.
                         AddInEditorExtension.EscludiCreazioneDipendenti(null);
 
                         IFeatureSelection feature_selection = layerDestinazione as IFeatureSelection;
@@ -297,6 +297,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     }
                     catch (Exception ex)
                     {
+                        AddInEditorExtension.EscludiCreazioneDipendenti(null);
                         UiUtils.log_error("Errore creando la geometria aggregata", ex);
                     }
 
@@ -321,9 +322,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             try
             {
                 double bufferValue = 0;
-                // The prompt repeats until a positive number parses; cancelling also leaves the
-                // value at 0, so the dialog reopens instead of buffering by zero or a negative
-                // distance.
+                // The prompt repeats until a positive number parses; cancelling returns no
+                // geometry, so nothing is ever buffered by zero or a negative distance.
                 while (bufferValue <= 0)
                 {
                     // The suggested value is reset to 2 on every pass, so a rejected entry is not
@@ -334,6 +334,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                         if (!double.TryParse(sBufferValue, out bufferValue))
                             bufferValue = 0;
                     }
+                    else
+                        return null;
                 }
                 Application.DoEvents();
 
