@@ -60,7 +60,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom.ProgressBarSample
             }
 
             //Write text onto progress bar
-            string text = this.DisplayStyle == ProgressBarDisplayText.Percentage ? this.Value.ToString() + '%' : this.CustomText;
+            string text = this.DisplayStyle == ProgressBarDisplayText.Percentage ? (this.Maximum > 0 ? (int)Math.Round(100f * this.Value / this.Maximum) : 0).ToString() + '%' : this.CustomText;
             using (Font f = new Font(FontFamily.GenericSansSerif, 8))
             {
                 SizeF len = g.MeasureString(text, f);
