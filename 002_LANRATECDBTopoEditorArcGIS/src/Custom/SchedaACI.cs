@@ -210,8 +210,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
                     return;
                 }
 
-                // Each cell change becomes one undoable operation. StopOperation runs after the
-                // catch, so the operation is closed even when the write throws.
+                // Each cell change becomes one undoable operation. If the write throws, the
+                // operation is aborted instead of stopped.
                 editor.StartOperation();
 
                 try
@@ -243,6 +243,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
                 catch (Exception Exc)
                 {
                     UiUtils.log_error("Errore imprevisto aggiornamento attributo", Exc);
+                    editor.AbortOperation();
+                    return;
                 }
                 editor.StopOperation("Aggiornamento attributi");
 
@@ -259,9 +261,12 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
             string str = string.Format("Il valore del campo {0} non è valido", nome);
             System.Windows.Forms.MessageBox.Show(str, LANRATEC.DBTopo.EditorArcGIS.Properties.Resources.NOME_PRODOTTO, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
 
-            // Setting the cell to null raises CellValueChanged, so during an edit session the
-            // cleared value goes through the save path.
+            // Setting the cell to null raises CellValueChanged; the loading flag keeps the
+            // cleared value out of the save path.
+            bool caricamentoPrecedente = this.caricamentoAttributi;
+            this.caricamentoAttributi = true;
             dgAttributi.Rows[e.RowIndex].Cells[1].Value = null;
+            this.caricamentoAttributi = caricamentoPrecedente;
             // Cancel is set to false so the grid can leave the cell instead of holding the user in
             // it.
             e.Cancel = false;
