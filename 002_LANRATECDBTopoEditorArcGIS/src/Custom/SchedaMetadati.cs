@@ -204,7 +204,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
 
 
                             }
-                            else
+                            else if (!(cc != null && cc.DominioCustom))
                             {
                                 this.dgAttributi.Rows[newrow].Cells[1].Value = text_value; //carico la value
                                 // The grid parses edits to this type. Text that fails to parse
@@ -321,6 +321,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
             catch (Exception errAggiornaAttributo)
             {
                 UiUtils.log_error("Errore imprevisto aggiornamento attributo", errAggiornaAttributo);
+                this.editor.AbortOperation();
+                return;
             }
             this.editor.StopOperation("Aggiornamento attributi");
 
