@@ -179,7 +179,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
 
                                     dgAttributi.Rows[rowIndex].Cells[1].ValueType = typeof(string);
                                 }
-                                else
+                                else if (customCell == null || !customCell.DominioCustom)
                                 {
                                     dgAttributi.Rows[rowIndex].Cells[1].Value = valore;
                                     // Without a domain the cell is typed from the field type, so
