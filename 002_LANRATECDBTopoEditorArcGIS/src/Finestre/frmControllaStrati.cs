@@ -172,10 +172,13 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
 								Application.DoEvents();
 							}
 							this.CreaLayerErrori();
-							this.valutaStatoProposta(findError);
+							if (!this.stopControl || findError)
+								this.valutaStatoProposta(findError);
 							this.timerProgressBar.Enabled = false;
 							this.avanzamentoControlliPrb.Value = 100;
-							if (findError)
+							if (this.stopControl)
+								MessageBox.Show("Controlli di validazione interrotti, non tutte le regole selezionate sono state eseguite", "Avviso", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+							else if (findError)
 								MessageBox.Show("Controlli di validazione terminati, sono state rilevate delle segnalazioni", "Avviso", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 							else
 								MessageBox.Show("Controlli di validazione terminati, nessuna segnalazione rilevata", "Avviso", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
@@ -320,13 +323,13 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
 				IQueryFilter queryFilter = new QueryFilterClass();
 				queryFilter.SubFields = "ID_CV";
 				IQueryFilterDefinition2 queryFilterDef = queryFilter as IQueryFilterDefinition2;
-				// DISTINCT returns one row per ID_CV. Null or empty values are skipped below.
+				// DISTINCT returns one row per ID_CV. Null values are skipped below.
 				queryFilterDef.PrefixClause = "DISTINCT";
 				IFeatureCursor cursor = featureClassErrori.Search(queryFilter, false);
 				IFeature feature;
 				while ((feature = cursor.NextFeature()) != null) {
 					string value = feature.getValue<string>("ID_CV");
-					if (!String.IsNullOrEmpty(value))
+					if (value != null)
 						identificativi.Add(value);
 				}
 				ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursor);
@@ -396,7 +399,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
 		{
 			foreach(DataGridViewRow dgvr in this.elencoControlli.Rows) {
 				dgvr.Cells[0].Value = null;
-				dgvr.Cells[2].Value = null;
+				dgvr.Cells[4].Value = null;
 			}
 		}
 
