@@ -121,7 +121,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
             pnlElaborazione.Visible = true;
             // pnlElaborazione fills the form and is in front of the other controls, so once it is
             // shown the start button cannot be clicked again while the worker is running.
-            backgroundWorker1.RunWorkerAsync();
+            backgroundWorker1.RunWorkerAsync(txtUrlStrati.Text);
         }
 
         private PropostaAggiornamento _propostaRidotta;
@@ -828,10 +828,9 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
             // Set before any work starts. It is cleared only in RunWorkerCompleted, on success, on
             // cancellation and on every step failure.
             disableWindowClose = true;
+            string pathZip = (string)e.Argument;
             //estrazione dei dati
-            elencoControlli.Rows[0].Selected = true;
-            elencoControlli.Rows[0].Cells[0].Value = LANRATEC.DBTopo.EditorArcGIS.Properties.Resources.validazione_running;
-            Application.DoEvents();
+            aggiornaRiga(0, LANRATEC.DBTopo.EditorArcGIS.Properties.Resources.validazione_running, true);
 
             try
             {
@@ -840,7 +839,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
                 using (var ms = new MemoryStream())
                 {
 
-                    using (var zip = Ionic.Zip.ZipFile.Read(txtUrlStrati.Text))
+                    using (var zip = Ionic.Zip.ZipFile.Read(pathZip))
                     {
                         // SingleOrDefault returns null when no entry matches, which is handled
                         // just below. More than one entry ending in "_properties.xml" throws
@@ -849,11 +848,9 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
                         var propFile=zip.SingleOrDefault(f => f.FileName.EndsWith("_properties.xml"));
                         if (propFile == null)
                         {
-                            MessageBox.Show("Il file selezionato non contiene il file delle proprietà, impossibile continuare", "Importazione PdA Ridotta", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            mostraMessaggio("Il file selezionato non contiene il file delle proprietà, impossibile continuare", "Importazione PdA Ridotta", MessageBoxIcon.Warning);
                             UiUtils.log_error("Il file selezionato non contiene il file delle proprietà, impossibile continuare");
-                            elencoControlli.Rows[0].Cells[0].Value = LANRATEC.DBTopo.EditorArcGIS.Properties.Resources.validazione_error;
-                            elencoControlli.Rows[0].Selected = false;
-                            Application.DoEvents();
+                            aggiornaRiga(0, LANRATEC.DBTopo.EditorArcGIS.Properties.Resources.validazione_error, false);
                             // Setting Cancel makes RunWorkerCompleted see Cancelled and skip every
                             // later step. Each early exit here must set it; otherwise the steps
                             // after extraction would run on incomplete data.
@@ -882,11 +879,9 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
                     // catch below instead of this message.
                     if (pubbR.Value.ToLower() !="true")
                     {
-                        MessageBox.Show("Il file selezionato non contiene una Proposta di Aggiornamento ridotta, impossibile continuare", "Caricamento Dati di Import", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        mostraMessaggio("Il file selezionato non contiene una Proposta di Aggiornamento ridotta, impossibile continuare", "Caricamento Dati di Import", MessageBoxIcon.Warning);
                         UiUtils.log_error("Il file selezionato non contiene una Proposta di Aggiornamento ridotta, impossibile continuare");
-                        elencoControlli.Rows[0].Cells[0].Value = LANRATEC.DBTopo.EditorArcGIS.Properties.Resources.validazione_error;
-                        elencoControlli.Rows[0].Selected = false;
-                        Application.DoEvents();
+                        aggiornaRiga(0, LANRATEC.DBTopo.EditorArcGIS.Properties.Resources.validazione_error, false);
                         e.Cancel = true;
                         return;
                     }
@@ -897,11 +892,9 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
                     // throws and goes to the catch below.
                     if (EsisteGia(idElement.Value))
                     {
-                        MessageBox.Show("Esiste già una PdA con lo stesso id della proposta di aggiornamento che si vuole importare, impossibile continuare", "Caricamento Dati di Import", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        mostraMessaggio("Esiste già una PdA con lo stesso id della proposta di aggiornamento che si vuole importare, impossibile continuare", "Caricamento Dati di Import", MessageBoxIcon.Warning);
                         UiUtils.log_error("Esiste già una PdA con lo stesso id, impossibile continuare");
-                        elencoControlli.Rows[0].Cells[0].Value = LANRATEC.DBTopo.EditorArcGIS.Properties.Resources.validazione_error;
-                        elencoControlli.Rows[0].Selected = false;
-                        Application.DoEvents();
+                        aggiornaRiga(0, LANRATEC.DBTopo.EditorArcGIS.Properties.Resources.validazione_error, false);
                         e.Cancel = true;
                         return;
                     }
@@ -909,7 +902,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
 
 
                 //apertura Zip contente i dati
-                using (var zip = new Ionic.Zip.ZipFile(txtUrlStrati.Text))
+                using (var zip = new Ionic.Zip.ZipFile(pathZip))
                 {
                     foreach (var z in zip)
                     {
@@ -930,18 +923,31 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Errore nell'import della PdA ridotta, consultare i log.", "Caricamento Dati di Import", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                mostraMessaggio("Errore nell'import della PdA ridotta, consultare i log.", "Caricamento Dati di Import", MessageBoxIcon.Stop);
                 UiUtils.log_error("Errore unzip pda ridotta", ex);
-                elencoControlli.Rows[0].Cells[0].Value = LANRATEC.DBTopo.EditorArcGIS.Properties.Resources.validazione_error;
-                elencoControlli.Rows[0].Selected = false;
-                Application.DoEvents();
+                aggiornaRiga(0, LANRATEC.DBTopo.EditorArcGIS.Properties.Resources.validazione_error, false);
                 e.Cancel = true;
                 return;
             }
 
-            elencoControlli.Rows[0].Cells[0].Value = LANRATEC.DBTopo.EditorArcGIS.Properties.Resources.validazione_ok;
-            elencoControlli.Rows[0].Selected = false;
-            Application.DoEvents();
+            aggiornaRiga(0, LANRATEC.DBTopo.EditorArcGIS.Properties.Resources.validazione_ok, false);
+        }
+
+        private void aggiornaRiga(int indice, object valore, bool selezionata)
+        {
+            Invoke((MethodInvoker)delegate
+            {
+                elencoControlli.Rows[indice].Cells[0].Value = valore;
+                elencoControlli.Rows[indice].Selected = selezionata;
+            });
+        }
+
+        private void mostraMessaggio(string testo, string titolo, MessageBoxIcon icona)
+        {
+            Invoke((MethodInvoker)delegate
+            {
+                MessageBox.Show(testo, titolo, MessageBoxButtons.OK, icona);
+            });
         }
 
         /// <summary>
