@@ -227,6 +227,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
 
         private void dgvAllegati_CellClick(object sender, DataGridViewCellEventArgs e)
         {
+            if (e.RowIndex < 0) return;
             switch (e.ColumnIndex)
             {
                 // Indices 3 and 4 are viewColumn and delColumn in the designer's column order;
@@ -696,6 +697,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
                 IFeatureClass featClass;
                 IFeatureWorkspace featWsp = (IFeatureWorkspace)wsp;
                 featClass = featWsp.OpenFeatureClass(Properties.Resources.FEATURE_CLASS_PROPOSTE);
+                bool stored = false;
                 try
                 {
                     wse.StartEditOperation();
@@ -720,6 +722,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
                     if (proposta.FontePredefinita != null)
                         feature.set_Value(feature.Fields.FindField("ID_FONTE"), proposta.FontePredefinita.ID_FONTE);
                     feature.Store();
+                    stored = true;
 
                     return true;
                 }
@@ -731,9 +734,12 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
                 }
                 finally
                 {
-                    // Closes the edit operation on both success and failure, before the outer
-                    // finally stops the session.
-                    wse.StopEditOperation();
+                    // Closes the edit operation on success and aborts it on failure, before the
+                    // outer finally stops the session.
+                    if (stored)
+                        wse.StopEditOperation();
+                    else
+                        wse.AbortEditOperation();
                 }
             }
             catch (Exception ex)
