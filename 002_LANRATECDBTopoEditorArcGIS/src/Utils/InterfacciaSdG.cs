@@ -437,7 +437,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Utils
 
                 DeleteField _deleteField = new DeleteField();
 
-                string[] shapeFiles = Directory.GetFiles(pathCartellaStrati);
+                string[] shapeFiles = Directory.GetFiles(pathCartellaStrati, "*.shp");
                 foreach (string shapePath in shapeFiles)
                 {
                     string shapeName = Path.GetFileName(shapePath); // nome del file non comprensivo della cartella
