@@ -207,6 +207,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Utils
 
         #region gestione valori di default classi edit
 
+        private static readonly Lazy<XmlSerializer> serializerValoriDefault = new Lazy<XmlSerializer>(() => new XmlSerializer(typeof(List<ValoriDefaultClasse>), new XmlRootAttribute("ValoriDefaultProposta")));
+
         /// <summary>
         /// restituisce i valori di default per la proposta
         /// NOTA: questi valori non corrispondono ai valori di default dei campi della classe ma a quelli che l'utente ha impostato per la proposta
@@ -226,7 +228,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Utils
                 {
                     // Root name and element names make a file like <ValoriDefaultProposta><class
                     // Classe="X"><field name="A" default="1"/></class></ValoriDefaultProposta>.
-                    XmlSerializer serializer = new XmlSerializer(typeof(List<ValoriDefaultClasse>), new XmlRootAttribute("ValoriDefaultProposta"));
+                    XmlSerializer serializer = serializerValoriDefault.Value;
                     using (TextReader reader = new StreamReader(path_valori_default))
                     {
                         Object result = serializer.Deserialize(reader);
@@ -254,7 +256,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Utils
                 // This root name must match the one used by every reader, or the file written here
                 // cannot be read back. The serializer is built for List<ValoriDefaultClasse>, so
                 // callers must pass an actual List; every caller passes one.
-                XmlSerializer serializer = new XmlSerializer(typeof(List<ValoriDefaultClasse>), new XmlRootAttribute("ValoriDefaultProposta"));
+                XmlSerializer serializer = serializerValoriDefault.Value;
                 XmlSerializerNamespaces customNamespace = new XmlSerializerNamespaces();
                 customNamespace.Add("", "");
                 // StreamWriter truncates the existing file, so each save replaces the whole
@@ -397,7 +399,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Utils
                 String path_valori_default = Path.Combine(dir_proposta, Properties.Resources.NOME_FILE_VALORI_DEFAULT_PROPOSTA);
                 if (File.Exists(path_valori_default))
                 {
-                    XmlSerializer serializer = new XmlSerializer(typeof(List<ValoriDefaultClasse>), new XmlRootAttribute("ValoriDefaultProposta"));
+                    XmlSerializer serializer = serializerValoriDefault.Value;
                     using (TextReader reader = new StreamReader(path_valori_default))
                     {
                         Object result = serializer.Deserialize(reader);
@@ -460,7 +462,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Utils
                 String path_valori_default = Path.Combine(dir_proposta, Properties.Resources.NOME_FILE_VALORI_DEFAULT_PROPOSTA);
                 if (File.Exists(path_valori_default))
                 {
-                    XmlSerializer serializer = new XmlSerializer(typeof(List<ValoriDefaultClasse>), new XmlRootAttribute("ValoriDefaultProposta"));
+                    XmlSerializer serializer = serializerValoriDefault.Value;
                     using (TextReader reader = new StreamReader(path_valori_default))
                     {
                         Object result = serializer.Deserialize(reader);
