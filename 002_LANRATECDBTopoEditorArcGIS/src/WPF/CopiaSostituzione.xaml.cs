@@ -475,7 +475,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.WPF
                             else
                             {
                                 // The feature is created before the copies succeed; if they fail
-                                // it stays in the operation without attributes or shape.
+                                // it is deleted again.
                                 IFeature pFeatureTo = pFeatClassTo.CreateFeature();
                                 if (indiceIDF >= 0)
                                 {
@@ -492,7 +492,9 @@ namespace LANRATEC.DBTopo.EditorArcGIS.WPF
                                     {
                                         quanteFonti++;
                                     }
+                                    else pFeatureTo.Delete();
                                 }
+                                else pFeatureTo.Delete();
                             }
                         }
                         id = ids.Next();
@@ -1489,9 +1491,9 @@ namespace LANRATEC.DBTopo.EditorArcGIS.WPF
                 {
                     string nomeTo = UiUtils.GetNome(ftrCls);
                     Relazione rel = this.estensione.Relazioni.SingleOrDefault(t => t.Origine == nomeFrom && t.Destinazione == nomeTo);
-                    // Returns at the first child with no relation, so children later in the list
-                    // are not processed.
-                    if (rel == null) return true;
+                    // A child with no relation is skipped; children later in the list are still
+                    // processed.
+                    if (rel == null) continue;
                     string msg = string.Format(" Sostituzione/import di [{0}] in [{1}] su [Entrambi]", nomeFrom, nomeTo);
                     logger.Logga(msg);
                     string campoRelazioneFrom = rel.FKOrigine;
@@ -1534,6 +1536,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.WPF
             try
             {
                 // Lists are cleared before reloading so entries do not build up between loads.
+                this.salvaImpostazioni = false;
                 if (this.listaElementi != null) this.listaElementi.Clear();
                 if (this.listaTabelle != null) this.listaTabelle.Clear();
 
