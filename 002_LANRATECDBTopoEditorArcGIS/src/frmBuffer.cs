@@ -94,7 +94,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS {
                         descrizione = ((int)feature.get_Value(indice)).ToString();
                         campo = mappingEntita.GetCampo("Esponente");
                         indice = feature.Fields.FindField(campo);
-                        descrizione += (string)feature.get_Value(indice);
+                        descrizione += Convert.ToString(feature.get_Value(indice));
                     }
                     // Column order is relied on elsewhere: zoom and double-click parse the object
                     // ID from cell 0, and associaBtn_Click reads the UUID from cell 3.
@@ -104,7 +104,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS {
                 }
                 Cursor.Current = Cursors.Arrow;
             } catch (Exception exc) {
-
+                Cursor.Current = Cursors.Arrow;
+                MessageBox.Show(exc.Message, "Errore", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
