@@ -262,8 +262,9 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                                     //corrsipondente a quanti errori ci sono -1 rispetto all'elenco dei 5
                                     numero_errori_totali += Int32.Parse(gp.GetMessage(gp.MessageCount - 2));
                                     //prese il blocco riscontrato da questo controllo in or al blocco della regola this.
-                                    if (bool.TryParse(gp.GetMessage(gp.MessageCount - 3), out blocco_regola))
-                                        blocco_regola = bool.Parse(gp.GetMessage(gp.MessageCount - 3));
+                                    bool blocco_controllo;
+                                    if (bool.TryParse(gp.GetMessage(gp.MessageCount - 3), out blocco_controllo))
+                                        blocco_regola = blocco_regola || blocco_controllo;
 
                                     //aggiorna la progress bar
                                     avanzamentoControlliPrb.Value++;
