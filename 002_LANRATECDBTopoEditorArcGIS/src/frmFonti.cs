@@ -191,16 +191,16 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 				// nothing selected adds no filter.
 				string categoria = string.Format("{0}", cbCategoria.SelectedValue);
 				if (categoria != string.Empty)
-					select = select.Where(f => f.CATEGORIA == categoria);
+					select = select.Where(f => f.CATEGORIA.Trim() == categoria);
 				string formato= string.Format("{0}", cbFormato.SelectedValue);
 				if (formato != string.Empty)
-					select = select.Where(f => f.FORMATO == formato);
+					select = select.Where(f => f.FORMATO.Trim() == formato);
 				string ente = string.Format("{0}", cbEnteProd.SelectedValue);
 				if (ente != string.Empty)
-					select = select.Where(f => f.ENTE_PROD == ente);
+					select = select.Where(f => f.ENTE_PROD.Trim() == ente);
 				string prodotto = string.Format("{0}", cbProdotto.SelectedValue);
 				if (prodotto != string.Empty)
-					select = select.Where(f => f.PRODOTTO == prodotto);
+					select = select.Where(f => f.PRODOTTO.Trim() == prodotto);
 
 				// The list is rebuilt from listaFonti in load order, so an earlier header sort is
 				// not carried over.
