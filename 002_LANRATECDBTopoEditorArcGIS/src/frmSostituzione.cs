@@ -68,7 +68,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             //1. Relazioni di tipo 3
             //   Se una delle classi origine/destinazione è editabile l'altra diventa editabile
             string nome = UiUtils.GetNome(featureClass);
-            var relazioniTipoTreConInNome = estensione.Relazioni.Where(r => (r.Cardinalita == "3" && r.Origine == nome) || r.Destinazione == nome);
+            var relazioniTipoTreConInNome = estensione.Relazioni.Where(r => r.Cardinalita == "3" && (r.Origine == nome || r.Destinazione == nome));
             foreach (var relazione in relazioniTipoTreConInNome)
             {
                 var opposto = relazione.Origine == nome ? relazione.Destinazione : relazione.Origine;
@@ -100,7 +100,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 var tabellaNome = relazione.Destinazione;
                 ITable tabellaRelazione = UiUtils.get_standalone_table(((IDataset)featureClass).Workspace, tabellaNome);
                 if (tabellaRelazione == null) continue;
-                if (this.lbElementi.Items.OfType<RelazioneImportata>().Count(sr => ((IDataset)sr.Tabella).Name == relazione.Tabella) > 0) continue;
+                if (this.lbElementi.Items.OfType<RelazioneImportata>().Count(sr => ((IDataset)sr.Tabella).Name == tabellaNome) > 0) continue;
                 this.lbElementi.Items.Add(new RelazioneImportata()
                 {
                     Tabella = tabellaRelazione,
