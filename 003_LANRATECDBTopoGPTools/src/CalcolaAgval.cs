@@ -322,9 +322,16 @@ namespace LANRATEC.DBTopo.GPTools
 
                     // creazione dell'editor di sessione
                     IWorkspaceEdit wkEdit = ((IDataset)valuesClass).Workspace as IWorkspaceEdit;
+                    // A session already open is used, and left open, as it is.
+                    bool avviaEdit = wkEdit != null && !wkEdit.IsBeingEdited();
 
                     try
                     {
+                        if (avviaEdit)
+                            wkEdit.StartEditing(false);
+                        if (wkEdit != null)
+                            wkEdit.StartEditOperation();
+
                         // ciclo sulle feature filtrate dalla clausola where
                         foreach (IFeature valuesFeature in valuesClass.SearchIter(queryFilter, false))
                         {
@@ -412,6 +419,13 @@ namespace LANRATEC.DBTopo.GPTools
                     }
                     finally
                     {
+                        if (wkEdit != null && wkEdit.IsBeingEdited())
+                        {
+                            wkEdit.StopEditOperation();
+                            if (avviaEdit)
+                                wkEdit.StopEditing(true);
+                        }
+
                         // Forces collection of the COM wrappers left by the feature iteration,
                         // even when the loop throws.
                         GC.Collect();
@@ -421,7 +435,8 @@ namespace LANRATEC.DBTopo.GPTools
             catch (Exception ex)
             {
                 // Every failure ends here as a single error. Features stored before the failure
-                // keep their changes, because each Store is written on its own.
+                // keep their changes, because the operation is stopped and a session the tool
+                // opened is saved even when the loop throws.
                 message.AddError(1, "Impossibile avviare il tool" + "\n" + ex.Message);
             }
         }
