@@ -354,10 +354,12 @@ namespace LANRATEC.DBTopo.GPTools
 
                             }
                             ITopologicalOperator unionTopoBase = null;
-                            // Only polygon B classes produce a polygon union. Every other shape
-                            // type, points included, is unioned as a polyline.
+                            // Only polygon B classes produce a polygon union. Point and multipoint
+                            // B classes are unioned as a multipoint, every other type as a polyline.
                             if (featureClassTarget.ShapeType == esriGeometryType.esriGeometryPolygon)
                                 unionTopoBase = new PolygonClass();
+                            else if (featureClassTarget.ShapeType == esriGeometryType.esriGeometryPoint || featureClassTarget.ShapeType == esriGeometryType.esriGeometryMultipoint)
+                                unionTopoBase = new MultipointClass();
                             else
                                 unionTopoBase = new PolylineClass();
 

@@ -1,4 +1,4 @@
-// Stand-in of ArcObjects' geometries (points, polylines, polygons, bags) and their operators,
+// Stand-in of ArcObjects' geometries (points, multipoints, polylines, polygons, bags) and their operators,
 // doing their work through NetTopologySuite.
 using System;
 using System.Collections.Generic;
@@ -140,6 +140,12 @@ namespace ESRI.ArcGIS.Geometry
             if (Math.Abs(dx) > Tolleranza) return Math.Sign(dx);
             return Math.Abs(dy) > Tolleranza ? Math.Sign(dy) : 0;
         }
+    }
+
+    public class MultipointClass : Geometria
+    {
+        internal override int Dimensione => 0;
+        public override esriGeometryType GeometryType => esriGeometryType.esriGeometryMultipoint;
     }
 
     public partial class PolylineClass : Geometria, IPolyline, IPointCollection
