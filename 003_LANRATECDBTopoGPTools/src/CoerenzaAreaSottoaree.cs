@@ -323,9 +323,9 @@ namespace LANRATEC.DBTopo.GPTools
                 // Check parent features against their children
                 foreach (IFeature inFeature in inFeatureClass.SearchIter())
                 {
-                    // A null key field comes back as DBNull, and a direct cast of DBNull to string
-                    // throws. The outer catch then ends the whole run.
-                    string chiaveFeature = (string)inFeature.Value[FCAreaIdx];
+                    // A null key field comes back as DBNull, which reads as null here. Null keys
+                    // are never in the list, so those areas are skipped.
+                    string chiaveFeature = inFeature.Value[FCAreaIdx] as string;
                     if (chiaviId.Contains(chiaveFeature))
                     {
                         IQueryFilter efQuery = new QueryFilterClass()
@@ -417,11 +417,13 @@ namespace LANRATEC.DBTopo.GPTools
                 // written to the error class, and the count messages are never sent.
                 foreach (IFeature parentFeature in inFeatureClass.SearchIter())
                 {
-                    string pKeyId = (string)parentFeature.Value[FCAreaIdx];
+                    string pKeyId = parentFeature.Value[FCAreaIdx] as string;
                     // After the loop this holds the last area's TY_E. It is the fallback type for
-                    // orphan sub-areas that have no TY_E field. If the area class has no TY_E, the
-                    // index is -1 and this line throws.
-                    tipoEntita = (string)parentFeature.Value[tipoEntitaIdx];
+                    // orphan sub-areas that have no TY_E field. If the area class has no TY_E, it
+                    // stays empty.
+                    if (tipoEntitaIdx != -1)
+                        tipoEntita = parentFeature.Value[tipoEntitaIdx] as string ?? String.Empty;
+                    if (pKeyId == null) continue;
                     if (parentKeys.ContainsKey(pKeyId))
                     {
                         message.AddError(2, "La chiave '" + pKeyId + "' risulta duplicata all'interno della classe principale " + ((IDataset)inFeatureClass).Name);
