@@ -318,9 +318,8 @@ namespace LANRATEC.DBTopo.GPTools
                     {
 
                         int index = featurePoligono.Fields.FindField(chiaveRicercaP);
-                        // The explicit cast throws if the key field is not a string type. A DBNull
-                        // value also fails the cast, and the outer catch then aborts the run.
-                        string id = (string)featurePoligono.get_Value(index);
+                        // The "as string" cast turns DBNull and non-string values into null.
+                        string id = featurePoligono.get_Value(index) as string;
 
                         // Only polygons whose key appeared in either filtered search are checked.
                         // Null keys are never added to idLineIntersections, so polygons with a
@@ -415,24 +414,25 @@ namespace LANRATEC.DBTopo.GPTools
                     string valore = string.Empty;
                     foreach (IFeature entityFeature in featurePoligoni.SearchIter(null, false))
                     {
-                        string chiave = (string)entityFeature.get_Value(entityFeature.Fields.FindField(chiaveRicercaP));
+                        string chiave = entityFeature.get_Value(entityFeature.Fields.FindField(chiaveRicercaP)) as string;
                         //append il tipo entita
-                        valore = (string)entityFeature.get_Value(entityFeature.Fields.FindField("TY_E"));
+                        int idxTipo = entityFeature.Fields.FindField("TY_E");
+                        valore = idxTipo == -1 ? string.Empty : (entityFeature.get_Value(idxTipo) as string ?? string.Empty);
                         // Duplicate values of the polygon key make Dictionary.Add throw. The outer
                         // catch then ends the whole run with a single error, and nothing is
-                        // written to the error layer.
-                        entitadict.Add(chiave, valore);
+                        // written to the error layer. A polygon with a null key is left out.
+                        if (chiave != null)
+                            entitadict.Add(chiave, valore);
                     }
                     foreach (IFeature boundaryFeature in featureBordi.SearchIter(null, false))
                     {
                         int index = boundaryFeature.Fields.FindField(chiaveRicercaE);
-                        string chiave = (string)boundaryFeature.get_Value(index);
+                        string chiave = boundaryFeature.get_Value(index) as string;
                         string tipoEntita = string.Empty;
 
                         // Boundaries whose key matches no polygon at all become error "0603", with
-                        // the boundary's own shape. A null key makes TryGetValue throw, which also
-                        // ends up in the outer catch.
-                        if (!entitadict.TryGetValue(chiave, out tipoEntita))
+                        // the boundary's own shape. A null key matches no polygon either.
+                        if (chiave == null || !entitadict.TryGetValue(chiave, out tipoEntita))
                         {
                             string IDElementoErrato = string.Empty;
                             string tyElementoErrato = string.Empty;
@@ -472,7 +472,7 @@ namespace LANRATEC.DBTopo.GPTools
             }
             catch (Exception ex)
             {
-                // Any exception, including the duplicate or null key cases above, becomes error
+                // Any exception, including the duplicate key case above, becomes error
                 // code 1. Errors collected up to that point are not written.
                 message.AddError(1, "Impossibile avviare il tool\n" + ex.Message);
             }
