@@ -309,9 +309,9 @@ namespace LANRATEC.DBTopo.GPTools
                                     if (typeAFeat != null)
                                     {
                                         int i = typeAFeat.Fields.FindField("ID_E");
-                                        // A null ID_E makes this cast yield null rather than
-                                        // throw.
-                                        id_e = (string)typeAFeat.get_Value(typeAFeat.Fields.FindField("ID_E"));
+                                        // A null ID_E leaves the label as
+                                        // "ID_E non determinato".
+                                        id_e = typeAFeat.get_Value(typeAFeat.Fields.FindField("ID_E")) as string ?? id_e;
                                     }
                                     // Releases the cursor on every piece so database cursors do
                                     // not accumulate inside the loop.
