@@ -301,8 +301,8 @@ namespace LANRATEC.DBTopo.GPTools
                     // the where clause selects which lines are checked.
                     foreach (IFeature featLinea in featureclassLinea.SearchIter(null, false))
                     {
-                        // A direct cast, so the key field must hold text.
-                        string chiave = (string)featLinea.Value[campoChiaveLinea];
+                        // Non-text or null key values give null, which is never in listaChiavi.
+                        string chiave = featLinea.Value[campoChiaveLinea] as string;
                         if (listaChiavi.Contains(chiave))
                         {
                             IQueryFilter queryFilterTratti = new QueryFilterClass();
@@ -396,10 +396,12 @@ namespace LANRATEC.DBTopo.GPTools
                     int campoTipo3 = featureclassLinea.Fields.FindField("TY_E");
                     foreach (IFeature featureTratti in featureclassLinea.SearchIter(null, false))
                     {
-                        string chiave = (string)featureTratti.Value[campoChiaveLinea];
+                        string chiave = featureTratti.Value[campoChiaveLinea] as string;
                         // tipo3 ends up holding the type of the last line read. Segments lacking
                         // TY_E receive that value, whichever line it came from.
-                        tipo3 = (string)featureTratti.Value[campoTipo3];
+                        tipo3 = campoTipo3 == -1 ? string.Empty : (featureTratti.Value[campoTipo3] as string ?? string.Empty);
+                        if (chiave == null)
+                            continue;
                         if (listaChiaviTratti.ContainsKey(chiave))
                         {
                             message.AddError(2, "La chiave '" + chiave + "' risulta duplicata all'interno della classe principale " + ((IDataset)featureclassLinea).Name);
@@ -460,8 +462,8 @@ namespace LANRATEC.DBTopo.GPTools
             }
             catch (Exception ex)
             {
-                // Any exception, including missing key fields or a non-text key value, ends the
-                // run here with no count messages.
+                // Any exception, including missing key fields, ends the run here with no count
+                // messages.
                 message.AddError(1, "Impossibile avviare il tool\n" + ex.Message);
             }
         }
