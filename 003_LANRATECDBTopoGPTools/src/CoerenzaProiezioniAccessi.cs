@@ -321,6 +321,8 @@ namespace LANRATEC.DBTopo.GPTools
                     
                     //MakeFeatureLayer
                     MakeFeatureLayer sourceLayer = new MakeFeatureLayer(iFeatureClass2, inputLayerName);
+                    if (!string.IsNullOrEmpty(strWhedreP2))
+                        sourceLayer.where_clause = strWhedreP2;
                     // If the layer cannot be made, the road check is skipped and only the parent
                     // check runs.
                     if (gp.Execute(sourceLayer, null) != null)
@@ -403,32 +405,31 @@ namespace LANRATEC.DBTopo.GPTools
                     //dizionario 1
                     foreach (IFeature iFeatinput1 in iFeatureClass.SearchIter(null, false))
                     {
-                        // A null ID_E fails this cast, and the exception aborts the whole tool
-                        // through the outer catch.
-                        string strIdesternoP1 = (string)iFeatinput1.get_Value(iFeatinput1.Fields.FindField("ID_E"));
+                        // A null ID_E gives a null key, and such an access is not added to the
+                        // dictionary.
+                        string strIdesternoP1 = iFeatinput1.get_Value(iFeatinput1.Fields.FindField("ID_E")) as string;
                        // After the loop, tipoP keeps the TY_E of the last access read. It is used
                        // below as the fallback code when a projection has no TY_E field.
                        tipoP = (string)iFeatinput1.get_Value(iFeatinput1.Fields.FindField("TY_E"));
-                        // Add throws on a duplicate ID_E, which ends the run through the outer
-                        // catch with no errors written.
-                        diChiaviFeatClassI1.Add(strIdesternoP1, tipoP);
+                        // A duplicate ID_E keeps the type of the last access read with that ID_E.
+                        if (strIdesternoP1 != null)
+                            diChiaviFeatClassI1[strIdesternoP1] = tipoP;
                     }
 
                     #endregion
 
                     #region Errati se non presenti proiezioni corrispondenti
-                    // Every projection is checked, regardless of the where clause.
-                    foreach (IFeature iFeatinput2 in iFeatureClass2.SearchIter(null, false))
+                    // Only the projections that satisfy the where clause are checked.
+                    foreach (IFeature iFeatinput2 in iFeatureClass2.SearchIter(qryFilterInput2, false))
                     {
                         int pos = iFeatinput2.Fields.FindField("ID_E");
-                        // A null ID_E throws here. A null key in TryGetValue would also throw.
-                        // Either way the outer catch ends the run.
-                        string strIDP = (string)iFeatinput2.get_Value(pos);
+                        // A null ID_E gives a null key, and such a projection has no parent.
+                        string strIDP = iFeatinput2.get_Value(pos) as string;
                         string valore = string.Empty;
 
                         // A projection is an error when no access has the same ID_E. The match is
                         // exact, so "A1" and "a1" do not match.
-                        if (!diChiaviFeatClassI1.TryGetValue(strIDP, out valore))
+                        if (strIDP == null || !diChiaviFeatClassI1.TryGetValue(strIDP, out valore))
                         {
 
                             string idError = string.Empty;
@@ -483,7 +484,7 @@ namespace LANRATEC.DBTopo.GPTools
             }
             catch (Exception ex)
             {
-                // Any exception, including duplicate keys or null IDs, ends here. Nothing is
+                // Any exception ends here. Nothing is
                 // inserted, because the insert happens only after both checks finish.
                 message.AddError(1, "Impossibile avviare il tool\n"+ ex.Message);
             }

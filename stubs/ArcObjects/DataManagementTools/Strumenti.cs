@@ -40,20 +40,21 @@ namespace ESRI.ArcGIS.DataManagementTools
         }
     }
 
-    /// <summary>Makes a layer of the session over a feature class.</summary>
+    /// <summary>Makes a layer of the session over a feature class, with the where clause as its definition query.</summary>
     public class MakeFeatureLayer : IGPProcess, IStrumentoDiSistema
     {
         public MakeFeatureLayer() { }
         public MakeFeatureLayer(object in_features, object out_layer) { this.in_features = in_features; this.out_layer = out_layer; }
         public object in_features { get; set; }
         public object out_layer { get; set; }
+        public object where_clause { get; set; }
         public string ToolName => "MakeFeatureLayer_management";
 
         IGPValue IStrumentoDiSistema.Esegui(Geoprocessor.Geoprocessor gp)
         {
             string nome = Convert.ToString(out_layer);
             if (Sessione.Layer(nome) != null && !gp.OverwriteOutput) throw new ArgumentException("Il layer " + nome + " esiste già");
-            var layer = new FeatureLayerClass { FeatureClass = Dati.Classe(in_features), Name = nome };
+            var layer = new FeatureLayerClass { FeatureClass = Dati.Classe(in_features), Name = nome, DefinitionExpression = Convert.ToString(where_clause) };
             Sessione.Aggiungi(layer);
             return GPValore.Nuovo(new GPFeatureLayerClass(), layer);
         }
@@ -72,7 +73,7 @@ namespace ESRI.ArcGIS.DataManagementTools
             var layer = GPUtilitiesClass.Risolvi(in_layer) as FeatureLayerClass ?? throw new ArgumentException("Il layer " + in_layer + " non esiste");
             var attuale = ((InsiemeSelezione)layer.SelectionSet).Oid;
             var tutte = new List<int>();
-            for (IFeatureCursor c = layer.FeatureClass.Search(null, false); c.NextFeature() is IFeature f;) tutte.Add(f.OID);
+            for (IFeatureCursor c = layer.FeatureClass.Search(layer.Filtro(null), false); c.NextFeature() is IFeature f;) tutte.Add(f.OID);
             IEnumerable<int> nuova;
             switch (Convert.ToString(selection_type ?? "NEW_SELECTION"))
             {
@@ -84,7 +85,7 @@ namespace ESRI.ArcGIS.DataManagementTools
                 case "CLEAR_SELECTION": nuova = new int[0]; break;
                 default: throw new ArgumentException("selection_type " + selection_type);
             }
-            layer.SelectionSet = new InsiemeSelezione(nuova.ToList());
+            layer.SelectionSet = new InsiemeSelezione(nuova.Intersect(tutte).ToList());
             return GPValore.Nuovo(new GPFeatureLayerClass(), layer);
         }
     }
