@@ -196,9 +196,9 @@ namespace LANRATEC.DBTopo.GPTools
                         IGPMultiValue IGPList = gpArray as IGPMultiValue;
                         // The selected layers are copied into a value table because Intersect
                         // takes a single input that lists all the classes. SetColumns receives the
-                        // number of layers, not the number of columns per row.
+                        // number of columns per row: each row holds one layer.
                         IGpValueTableObject tableObject = new GpValueTableObjectClass ();
-                        tableObject.SetColumns (IGPList.Count);
+                        tableObject.SetColumns (1);
 
                         for (int i = 0; i < IGPList.Count; i++) {
                             object pValue = IGPList.get_Value (i);
