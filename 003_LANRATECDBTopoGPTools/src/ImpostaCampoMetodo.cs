@@ -280,7 +280,7 @@ namespace LANRATEC.DBTopo.GPTools
                                     // A feature with no related records gets an empty list. In
                                     // AnalizzaPadreEFigli that gives METODO 2 or 3 for TP_MODIF 2
                                     // or 3, and no write for 0.
-                                    if (dizValori.ContainsKey(id_e))
+                                    if (id_e != null && dizValori.ContainsKey(id_e))
                                         valoriFigli = dizValori[id_e];
                                     else
                                         valoriFigli = new List<int>();
@@ -321,6 +321,8 @@ namespace LANRATEC.DBTopo.GPTools
                 object tpModifObj = laFeature.get_Value(tpModifField);
                 int tpModif = tpModifObj == DBNull.Value ? 0 : (int)tpModifObj;
 
+                if (id_e == null)
+                    continue;
                 if (diz.ContainsKey(id_e))
                 {
                     lista = diz[id_e];
