@@ -274,10 +274,10 @@ namespace LANRATEC.DBTopo.GPTools
                             int id_e_SezField = featureClassSezione.FindField("ID_E");
                             // Takes the first SEZIONE row whose ID_E is not blank. Breaking out
                             // early leaves the iterator without releasing its cursor. A null ID_E
-                            // makes Trim throw.
+                            // counts as blank.
                             foreach (IFeature featureSezione in featureClassSezione.SearchIter(null, false))
                             {
-                                repositoryNazionale = (string)featureSezione.get_Value(id_e_SezField);
+                                repositoryNazionale = featureSezione.get_Value(id_e_SezField) as string ?? String.Empty;
                                 if (repositoryNazionale.Trim().Length > 0)
                                 {
                                     break;
