@@ -92,9 +92,8 @@ namespace LANRATEC.DBTopo.GPTools
                         errorLevel = featureerrore.Level;
                     featureErrori.set_Value(index, errorLevel);
 
-                    // Rows from plain tables have a null Shape. The buffer then keeps the shape
-                    // set by the previous item, so a table-row error after a feature error is
-                    // inserted with that earlier geometry.
+                    // Rows from plain tables have a null Shape. The buffer's shape is then cleared,
+                    // so no geometry set by a previous item carries over to a table-row error.
                     if (featureerrore.Shape != null)
                     {                     
 
@@ -109,6 +108,8 @@ namespace LANRATEC.DBTopo.GPTools
                             featureErrori.Shape = geo;
                         }
                     }
+                    else
+                        featureErrori.Shape = null;
                     cursore.InsertFeature(featureErrori);
                 }
                 // Flush is what commits the buffered inserts. An exception before this point means

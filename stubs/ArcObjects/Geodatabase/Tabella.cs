@@ -279,7 +279,7 @@ namespace ESRI.ArcGIS.Geodatabase
         public IGeometry Shape
         {
             get { return forma ?? (forma = R[T.IndiceForma] is string wkt ? T.LeggiForma(wkt) : null); }
-            set { forma = value; ScriviForma(); }
+            set { forma = value; if (value == null) R[T.IndiceForma] = DBNull.Value; else ScriviForma(); }
         }
 
         public IGeometry ShapeCopy => Shape == null ? null : T.LeggiForma(Geometria.Wkt(Shape));
