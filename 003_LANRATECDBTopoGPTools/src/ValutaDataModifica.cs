@@ -236,9 +236,13 @@ namespace LANRATEC.DBTopo.GPTools
                         return;
                     }
 
-                    // Taken from the workspace of the features being updated. Stores below are not
+                    // Taken from the workspace of the features being updated. Stores below are
                     // wrapped in an edit operation.
                     IWorkspaceEdit workspaceEdit = (IWorkspaceEdit)((IDataset)fcInputFC).Workspace;
+                    bool avviaEdit = !workspaceEdit.IsBeingEdited();
+                    if (avviaEdit)
+                        workspaceEdit.StartEditing(false);
+                    workspaceEdit.StartEditOperation();
                     try
                     {
                         Dictionary<String, List<DateAggiornamento>> dictDate = null;
@@ -256,9 +260,8 @@ namespace LANRATEC.DBTopo.GPTools
                             if (dictDate == null)
                                 dictDate = CreaDizionarioDate(fcInputAttr);
 
-                            // A non-string or null ID_E gives null here.
-                            // Dictionary.ContainsKey(null) throws ArgumentNullException, which
-                            // ends the whole run through the outer catch.
+                            // A non-string or null ID_E gives null here, and such features are
+                            // skipped.
                             string strId = feature.get_Value(idxIdEFisicoFc) as string;
                             object datamodifica = feature.get_Value(idxDataModificaFc);
                             // A null DT_MODIF leaves DateTime.MinValue (0001-01-01), so any real
@@ -269,7 +272,7 @@ namespace LANRATEC.DBTopo.GPTools
                             // Starts at DateTime.MinValue. If every related record has both dates
                             // null, it stays there and the feature is not changed.
                             DateTime dtMaxAggiornamento = new DateTime();
-                            if (dictDate.ContainsKey(strId) )
+                            if (strId != null && dictDate.ContainsKey(strId) )
                             {
                                 List<DateAggiornamento> listDateAggiornamento = dictDate[strId];
                                 foreach (DateAggiornamento dateAggiornamento in listDateAggiornamento)
@@ -305,7 +308,9 @@ namespace LANRATEC.DBTopo.GPTools
                     }
                     finally
                     {
-
+                        workspaceEdit.StopEditOperation();
+                        if (avviaEdit)
+                            workspaceEdit.StopEditing(true);
                     }
                 }
             }
@@ -333,9 +338,10 @@ namespace LANRATEC.DBTopo.GPTools
             foreach (IFeature feature in fcFiglio.SearchIter(qf, false))
             {
                 List<DateAggiornamento> listDateAggiornamento = null;
-                // Rows whose ID_E is not a string give a null key. Dictionary.Add then throws,
-                // which aborts the tool through Execute's catch.
+                // Rows whose ID_E is not a string give a null key, and such rows are skipped.
                 string strId = feature.get_Value(idxIdEFisicoTabellaAttr) as string;
+                if (strId == null)
+                    continue;
                 DateAggiornamento dateAgg = new DateAggiornamento();
                 dateAgg.dataCreazione = feature.get_Value(idxDataCreazioneTabellaAttr);
                 dateAgg.dataModifica = feature.get_Value(idxDataModificaTabellaAttr);
