@@ -286,7 +286,7 @@ namespace LANRATEC.DBTopo.GPTools
                         // dictionary stays valid after the cursor moves on.
                         while (row != null)
                         {
-                            string fid = (string)row.get_Value(row.Fields.FindField("ID_F"));
+                            string fid = Convert.ToString(row.get_Value(row.Fields.FindField("ID_F")));
                             if (posrelDictionary.ContainsKey(fid))
                             {
                                 List<IRow> list = null;
@@ -334,7 +334,11 @@ namespace LANRATEC.DBTopo.GPTools
                         {
                             List<int> listaPosrel = new List<int>();
                             foreach (IRow row in rows)
-                                listaPosrel.Add((int)row.get_Value(row.Fields.FindField("Posrel")));
+                            {
+                                object posrel = row.get_Value(row.Fields.FindField("Posrel"));
+                                if (!(posrel is DBNull) && posrel != null)
+                                    listaPosrel.Add(Convert.ToInt32(posrel));
+                            }
                             // Any repeat counts: for example values 1, 2, 2 give 2 distinct out of
                             // 3, so the feature is flagged.
                             if (!(listaPosrel.Distinct().Count() == listaPosrel.Count))
