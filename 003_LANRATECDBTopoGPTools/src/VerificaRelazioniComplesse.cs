@@ -323,14 +323,14 @@ namespace LANRATEC.DBTopo.GPTools
                         while(irow != null)
                         {
                             // Key values are read with "as string", so non-string key fields give
-                            // null, and a null key makes ContainsKey throw.
+                            // null, and null keys are skipped.
                             string chiave_a = ((irow as IRow).get_Value(irow.Fields.FindField(chiave_rel_a))) as string;
                             string chiave_b = ((irow as IRow).get_Value(irow.Fields.FindField(chiave_rel_b))) as string;
                             // The dictionaries act only as sets of the distinct keys present on
                             // each side; the value equals the key and is never read.
-                            if (!relazionia.ContainsKey(chiave_a))
+                            if (chiave_a != null && !relazionia.ContainsKey(chiave_a))
                                 relazionia.Add(chiave_a, chiave_a);
-                            if (!relazionib.ContainsKey(chiave_b))
+                            if (chiave_b != null && !relazionib.ContainsKey(chiave_b))
                                 relazionib.Add(chiave_b, chiave_b);
 
                             irow = icu.NextRow();
@@ -411,7 +411,7 @@ namespace LANRATEC.DBTopo.GPTools
                     if(indiceTipoEntita < 0)
                         tipoEntita = _campoRicerca.Substring(0, 3);
                     else
-                        tipoEntita = (string)feature.get_Value(indiceTipoEntita);
+                        tipoEntita = feature.get_Value(indiceTipoEntita) as string ?? string.Empty;
 
                     string msgError = "Relazione obbligatoria N:M mancante nella tabella " + _nameTable;
                     // The error code is the tool code followed by "01", giving "0801".
