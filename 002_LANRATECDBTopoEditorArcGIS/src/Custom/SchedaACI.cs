@@ -46,8 +46,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
 
             foreach (DataGridViewRow r in dgAttributi.Rows)
             {
-                // Compares the lower-cased alias shown in the name cell, not the field name.
-                string nomeCampo = r.Cells[0].Value.ToString().ToLower();
+                // Compares the lower-cased name of the field kept in the row Tag.
+                string nomeCampo = ((IField)r.Tag).Name.ToLower();
                 if (AddInDock_AttributeEditor.campiReadOnly.Contains(nomeCampo) == false)
                 {
                     if (r.Cells[0].Tag != null)

@@ -71,9 +71,9 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
             //Per ogni riga sul datagridview
             foreach (DataGridViewRow r in dgAttributi.Rows)
             {
-                // The label cell holds the field alias, lower-cased here before the campiReadOnly
-                // lookup.
-                string nomeCampo = r.Cells[0].Value.ToString().ToLower();
+                // The row Tag holds the IField, whose name is lower-cased here before the
+                // campiReadOnly lookup.
+                string nomeCampo = ((IField)r.Tag).Name.ToLower();
                 //Se non è un campo di metadati (Stato_Campo, data causa and op) allora gestisco il readonly
                 if (!AddInDock_AttributeEditor.campiReadOnly.Contains(nomeCampo))
                 {

@@ -69,9 +69,9 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
 
             foreach(DataGridViewRow row in this.dgAttributi.Rows)
             {
-                // Column 0 holds the label written at load time, lowercased here before the lookup
+                // The row Tag holds the IField, whose name is lowercased here before the lookup
                 // in campiReadOnly.
-                string field_name = row.Cells[0].Value.ToString().ToLower();
+                string field_name = ((IField)row.Tag).Name.ToLower();
 
                 //gestione readonly in base al campo
                 if(!AddInDock_AttributeEditor.campiReadOnly.Contains(field_name))

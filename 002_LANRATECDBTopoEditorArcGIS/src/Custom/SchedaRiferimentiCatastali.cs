@@ -57,9 +57,9 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
 
             foreach (DataGridViewRow row in dgAttributi.Rows)
             {
-                // Column 0 holds the field alias set in CaricaDati, so campiReadOnly is matched
-                // against lower-cased aliases.
-                string campo = row.Cells[0].Value.ToString().ToLower();
+                // The row Tag holds the IField set in CaricaDati, so campiReadOnly is matched
+                // against lower-cased field names.
+                string campo = ((IField)row.Tag).Name.ToLower();
 
                 if (AddInDock_AttributeEditor.campiReadOnly.Contains(campo))
                 {
