@@ -1040,9 +1040,12 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             string campo = dgAttributi.Rows[e.RowIndex].Cells[0].Value.ToString();
             var msg = string.Format("Il valore del campo {0} non è valido", campo);
             MessageBox.Show(msg, Properties.Resources.NOME_PRODOTTO, MessageBoxButtons.OK, MessageBoxIcon.Error);
-            // Clearing the cell raises CellValueChanged. During an edit session this stores null
-            // in the field.
+            // Clearing the cell raises CellValueChanged; the loading flag keeps the null out of
+            // the save path.
+            bool caricamentoPrecedente = this.caricamentoAttributi;
+            this.caricamentoAttributi = true;
             dgAttributi.Rows[e.RowIndex].Cells[1].Value = null;
+            this.caricamentoAttributi = caricamentoPrecedente;
             e.Cancel = false;
         }
 

@@ -330,8 +330,11 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
             string messaggio = string.Format("Il valore del campo {0} non è valido", nomeCampo);
             MessageBox.Show(messaggio, Resources.NOME_PRODOTTO, MessageBoxButtons.OK, MessageBoxIcon.Error);
             // The rejected value is replaced with null after the message, so the cell does not
-            // keep it.
+            // keep it; the loading flag keeps the null out of the save path.
+            bool caricamentoPrecedente = this.caricamentoAttributi;
+            this.caricamentoAttributi = true;
             dgAttributi.Rows[e.RowIndex].Cells[1].Value = null;
+            this.caricamentoAttributi = caricamentoPrecedente;
             e.Cancel = false;
         }
     }

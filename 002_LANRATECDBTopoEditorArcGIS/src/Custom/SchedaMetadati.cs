@@ -334,12 +334,15 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
         private void dgAttributi_DataError(object sender, DataGridViewDataErrorEventArgs e)
         {
             // Replaces the grid's default data-error handling with the product message, then
-            // empties the cell.
+            // empties the cell, with the loading flag keeping the null out of the save path.
             string field_name = this.dgAttributi.Rows[e.RowIndex].Cells[0].Value.ToString();
             string msg = string.Format("Il valore del campo {0} non è valido", field_name);
             MessageBox.Show(msg, Properties.Resources.NOME_PRODOTTO, MessageBoxButtons.OK, MessageBoxIcon.Error);
 
+            bool caricamentoPrecedente = this.caricamentoAttributi;
+            this.caricamentoAttributi = true;
             this.dgAttributi.Rows[e.RowIndex].Cells[1].Value = null;
+            this.caricamentoAttributi = caricamentoPrecedente;
 
             e.Cancel = false;
         }

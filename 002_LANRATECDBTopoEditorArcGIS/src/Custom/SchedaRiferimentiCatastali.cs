@@ -291,13 +291,16 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
         private void dgAttributi_DataError(object sender, DataGridViewDataErrorEventArgs e)
         {
             // Raised when typed text does not convert to the cell's ValueType. Resetting the value
-            // to null raises CellValueChanged, which during editing also stores the null.
+            // to null raises CellValueChanged; the loading flag keeps the null out of the save path.
             string campo = dgAttributi.Rows[e.RowIndex].Cells[0].Value.ToString();
 
             string message = string.Format("Il valore del campo {0} non è valido", campo);
             MessageBox.Show(message, Resources.NOME_PRODOTTO, MessageBoxButtons.OK, MessageBoxIcon.Error);
 
+            bool caricamentoPrecedente = this.caricamentoAttributi;
+            this.caricamentoAttributi = true;
             dgAttributi.Rows[e.RowIndex].Cells[1].Value = null;
+            this.caricamentoAttributi = caricamentoPrecedente;
             e.Cancel = false;
         }
 
