@@ -989,8 +989,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
                             _editor.StartOperation();
                             // Each write is one edit operation, so it can be undone as a single
-                            // step. StopOperation runs after the catch, so the operation opened
-                            // here is closed even when the write fails.
+                            // step. If the write fails, the operation opened here is aborted
+                            // instead of stopped.
                             try
                             {
                                 IFeatureClass pFC = tagFClass.FeatureClass;
@@ -1025,6 +1025,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                             catch (Exception ex)
                             {
                                 UiUtils.log_error("Errore imprevisto aggiornamento attributo", ex);
+                                _editor.AbortOperation();
+                                return;
                             }
                             _editor.StopOperation("Aggiornamento attributi");
                             row = null;

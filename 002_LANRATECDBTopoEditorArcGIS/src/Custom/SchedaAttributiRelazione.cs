@@ -283,8 +283,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
                 }
                 
                 // Every write happens inside one editor operation, so each cell change becomes a
-                // single undo step. StopOperation is reached even when the update throws, so the
-                // operation is always closed.
+                // single undo step. If the update throws, the operation is aborted instead of
+                // stopped.
                 editor.StartOperation();
 
                 //Effettuo l'update dell'attributo
@@ -314,6 +314,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
                 catch (Exception exUpdate)
                 {
                     UiUtils.log_error("Errore imprevisto aggiornamento attributo", exUpdate);
+                    editor.AbortOperation();
+                    return;
                 }
 
                 editor.StopOperation("Aggiornamento attributi");

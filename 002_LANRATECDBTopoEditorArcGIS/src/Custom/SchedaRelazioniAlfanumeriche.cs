@@ -340,9 +340,9 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
             catch (Exception errAggiornaAttributo)
             {
                 UiUtils.log_error("Errore imprevisto aggiornamento attributo", errAggiornaAttributo);
+                this.editor.AbortOperation();
+                return;
             }
-            // Reached even after a failure, because the catch absorbs it, so every started
-            // operation is closed.
             this.editor.StopOperation("Aggiornamento attributi");
 
             dgvR = null;//cleanup

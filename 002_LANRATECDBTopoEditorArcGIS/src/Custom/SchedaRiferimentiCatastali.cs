@@ -251,8 +251,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
                     return;
                 }
 
-                // Each cell change is its own operation, so it is a single undo step.
-                // StopOperation is reached even when the write fails, because the catch only logs.
+                // Each cell change is its own operation, so it is a single undo step. If the write
+                // fails, the operation is aborted instead of stopped.
                 editor.StartOperation();
 
                 try
@@ -282,6 +282,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
                 catch (Exception ex)
                 {
                     UiUtils.log_error("Errore imprevisto aggiornamento attributo", ex);
+                    editor.AbortOperation();
+                    return;
                 }
 
                 editor.StopOperation("Aggiornamento attributi");

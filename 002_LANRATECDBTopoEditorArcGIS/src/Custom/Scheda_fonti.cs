@@ -345,8 +345,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
                     return;
                 }
 
-                // The operation is stopped after the catch, so the edit session is closed even
-                // when the update fails, and each cell change becomes one undoable step.
+                // Each cell change becomes one undoable step; if the update fails, the operation
+                // is aborted instead of stopped.
                 ArcMap.Editor.StartOperation();
                 try
                 {                    
@@ -375,6 +375,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
                 catch (Exception ex)
                 {
                     UiUtils.log_error("Errore imprevisto aggiornamento attributo", ex);
+                    ArcMap.Editor.AbortOperation();
+                    return;
                 }
                 ArcMap.Editor.StopOperation("Aggiornamento attributi");
                 row = null;
