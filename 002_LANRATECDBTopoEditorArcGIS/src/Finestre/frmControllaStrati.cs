@@ -137,10 +137,11 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
 										// reports.
 										parziale += int.Parse(gp.GetMessage(gp.MessageCount - 2));
 										// A third-last message that is not a boolean leaves
-										// tryForce false. After the loop it holds only the last
-										// item's value.
-										if (bool.TryParse(gp.GetMessage(gp.MessageCount - 3), out tryForce))
-											tryForce = bool.Parse(gp.GetMessage(gp.MessageCount - 3));
+										// tryForce as it is. The flags of the rule's items are
+										// OR-ed, so one item asking to stop is enough.
+										bool forza;
+										if (bool.TryParse(gp.GetMessage(gp.MessageCount - 3), out forza))
+											tryForce = tryForce || forza;
 										Application.DoEvents();
 									}
 									dgvr.Cells[4].Value = parziale;
