@@ -311,16 +311,19 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
                         //ora verifico che per ogni tipo di errore ci sia un apposito layer
                         CreaLayerErrori();
-                        // The status is set even after a stop. It depends only on whether any
-                        // executed rule reported findings.
-                        valutaStatoProposta(edit_error);
+                        // After a stop the status is set only if an executed rule reported
+                        // findings, as a run that was not completed validates nothing.
+                        if (!stopControl || edit_error)
+                            valutaStatoProposta(edit_error);
                         avanzamentoControlliPrb.CustomText = string.Empty;
                         avanzamentoControlliPrb.Value = 0;
                         avanzamentoControlliPrb.Refresh();
                         //annullo il GP
                         ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(gp);
                         gp = null;
-                        if (edit_error)
+                        if (stopControl)
+                            MessageBox.Show("Controlli di validazione interrotti, non tutte le regole selezionate sono state eseguite", "Avviso", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        else if (edit_error)
                             MessageBox.Show("Controlli di validazione terminati, sono state rilevate delle segnalazioni", "Avviso", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         else
                             MessageBox.Show("Controlli di validazione terminati, nessuna segnalazione rilevata", "Avviso", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -759,12 +762,12 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         /// </summary>
         private void ResetDataGriedView()
         {
-            // Clears the outcome icon and the controls count. The findings column keeps its
-            // previous value until the rule runs again.
+            // Clears the outcome icon, the controls count and the findings count.
             foreach (DataGridViewRow rowReg in elencoControlli.Rows)
             {
                 rowReg.Cells[0].Value = null;
                 rowReg.Cells[2].Value = null;
+                rowReg.Cells[4].Value = null;
             }
         }
 
