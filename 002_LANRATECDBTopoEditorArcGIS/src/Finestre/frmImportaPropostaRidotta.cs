@@ -1187,6 +1187,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
                 IFeatureWorkspace pFWS = (IFeatureWorkspace)pWS;
                 IFeatureClass pProposteFC;
                 pProposteFC = pFWS.OpenFeatureClass(LANRATEC.DBTopo.EditorArcGIS.Properties.Resources.FEATURE_CLASS_PROPOSTE);
+                bool stored = false;
                 try
                 {
                     pWSE.StartEditOperation();
@@ -1218,6 +1219,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
                     // The OID is read after Store, and updatePropostaCorrente later uses it to
                     // find this feature with GetFeature.
                     proposta.ObjectID = pProposaFeature.OID;
+                    stored = true;
                     return true;
                 }
                 catch (Exception ex)
@@ -1228,7 +1230,11 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
                 }
                 finally
                 {
-                    pWSE.StopEditOperation();
+                    // A failed write aborts the operation, so no half-filled proposal is kept.
+                    if (stored)
+                        pWSE.StopEditOperation();
+                    else
+                        pWSE.AbortEditOperation();
                 }
             }
             catch (Exception ex)
@@ -1239,8 +1245,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
             }
             finally
             {
-                // StopEditing(true) saves, and it runs on the failure paths as well. Edits stored
-                // before an exception are therefore kept.
+                // StopEditing(true) saves, and it runs on the failure paths as well, after the
+                // operation of a failed write was aborted.
                 if(pWSE != null) pWSE.StopEditing(true);
             }
         }
