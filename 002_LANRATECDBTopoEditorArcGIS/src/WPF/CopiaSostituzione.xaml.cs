@@ -1314,8 +1314,10 @@ namespace LANRATEC.DBTopo.EditorArcGIS.WPF
                         IFeature pFeatureTo = pFeatClassTo.SearchIter(pQFilter, false).FirstOrDefault();
 
                         // An ID_E with no match is inserted as a new feature, unlike the attribute
-                        // and geometry modes, which log an error and skip it.
-                        if (pFeatureTo == null)
+                        // and geometry modes, which log an error and skip it. If the copies fail,
+                        // the new feature is deleted again.
+                        bool nuova = pFeatureTo == null;
+                        if (nuova)
                         {
                             pFeatureTo = pFeatClassTo.CreateFeature();
                             pFeatureTo.Shape = pFeatureFrom.ShapeCopy;
@@ -1335,7 +1337,9 @@ namespace LANRATEC.DBTopo.EditorArcGIS.WPF
                                     }
                                 }
                             }
+                            else if (nuova) pFeatureTo.Delete();
                         }
+                        else if (nuova) pFeatureTo.Delete();
                         pFeatureFrom = null;
                         id = ids.Next();
                     }
