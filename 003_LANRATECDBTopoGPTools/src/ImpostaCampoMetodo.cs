@@ -262,8 +262,14 @@ namespace LANRATEC.DBTopo.GPTools
 
                             // Current workspace
                             IWorkspaceEdit currentWorkspace = ((IDataset)featureClass).Workspace as IWorkspaceEdit;
+                            // A session already open is used, and left open, as it is.
+                            bool avviaEdit = currentWorkspace != null && !currentWorkspace.IsBeingEdited();
                             try
                             {
+                                if (avviaEdit)
+                                    currentWorkspace.StartEditing(false);
+                                if (currentWorkspace != null)
+                                    currentWorkspace.StartEditOperation();
                                 Dictionary<string, List<int>> dizValori = null;
                                 int idEField = featureClass.FindField("ID_E");
                                 foreach (IFeature laFeature in featureClass.SearchIter(qfClass, false))
@@ -289,6 +295,12 @@ namespace LANRATEC.DBTopo.GPTools
                             }
                             finally
                             {
+                                if (currentWorkspace != null && currentWorkspace.IsBeingEdited())
+                                {
+                                    currentWorkspace.StopEditOperation();
+                                    if (avviaEdit)
+                                        currentWorkspace.StopEditing(true);
+                                }
                             }
                         }
                     }
@@ -355,10 +367,15 @@ namespace LANRATEC.DBTopo.GPTools
         {
             // Current workspace
             IWorkspaceEdit currentWorkspace = ((IDataset)featureClass).Workspace as IWorkspaceEdit;
+            // A session already open is used, and left open, as it is.
+            bool avviaEdit = currentWorkspace != null && !currentWorkspace.IsBeingEdited();
 
-            
             try
             {
+                if (avviaEdit)
+                    currentWorkspace.StartEditing(false);
+                if (currentWorkspace != null)
+                    currentWorkspace.StartEditOperation();
                 int tpModifField = featureClass.Fields.FindField("TP_MODIF");
                 int metodoField = featureClass.Fields.FindField("METODO");
 
@@ -391,6 +408,12 @@ namespace LANRATEC.DBTopo.GPTools
              }
             finally
             {
+                if (currentWorkspace != null && currentWorkspace.IsBeingEdited())
+                {
+                    currentWorkspace.StopEditOperation();
+                    if (avviaEdit)
+                        currentWorkspace.StopEditing(true);
+                }
             }
         }
 
