@@ -79,12 +79,31 @@ namespace DBTopo.Tests.GPTools
         [InlineData("ConvalidaCampi", 4, "ID_E <> 'E2'", "True", "0101 EDI E3;0102 EDI E4")]
         [InlineData("CoerenzaCivici", 3, "ID_E IN ('C1', 'C4')", "false", "0203 NCV C4")]
         [InlineData("ControllaSovrapposizioniInterne", 1, "ID_E <> 'E2'", "false", "")]
+        [InlineData("CoerenzaProiezioniAccessi", 3, "ID_E <> 'AX'", "false", "0301 ACC A2")]
         public void LaClausolaWhereLimitaGliElementiControllati(string strumento, int parametro, string where, string blocco, string errori)
         {
             Caso caso = (Caso)typeof(Casi).GetMethod(strumento).Invoke(null, null);
             caso.Valori[parametro] = where;
             string[] attesi = errori.Split(new[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal(new[] { blocco, attesi.Length.ToString() }, Chiusura(Strumento.Esegui(strumento, caso.Valori)));
+            Assert.Equal(attesi, caso.Gdb.ErroriScritti());
+        }
+
+        // an element of the main class with no key is left out, and the others are checked as before
+        [Theory]
+        [InlineData("CoerenzaArea", "AREE", "0401 ARE A2;0402 ARE A3;0403 SAR S4")]
+        [InlineData("CoerenzaLinea", "LINEE", "0501 LIN L2;0502 LIN L3;0503 TRA T4")]
+        [InlineData("CoerenzaBordi", "POLIGONI", "0601 POL P2;0602 POL P3;0603 BOR B4")]
+        [InlineData("CoerenzaProiezioniAccessi", "ACC", "0301 ACC A2;0302 APR AX")]
+        public void UnElementoSenzaChiave_NonFermaIlControllo(string strumento, string classe, string errori)
+        {
+            Caso caso = (Caso)typeof(Casi).GetMethod(strumento).Invoke(null, typeof(Casi).GetMethod(strumento).GetParameters().Select(p => p.DefaultValue).ToArray());
+            IFeatureClass principale = ((IFeatureWorkspace)new ESRI.ArcGIS.DataSourcesGDB.FileGDBWorkspaceFactoryClass().OpenFromFile(caso.Gdb.Percorso, 0)).OpenFeatureClass(classe);
+            esriGeometryType tipo = principale.ShapeType;
+            IGeometry forma = tipo == esriGeometryType.esriGeometryPolygon ? Gdb.Quadrato(200, 200, 5) : tipo == esriGeometryType.esriGeometryPolyline ? Gdb.Linea(200, 200, 210, 200) : Gdb.Punto(200, 200);
+            Gdb.Feature(principale, forma, "TY_E", "SNK");
+            string[] attesi = errori.Split(';');
+            Assert.Equal(new[] { "false", attesi.Length.ToString() }, Chiusura(Strumento.Esegui(strumento, caso.Valori)));
             Assert.Equal(attesi, caso.Gdb.ErroriScritti());
         }
 
