@@ -423,9 +423,9 @@ namespace LANRATEC.DBTopo.GPTools
                     /*VERIFICA PRESENZA VERTICE IN ARCHI ASSOCIATI*/
                     foreach (IFeature featureVertice in featureVertici.SearchIter(null, false))
                     {
-                        // Unlike the dictionary build, this cast is not wrapped in a try, so a
-                        // non-string ID_E here ends the run through the outer catch.
-                        string id_e_vert = (string)featureVertice.get_Value(featureVertice.Fields.FindField("ID_E"));
+                        // A null or non-string ID_E gives null, and such a node is named by no
+                        // line.
+                        string id_e_vert = featureVertice.get_Value(featureVertice.Fields.FindField("ID_E")) as string;
 
                         bool aggiungi = false;
                         String message_error = String.Empty;
@@ -434,7 +434,7 @@ namespace LANRATEC.DBTopo.GPTools
 
                         // Nodes missing from this dictionary are referenced by no line's From or
                         // To code and fall through to 1208.
-                        if (dizionarioVerticeErrato.ContainsKey(id_e_vert))
+                        if (id_e_vert != null && dizionarioVerticeErrato.ContainsKey(id_e_vert))
                         {
                             List<IFeature> verticiAssociati = null;
                             dizionarioVerticeErrato.TryGetValue(id_e_vert, out verticiAssociati);

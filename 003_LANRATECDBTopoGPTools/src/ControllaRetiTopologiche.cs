@@ -346,8 +346,9 @@ namespace LANRATEC.DBTopo.GPTools
                         {
                             // There is no guard here, unlike the other tool. If ID_E or TY_E is
                             // missing, get_Value throws and the outer catch stops the whole run.
-                            string Id_Segmento = (string)feat.get_Value(feat.Fields.FindField("ID_E"));
-                            string Tipo_Segmento = (string)feat.get_Value(feat.Fields.FindField("TY_E"));
+                            // A null value is written as empty.
+                            string Id_Segmento = feat.get_Value(feat.Fields.FindField("ID_E")) as string ?? string.Empty;
+                            string Tipo_Segmento = feat.get_Value(feat.Fields.FindField("TY_E")) as string ?? string.Empty;
                             string Error_code = codeTool+ "01";
                             string Exception = "Vertici mancanti o non corrispondenti";
                             Contatore++;
@@ -386,8 +387,8 @@ namespace LANRATEC.DBTopo.GPTools
 
                         if (!m_Intervine)
                         {
-                            string Id_Segmento = (string)feat.get_Value(feat.Fields.FindField("ID_E"));
-                            string Tipo_Segmento= (string)feat.get_Value(feat.Fields.FindField("TY_E"));
+                            string Id_Segmento = feat.get_Value(feat.Fields.FindField("ID_E")) as string ?? string.Empty;
+                            string Tipo_Segmento= feat.get_Value(feat.Fields.FindField("TY_E")) as string ?? string.Empty;
                             // The error code is "1302", for a vertex with no arc end.
                             string Error_code = codeTool + "02";
                             string Exception = "Nessuna corrispondenza trovata";

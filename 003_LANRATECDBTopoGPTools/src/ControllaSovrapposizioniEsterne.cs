@@ -256,11 +256,11 @@ namespace LANRATEC.DBTopo.GPTools
                             // one area, a single spot can yield several records.
                             foreach (IFeature intF in fcIntersect.SearchIter (null, false)) {
 
-                                // These casts assume ID_E and TY_E exist and hold strings. If a
-                                // field is missing or null, the cast throws, and the outer catch
-                                // reports the whole run as failed.
-                                string id_E = (string) intF.get_Value (intF.Fields.FindField ("ID_E"));
-                                string ty_E = (string) intF.get_Value (intF.Fields.FindField ("TY_E"));
+                                // These reads assume ID_E and TY_E exist. If a field is missing,
+                                // get_Value throws, and the outer catch reports the whole run as
+                                // failed. A null value is written as empty.
+                                string id_E = intF.get_Value (intF.Fields.FindField ("ID_E")) as string ?? string.Empty;
+                                string ty_E = intF.get_Value (intF.Fields.FindField ("TY_E")) as string ?? string.Empty;
 
                                 string descrizione = "Elemento sovrapposto";
                                 string code_error=codeTool+"01";
