@@ -322,7 +322,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                         }
                     }
                     // logging delle operazioni
-                    LogAggiornamenti(obj, 'I', esterna: esterna); // EDBTOP-88 Segnalazione degli inserimenti che risultano esterni alla zona di aggiornamento
+                    LogAggiornamenti(obj, 'I', esterna: esterna); // Segnalazione degli inserimenti che risultano esterni alla zona di aggiornamento
                     // automaticMode is saved and restored around the cascade so that dependent
                     // edits raised re-entrantly are logged as automatic. The outer user edit keeps
                     // its own mode. If the cascade throws, the restore is skipped and the mode
@@ -401,7 +401,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 // The end-of-validity date is resolved before logging, because it may come from a
                 // dialog and is written into the log row.
                 dataFineValidita = GestioneDataFineValidita(obj);
-                // EDBTOP-88 Segnalazione delle cancellazioni di elementi al di fuori della zona di aggiornamento
+                // Segnalazione delle cancellazioni di elementi al di fuori della zona di aggiornamento
                 LogAggiornamenti(obj, 'C', dataFineValidita, esterna);
                 bool precAutomaticMode = automaticMode;
                 automaticMode = true;
@@ -1040,7 +1040,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 featureLOG.set_Value(indexIDE, value_idE);
                 featureLOG.set_Value(indexIDAGG, estensione.PropostaCorrente.Id);
                 featureLOG.set_Value(indexClassePrincipale, ClassePrincipale);
-                featureLOG.set_Value(indexEsterna, esternaZona);  // EDBTOP-88 Segnala gli elementi editati fuori dalla zona di aggiornamento
+                featureLOG.set_Value(indexEsterna, esternaZona);  // Segnala gli elementi editati fuori dalla zona di aggiornamento
                 // RIDOTTA is optional in the log schema. The other indexes are used unchecked, so
                 // their fields must exist in OPERAZIONI_PROPOSTE.
                 if (indexRidotta != -1) featureLOG.set_Value(indexRidotta, ridotta);
@@ -1094,7 +1094,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     // FindField returning -1 for a missing FKOrigine makes get_Value throw; this
                     // is caught by the outer handler, which logs it.
                     string pkVal1 = string.Format("{0}", riga.get_Value(riga.Fields.FindField(rel.FKOrigine)));
-                    IFeatureClass featureClass1 = UiUtils.get_feature_class(ArcMap.Document.FocusMap, nomeFC1); //EDBTOP-88 se non trova le feature class (perchè non editabili e presenti sulla mappa), non continua
+                    IFeatureClass featureClass1 = UiUtils.get_feature_class(ArcMap.Document.FocusMap, nomeFC1); //se non trova le feature class (perchè non editabili e presenti sulla mappa), non continua
                     if (featureClass1 == null)
                     {
                         UiUtils.log_error("Impossibile trovare la classe " + nomeFC1 + " in mappa");
@@ -1108,13 +1108,13 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     if (feature1 == null)
                     {
                         UiUtils.log_error("Impossibile trovare la feature corrispondente in origine alla relazione");
-                        return; //EDBTOP-88 se non trova la corrispondente feature, non continua
+                        return; //se non trova la corrispondente feature, non continua
                     }
 
                     // Recupero la feature di destinazione
                     string nomeFC2 = rel.Destinazione;
                     string pkVal2 = string.Format("{0}", riga.get_Value(riga.Fields.FindField(rel.FKDestinazione)));
-                    IFeatureClass featureClass2 = UiUtils.get_feature_class(ArcMap.Document.FocusMap, nomeFC2); //EDBTOP-88 se non trova le feature class (perchè non editabili e presenti sulla mappa), non continua
+                    IFeatureClass featureClass2 = UiUtils.get_feature_class(ArcMap.Document.FocusMap, nomeFC2); //se non trova le feature class (perchè non editabili e presenti sulla mappa), non continua
                     if (featureClass2 == null)
                     {
                         UiUtils.log_error("Impossibile trovare la classe " + nomeFC2 + " in mappa");
@@ -1128,7 +1128,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     if (feature2 == null)
                     {
                         UiUtils.log_error("Impossibile trovare la feature corrispondente in destinazione alla relazione");
-                        return; //EDBTOP-88 se non trova la corrispondente feature, non continua
+                        return; //se non trova la corrispondente feature, non continua
                     }
 
                     // Adesso bisogna decorare le due feature come se fossero state modificate direttamente
@@ -1175,7 +1175,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     // feature, so there is nothing to flag.
                     if (pkVal == string.Empty) return; // Per la destinazione con cardinalità opzionale = 0
                     string nomeFC = rel2.Origine;
-                    IFeatureClass featureClass = UiUtils.get_feature_class(ArcMap.Document.FocusMap, nomeFC); //EDBTOP-88 se non trova le feature class (perchè non editabili e presenti sulla mappa), non continua
+                    IFeatureClass featureClass = UiUtils.get_feature_class(ArcMap.Document.FocusMap, nomeFC); //se non trova le feature class (perchè non editabili e presenti sulla mappa), non continua
                     if (featureClass == null)
                     {
                         UiUtils.log_error("Impossibile trovare la classe " + nomeFC + " in mappa");
@@ -1392,7 +1392,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     else if (tipomodind == Attributi && tipoModifOld == Shape)
                         nuovoTipoModif = Entrambe;// Se flag precedente = shape e tipoMod = attributi diventa proprietà di entrambi 
                     else if (tipoModifOld == Entrambe) nuovoTipoModif = tipoModifOld; //Se la proprietà attuale è entrambi rimane Entrambe 
-                    //EDBTOP-169 bugfix: Se il flag=Relazione (aggregazione) il campo flag non viene modificato
+                    //Se il flag=Relazione (aggregazione) il campo flag non viene modificato
                     if (nuovoTipoModif != Nessuna)
                     {
                         // For example, old flag 3 ("003") on a reduced proposal with a new shape
