@@ -109,15 +109,14 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         {
             bool enabled = estensione.State == ESRI.ArcGIS.Desktop.AddIns.ExtensionState.Enabled;
 
-            // Despite its name, this flag is true when the editor is not editing.
-            bool is_in_editing = ArcMap.Editor.EditState == ESRI.ArcGIS.Editor.esriEditState.esriStateNotEditing;
+            bool not_editing = ArcMap.Editor.EditState == ESRI.ArcGIS.Editor.esriEditState.esriStateNotEditing;
 
             bool riduzione_attiva = estensione.PropostaCorrente != null && estensione.PropostaCorrente.Ridotta;
 
             bool proposta_caricata = estensione.PropostaCorrente != null;
 
             // Sono abilitati solo se non si è in editing e se la riduzione non è attiva e se è stata caricata una proposta
-            Enabled = (enabled && is_in_editing) && proposta_caricata && !riduzione_attiva;
+            Enabled = (enabled && not_editing) && proposta_caricata && !riduzione_attiva;
         }
 
         #endregion

@@ -38,11 +38,11 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         {
             bool enabled = estensione.State == ESRI.ArcGIS.Desktop.AddIns.ExtensionState.Enabled;
 
-            bool is_in_editing = ArcMap.Editor.EditState == ESRI.ArcGIS.Editor.esriEditState.esriStateNotEditing;
+            bool not_editing = ArcMap.Editor.EditState == ESRI.ArcGIS.Editor.esriEditState.esriStateNotEditing;
 
             bool proposta_aperta = estensione.PropostaCorrente != null && estensione.PropostaCorrente.Stato != Utils.StatoProposta.Chiusa;
 
-            Enabled = (enabled && is_in_editing) && proposta_aperta;
+            Enabled = (enabled && not_editing) && proposta_aperta;
         }
 
         #endregion
