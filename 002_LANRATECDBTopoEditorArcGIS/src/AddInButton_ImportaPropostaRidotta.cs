@@ -63,13 +63,13 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
     protected override void OnUpdate()
     {
-      bool isARidotta = estensione.State == ESRI.ArcGIS.Desktop.AddIns.ExtensionState.Enabled;
+      bool enabled = estensione.State == ESRI.ArcGIS.Desktop.AddIns.ExtensionState.Enabled;
       bool isNotEditing = ArcMap.Editor.EditState == ESRI.ArcGIS.Editor.esriEditState.esriStateNotEditing;
       bool propostaCaricata = estensione.PropostaCorrente != null;
       bool propostaRidotta = estensione.PropostaCorrente != null && estensione.PropostaCorrente.Ridotta;
 
       // Enabled only when no proposal is loaded, with the extension on and no edit session open.
-      Enabled = isARidotta & isNotEditing & estensione.PropostaCorrente == null;
+      Enabled = enabled & isNotEditing & estensione.PropostaCorrente == null;
     }
 	}
 }
