@@ -2632,13 +2632,13 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                         IFeatureClass pFC = layer.FeatureClass;
                         IEnumerator items = nodoFeatureClass.Nodes.GetEnumerator();
                         items.Reset();
-                        bool fine = items.MoveNext();
-                        while (fine)
+                        bool altri = items.MoveNext();
+                        while (altri)
                         {
                             TreeNode nodoFeature = items.Current as TreeNode;
                             TagFeature tagFeature = nodoFeature.Tag as TagFeature;
                             listaOid.Add(tagFeature.OID);
-                            fine = items.MoveNext();
+                            altri = items.MoveNext();
                         }
                         
                     }
