@@ -517,22 +517,21 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     ITable tabellaRelazioniNM = UiUtils.get_standalone_table(workspace, relazione.Tabella);
                     if (tabellaRelazioniNM != null)
                     {
-                        // The names are crossed on purpose: the edited element is the destination
-                        // side, so the link table is filtered on FKDestinazione and the aggregates
-                        // are read from FKOrigine.
-                        var nomeCampoFKOrigine = relazione.FKDestinazione;
-                        var nomeCampoFKDestinazione = relazione.FKOrigine;
+                        // The edited element is the destination side, so the link table is filtered
+                        // on FKDestinazione and the aggregates are read from FKOrigine.
+                        var nomeCampoFiltro = relazione.FKDestinazione;
+                        var nomeCampoAggregato = relazione.FKOrigine;
                         var nomeCampoPK = relazione.PKOrigine;
                         var valoreCampoPK = featureAggregante.Id_E;
 
                         QueryFilterClass queryFilter = new QueryFilterClass();
-                        queryFilter.WhereClause = $"{nomeCampoFKOrigine} = '{EscapeValore(valoreCampoPK)}'";
+                        queryFilter.WhereClause = $"{nomeCampoFiltro} = '{EscapeValore(valoreCampoPK)}'";
                         var records = tabellaRelazioniNM.SearchIter(queryFilter).ToList();
                         queryFilter = null;
 
                         foreach (var record in records)
                         {
-                            var valoreFKDestinazione = record.getValue<string>(nomeCampoFKDestinazione);
+                            var valoreFKDestinazione = record.getValue<string>(nomeCampoAggregato);
                             // Every link row yields one aggregate. Duplicates are collapsed later
                             // by the caller.
                             var elementoAggregato = new ElementoAggregato(valoreFKDestinazione, aggregazione.ClasseAggregata, nomeCampoPK, aggregazione);
