@@ -497,7 +497,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         {
             string ClasseOpposta = relazione.Origine == nome ? relazione.Destinazione : relazione.Origine;
 
-            string PKAggregante = relazione.Origine == nome ? relazione.FKOrigine : relazione.FKDestinazione;
+            string FKAggregante = relazione.Origine == nome ? relazione.FKOrigine : relazione.FKDestinazione;
             string FKAggregato = relazione.Origine == nome ? relazione.FKDestinazione : relazione.FKOrigine;
             string PKAggregato = relazione.Origine == nome ? relazione.PKDestinazione : relazione.PKOrigine;
 
@@ -532,7 +532,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 string ValoreReperitoDaNuovaLinea = nuovaLinea.getValue<string>(PKAggregato);
 
                 // vado ad assegnare questo pk alla riga
-                int iPKAggregato = riga.Fields.FindField(PKAggregante);
+                int iPKAggregato = riga.Fields.FindField(FKAggregante);
                 riga.set_Value(iPKAggregato, ValoreReperitoDaNuovaLinea);
                 riga.Store();
 
