@@ -730,10 +730,10 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     var attNome = on.Attributes().FirstOrDefault(a => a.Name == "name");
                     var attAggiornamento = on.Attributes().FirstOrDefault(a => a.Name == "UpdateAggregations");
 
-                    foreach (var ondl in on.Descendants("aggregated"))
+                    foreach (var onag in on.Descendants("aggregated"))
                     {
-                        var attClasseAg = ondl.Attributes().FirstOrDefault(a => a.Name == "class");
-                        var attNomeAg = ondl.Attributes().FirstOrDefault(a => a.Name == "name");
+                        var attClasseAg = onag.Attributes().FirstOrDefault(a => a.Name == "class");
+                        var attNomeAg = onag.Attributes().FirstOrDefault(a => a.Name == "name");
 
                         aggregazione.Add(new Aggregate
                         {
