@@ -414,7 +414,7 @@ namespace ActionInstall
         /// Subfolders go in under their own names and top-level files at the root, so the layout
         /// matches the unpacked package. Save replaces any existing file at the destination.
         /// </summary>
-        private void ZipPacchetto(string _pathStrati, string _pathDestinazione)
+        private void ZipPacchetto(string _cartellaOrigine, string _pathDestinazione)
         {
             // definisce il nome dell'archivio
             string fileAddIn = _pathDestinazione;
@@ -423,9 +423,9 @@ namespace ActionInstall
             {
                 zip.CompressionLevel = Ionic.Zlib.CompressionLevel.BestCompression;
                 // aggiunge la cartella eventuale dei temi e al cartella Install
-                foreach (String dir in System.IO.Directory.GetDirectories(_pathStrati))
+                foreach (String dir in System.IO.Directory.GetDirectories(_cartellaOrigine))
                     zip.AddDirectory(dir, Path.GetFileName(dir));
-                zip.AddFiles(System.IO.Directory.GetFiles(_pathStrati), "");
+                zip.AddFiles(System.IO.Directory.GetFiles(_cartellaOrigine), "");
                 zip.Save(fileAddIn);
             }
         }
