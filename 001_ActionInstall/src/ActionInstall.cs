@@ -400,10 +400,9 @@ namespace ActionInstall
         /// </summary>
         private void unzipFile(string zipToUnpack, string unpackDirectory)
         {
-            using (var zip1 = ZipFile.Read(zipToUnpack))
+            using (var zip = ZipFile.Read(zipToUnpack))
             {
-                int conta = zip1.Count;
-                foreach (ZipEntry e in zip1)
+                foreach (ZipEntry e in zip)
                 {
                     e.Extract(unpackDirectory, ExtractExistingFileAction.OverwriteSilently);
                 }
