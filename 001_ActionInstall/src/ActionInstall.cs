@@ -291,7 +291,7 @@ namespace ActionInstall
             string pathIniFile = TargetDir + @"\bin\Unzip\Install\LANRATEC.DBTopo.EditorArcGIS.dll";
             Configuration loadAppConfig = ConfigurationManager.OpenExeConfiguration(pathIniFile);
             ConfigurationSectionGroup sectionGroup = loadAppConfig.GetSectionGroup("applicationSettings");
-            ConfigurationSectionGroup lanratecESRISectionGroup = sectionGroup as ConfigurationSectionGroup;
+            ConfigurationSectionGroup lanratecESRISectionGroup = sectionGroup;
             // The section name must match the settings class exactly; if it is absent the cast
             // gives null and the next line throws out of OnCommitted.
             ClientSettingsSection lanratecESRISection = (ClientSettingsSection)lanratecESRISectionGroup.Sections["LANRATEC.DBTopo.EditorArcGIS.Properties.Settings"];
@@ -415,9 +415,6 @@ namespace ActionInstall
         /// </summary>
         private void ZipPacchetto(string _cartellaOrigine, string _pathDestinazione)
         {
-            // definisce il nome dell'archivio
-            string fileAddIn = _pathDestinazione;
-
             using (ZipFile zip = new ZipFile())
             {
                 zip.CompressionLevel = Ionic.Zlib.CompressionLevel.BestCompression;
@@ -425,7 +422,7 @@ namespace ActionInstall
                 foreach (String dir in System.IO.Directory.GetDirectories(_cartellaOrigine))
                     zip.AddDirectory(dir, Path.GetFileName(dir));
                 zip.AddFiles(System.IO.Directory.GetFiles(_cartellaOrigine), "");
-                zip.Save(fileAddIn);
+                zip.Save(_pathDestinazione);
             }
         }
 
