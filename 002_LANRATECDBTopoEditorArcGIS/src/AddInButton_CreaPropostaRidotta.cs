@@ -133,15 +133,15 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 frmElab.SetStepElaborazione(++StepCounter, Stato.InCorso);
 
                 // recupera i nomi dei workspace locali
-                string strPath1 = estensione.PropostaCorrente.WorkspaceClassiEdit;
-                string strPath2 = estensione.PropostaCorrente.WorkspaceClassiOrig;
+                string mdbClassiEdit = estensione.PropostaCorrente.WorkspaceClassiEdit;
+                string cartellaClassiOrig = estensione.PropostaCorrente.WorkspaceClassiOrig;
                 // Only the "zona" subfolder of the original layer workspace is exported.
-                string strPath3 = Path.Combine(estensione.PropostaCorrente.WorkspaceStratiOrig, "zona");
-                string strPath4 = estensione.PropostaCorrente.ProgettoMXD;
-                string strPath5 = estensione.PropostaCorrente.CartellaAllegati;
+                string cartellaStratiZona = Path.Combine(estensione.PropostaCorrente.WorkspaceStratiOrig, "zona");
+                string progettoMxd = estensione.PropostaCorrente.ProgettoMXD;
+                string cartellaAllegati = estensione.PropostaCorrente.CartellaAllegati;
 
                 // crea il file xml delle proprietà della proposta
-                string strPath7 = CreaXmlProprieta(estensione.PropostaCorrente);
+                string fileProprieta = CreaXmlProprieta(estensione.PropostaCorrente);
 
                 // CreaXmlProprieta returns an empty string on failure, yet this step is still
                 // marked as passed; the failure only becomes visible when AddFile fails on the zip
@@ -160,15 +160,15 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 {
                     // Entry paths come from the resource strings, so the layout of the archive
                     // depends on those values; the MXD and the XML go to the root.
-                    using (ZipFile zip5 = new ZipFile())
+                    using (ZipFile zip = new ZipFile())
                     {
-                        zip5.AddFile(strPath1, Properties.Resources.PATH_PRENOTAZIONE_CLASSI_EDIT);
-                        zip5.AddDirectory(strPath2, Properties.Resources.PATH_PRENOTAZIONE_CLASSI_ORIG);
-                        zip5.AddDirectory(strPath3, Properties.Resources.PATH_PRENOTAZIONE_STRATI + "\\zona");
-                        zip5.AddFile(strPath4, string.Empty);
-                        zip5.AddDirectory(strPath5, Properties.Resources.PATH_ALLEGATI);
-                        zip5.AddFile(strPath7, string.Empty);
-                        zip5.Save(NomeTemp);
+                        zip.AddFile(mdbClassiEdit, Properties.Resources.PATH_PRENOTAZIONE_CLASSI_EDIT);
+                        zip.AddDirectory(cartellaClassiOrig, Properties.Resources.PATH_PRENOTAZIONE_CLASSI_ORIG);
+                        zip.AddDirectory(cartellaStratiZona, Properties.Resources.PATH_PRENOTAZIONE_STRATI + "\\zona");
+                        zip.AddFile(progettoMxd, string.Empty);
+                        zip.AddDirectory(cartellaAllegati, Properties.Resources.PATH_ALLEGATI);
+                        zip.AddFile(fileProprieta, string.Empty);
+                        zip.Save(NomeTemp);
                     }
                 }
                 catch (System.Exception e2)
