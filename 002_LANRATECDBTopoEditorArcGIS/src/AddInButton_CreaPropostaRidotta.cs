@@ -258,10 +258,10 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         protected override void OnUpdate()
         {
             bool enable = estensione.State == ESRI.ArcGIS.Desktop.AddIns.ExtensionState.Enabled;
-            bool b1 = ArcMap.Editor.EditState == ESRI.ArcGIS.Editor.esriEditState.esriStateNotEditing;
-            bool b2 = estensione.PropostaCorrente != null && estensione.PropostaCorrente.Stato != StatoProposta.Chiusa;
-            bool b3 = estensione.PropostaCorrente != null && estensione.PropostaCorrente.Ridotta;
-            base.Enabled = enable && b1 && b2 && !b3;
+            bool notEditing = ArcMap.Editor.EditState == ESRI.ArcGIS.Editor.esriEditState.esriStateNotEditing;
+            bool propostaAperta = estensione.PropostaCorrente != null && estensione.PropostaCorrente.Stato != StatoProposta.Chiusa;
+            bool propostaRidotta = estensione.PropostaCorrente != null && estensione.PropostaCorrente.Ridotta;
+            base.Enabled = enable && notEditing && propostaAperta && !propostaRidotta;
         }
     }
 }
