@@ -1324,12 +1324,12 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
                     // the zip. SingleOrDefault returns null when nothing matches and throws when
                     // two or more match; a throw reaches the catch below and the check returns
                     // false.
-                    var e1 = zip.SingleOrDefault(e => e.FileName.ToLower().EndsWith("dt_zona_aggiornamento.dbf"));
-                    var e2 = zip.SingleOrDefault(e => e.FileName.ToLower().EndsWith("dt_zona_aggiornamento.prj"));
-                    var e3 = zip.SingleOrDefault(e => e.FileName.ToLower().EndsWith("dt_zona_aggiornamento.shp"));
-                    var e4 = zip.SingleOrDefault(e => e.FileName.ToLower().EndsWith("dt_zona_aggiornamento.shx"));
+                    var entryDbf = zip.SingleOrDefault(e => e.FileName.ToLower().EndsWith("dt_zona_aggiornamento.dbf"));
+                    var entryPrj = zip.SingleOrDefault(e => e.FileName.ToLower().EndsWith("dt_zona_aggiornamento.prj"));
+                    var entryShp = zip.SingleOrDefault(e => e.FileName.ToLower().EndsWith("dt_zona_aggiornamento.shp"));
+                    var entryShx = zip.SingleOrDefault(e => e.FileName.ToLower().EndsWith("dt_zona_aggiornamento.shx"));
 
-                    if (e1 == null || e2 == null || e3 == null || e4 == null)
+                    if (entryDbf == null || entryPrj == null || entryShp == null || entryShx == null)
                     {
                         UiUtils.log_error("Impossibile trovare i file necessari alla verifica dell'id per la proposta scaricata");
                         return false;
@@ -1338,17 +1338,17 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
                     // The entry names are checked against the temporary folder before any
                     // extraction. If one would resolve outside that folder, nothing is written and
                     // the check fails.
-                    if (!isEntryInsideDirectory(tempDir, e1.FileName) || !isEntryInsideDirectory(tempDir, e2.FileName) ||
-                        !isEntryInsideDirectory(tempDir, e3.FileName) || !isEntryInsideDirectory(tempDir, e4.FileName))
+                    if (!isEntryInsideDirectory(tempDir, entryDbf.FileName) || !isEntryInsideDirectory(tempDir, entryPrj.FileName) ||
+                        !isEntryInsideDirectory(tempDir, entryShp.FileName) || !isEntryInsideDirectory(tempDir, entryShx.FileName))
                     {
                         UiUtils.log_error("Percorso non valido per i file necessari alla verifica dell'id per la proposta scaricata");
                         return false;
                     }
 
-                    e1.Extract(tempDir);
-                    e2.Extract(tempDir);
-                    e3.Extract(tempDir);
-                    e4.Extract(tempDir);
+                    entryDbf.Extract(tempDir);
+                    entryPrj.Extract(tempDir);
+                    entryShp.Extract(tempDir);
+                    entryShx.Extract(tempDir);
                 }
 
                 // The shapefile is opened from a zona subfolder of the temporary folder. Extract
