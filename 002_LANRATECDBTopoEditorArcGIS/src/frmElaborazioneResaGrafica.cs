@@ -67,13 +67,13 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 			// run time.
 			Elaborazione aggiornamentoResaGrafica = new Elaborazione(nome1, info1, descrizione1, "Strati");
 
-			ControlloElaborazione arc1 = new ControlloElaborazione();
-			arc1.NomeRegola = nome1;
-			arc1.ParametriInput = new List<Parametro>();
-			arc1.ParametriInput.Add(new Parametro { Tipo = "ResaGrafica", Valore = "Start" });
+			ControlloElaborazione controlloResaGrafica = new ControlloElaborazione();
+			controlloResaGrafica.NomeRegola = nome1;
+			controlloResaGrafica.ParametriInput = new List<Parametro>();
+			controlloResaGrafica.ParametriInput.Add(new Parametro { Tipo = "ResaGrafica", Valore = "Start" });
 			// The control reuses the rule's workspace, so both resolve to the same database.
-			arc1.Workspace = aggiornamentoResaGrafica.Workspace;
-			aggiornamentoResaGrafica.Controlli.Add(arc1);
+			controlloResaGrafica.Workspace = aggiornamentoResaGrafica.Workspace;
+			aggiornamentoResaGrafica.Controlli.Add(controlloResaGrafica);
 
 			listaRegole.Add(aggiornamentoResaGrafica);
 		}
