@@ -475,7 +475,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
         private void DeleteOriginali()
         {
-            IWorkspace xws = GetWorkspaceClassi();
+            IWorkspace workspaceClassi = GetWorkspaceClassi();
             Geoprocessor gp = new Geoprocessor();
             gp.AddOutputsToMap = false;
             foreach (ClasseImportata ci in this.elencoClassi)
@@ -483,7 +483,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 var nome = UiUtils.GetNome(ci.Classe);
                 // Replace drops every occurrence of the suffix, not only a trailing one. The
                 // result must be the name of the original class in the edit workspace.
-                IFeatureClass inputFeatureClass = UiUtils.get_feature_class(xws, nome.Replace(Resources.SUFFISSO_CLASSI_RINOMINATE, ""));
+                IFeatureClass inputFeatureClass = UiUtils.get_feature_class(workspaceClassi, nome.Replace(Resources.SUFFISSO_CLASSI_RINOMINATE, ""));
                 // The tool is given the class itself, not a layer, so all of its features are
                 // deleted.
                 DeleteFeatures deleteFeatures = new DeleteFeatures(inputFeatureClass);
@@ -496,26 +496,26 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             foreach (RelazioneImportata ri in this.elencoRelazioni)
             {
                 var nome = UiUtils.GetNome(ri.Tabella);
-                ITable inputTabella = UiUtils.get_standalone_table(xws, nome.Replace(Resources.SUFFISSO_CLASSI_RINOMINATE, ""));
+                ITable inputTabella = UiUtils.get_standalone_table(workspaceClassi, nome.Replace(Resources.SUFFISSO_CLASSI_RINOMINATE, ""));
                 DeleteRows deleteRows = new DeleteRows(inputTabella);
                 object result = gp.Execute(deleteRows, null);
                 object messages = null;
                 if (result == null)throw new Exception(gp.GetMessages(ref messages));
             }
             gp = null;
-            xws = null;
+            workspaceClassi = null;
         }
 
         private void AppendRidotte()
         {
-            IWorkspace xws = GetWorkspaceClassi();
+            IWorkspace workspaceClassi = GetWorkspaceClassi();
 
             Geoprocessor gp = new Geoprocessor();
             gp.AddOutputsToMap = false;
             foreach (ClasseImportata ci in this.elencoClassi)
             {
                 var nome = UiUtils.GetNome(ci.Classe);
-                IFeatureClass targetFeatureClass = UiUtils.get_feature_class(xws, nome.Replace(Resources.SUFFISSO_CLASSI_RINOMINATE, ""));
+                IFeatureClass targetFeatureClass = UiUtils.get_feature_class(workspaceClassi, nome.Replace(Resources.SUFFISSO_CLASSI_RINOMINATE, ""));
                 // Appends into the original class found by stripping the suffix from the reduced
                 // class's name.
                 Append a = new Append(ci.Classe, targetFeatureClass);
@@ -526,25 +526,25 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             foreach (RelazioneImportata ri in this.elencoRelazioni)
             {
                 var nome = UiUtils.GetNome(ri.Tabella);
-                ITable targetTabella = UiUtils.get_standalone_table(xws, nome.Replace(Resources.SUFFISSO_CLASSI_RINOMINATE, ""));
+                ITable targetTabella = UiUtils.get_standalone_table(workspaceClassi, nome.Replace(Resources.SUFFISSO_CLASSI_RINOMINATE, ""));
                 Append a = new Append(ri.Tabella, targetTabella);
                 object result = gp.Execute(a, null);
                 object messages = null;
                 if (result == null)throw new Exception(gp.GetMessages(ref messages));
             }
             gp = null;
-            xws = null;
+            workspaceClassi = null;
         }
 
         private void AggiornaFeature()
         {
-            IWorkspace xws = GetWorkspaceClassi();
+            IWorkspace workspaceClassi = GetWorkspaceClassi();
 
             ///Loop sulle classi importate
             bool errore = false;
             // All code updates form one edit operation. On any error the operation is aborted and
             // the session is stopped without saving, so no class is left half-updated.
-            ArcMap.Editor.StartEditing(xws);
+            ArcMap.Editor.StartEditing(workspaceClassi);
             ArcMap.Editor.StartOperation();
             try
             {
@@ -552,7 +552,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 {
                     var nome = UiUtils.GetNome(ci.Classe);
                     var nomePda = nome.Replace(Resources.SUFFISSO_CLASSI_RINOMINATE, "");
-                    IFeatureClass classe = UiUtils.get_feature_class(xws, nomePda);
+                    IFeatureClass classe = UiUtils.get_feature_class(workspaceClassi, nomePda);
                     CancellaEFixaModif(classe);
 
                 }
@@ -566,7 +566,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             }
 
             ArcMap.Editor.StopEditing(!errore);
-            xws = null;
+            workspaceClassi = null;
             if (errore) throw new Exception("Si è verificato un errore di cancellazione");
         }
 
@@ -615,17 +615,17 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
         private void AggiornaTabellaOperazioni()
         {
-            IWorkspace xws = GetWorkspaceClassi();
+            IWorkspace workspaceClassi = GetWorkspaceClassi();
 
             ///Loop sulle classi importate
             bool errore = false;
             // As in AggiornaFeature, all copied operations are saved together or discarded
             // together.
-            ArcMap.Editor.StartEditing(xws);
+            ArcMap.Editor.StartEditing(workspaceClassi);
             ArcMap.Editor.StartOperation();
             try
             {
-                IFeatureClass operazioniProposteOriginali = UiUtils.get_feature_class(xws, OperazioniProposteNomeTabella);
+                IFeatureClass operazioniProposteOriginali = UiUtils.get_feature_class(workspaceClassi, OperazioniProposteNomeTabella);
                 foreach (ClasseImportata ci in this.elencoClassi)
                 {
                     var nome = UiUtils.GetNome(ci.Classe);
@@ -650,7 +650,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             }
 
             ArcMap.Editor.StopEditing(!errore);
-            xws = null;
+            workspaceClassi = null;
             if (errore) throw new Exception("Si è verificato un errore di cancellazione");
         }
 
