@@ -915,10 +915,10 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
                     }
                 }
                 //rinomino il documento mxd se c'è
-                var mmxd = new DirectoryInfo(_propostaRidotta.CartellaPrincipale).GetFiles("*.mxd").FirstOrDefault();
+                var fileMxd = new DirectoryInfo(_propostaRidotta.CartellaPrincipale).GetFiles("*.mxd").FirstOrDefault();
                 // Only the first .mxd found is renamed, and only if one exists. File.Move throws
                 // when ProgettoMXD already exists, and that ends in the catch below.
-                if (mmxd != null) File.Move(mmxd.FullName,_propostaRidotta.ProgettoMXD);
+                if (fileMxd != null) File.Move(fileMxd.FullName,_propostaRidotta.ProgettoMXD);
 
             }
             catch (Exception ex)
