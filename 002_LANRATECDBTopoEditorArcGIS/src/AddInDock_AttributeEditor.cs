@@ -2249,12 +2249,12 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                     TagNodo tagClasseFC = feature.Tag as TagNodo;
                     IFeatureLayer pLay = tagClasseFC.FeatureLayer;
 
-                    ITableWindow twin1 = null;
+                    ITableWindow finestraEsistente = null;
                     ITableWindow2 tableWin = new TableWindowClass();
                     // An existing table window for the layer is reused and only brought up. A new
                     // window is configured first.
-                    twin1 = tableWin.FindViaLayer(pLay as ILayer);
-                    if (twin1 == null)
+                    finestraEsistente = tableWin.FindViaLayer(pLay as ILayer);
+                    if (finestraEsistente == null)
                     {
                         //Specify the layer to show in the window
                         tableWin.Layer = pLay as ILayer;
@@ -2267,7 +2267,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                         tableWin.Application = ArcMap.Application;
                     }
                     else
-                        tableWin = twin1 as ITableWindow2;
+                        tableWin = finestraEsistente as ITableWindow2;
 
                     if (!tableWin.IsVisible)
                         tableWin.Show(true);
@@ -2451,8 +2451,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                             {
                                 foreach (int oid in featureItera)
                                 {
-                                    IFeature brel = pFC.GetFeature(oid);
-                                    brel.Delete();
+                                    IFeature featureDaCancellare = pFC.GetFeature(oid);
+                                    featureDaCancellare.Delete();
                                 }
                             }
                             catch (Exception ex1)
