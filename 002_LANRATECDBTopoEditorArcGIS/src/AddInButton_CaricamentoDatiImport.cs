@@ -542,12 +542,12 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         {
             bool enabilitato = estensione.State == ExtensionState.Enabled;
             bool notEditing = ArcMap.Editor.EditState == esriEditState.esriStateNotEditing;
-            bool propsotaInCorso = estensione.PropostaCorrente != null && !(estensione.PropostaCorrente.Stato == Utils.StatoProposta.Chiusa);
+            bool propostaInCorso = estensione.PropostaCorrente != null && !(estensione.PropostaCorrente.Stato == Utils.StatoProposta.Chiusa);
             // Import is for full proposals only: enabled when not editing and the current proposal
             // is open and not reduced.
             bool propostaRidotta = estensione.PropostaCorrente != null ? estensione.PropostaCorrente.Ridotta : false;
 
-            Enabled = enabilitato && notEditing && propsotaInCorso && !propostaRidotta;
+            Enabled = enabilitato && notEditing && propostaInCorso && !propostaRidotta;
         }
     }
 }

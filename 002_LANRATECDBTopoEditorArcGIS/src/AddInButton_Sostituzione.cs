@@ -41,12 +41,12 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         {
             bool enabilitato = estensione.State == ExtensionState.Enabled;
             bool notEditing = ArcMap.Editor.EditState == esriEditState.esriStateNotEditing;
-            bool propsotaInCorso = estensione.PropostaCorrente != null && !(estensione.PropostaCorrente.Stato == Utils.StatoProposta.Chiusa);
+            bool propostaInCorso = estensione.PropostaCorrente != null && !(estensione.PropostaCorrente.Stato == Utils.StatoProposta.Chiusa);
             // Come il caricamento dei dati di import: solo sulla proposta completa, aperta, fuori
             // dall'editing.
             bool propostaRidotta = estensione.PropostaCorrente != null ? estensione.PropostaCorrente.Ridotta : false;
 
-            Enabled = enabilitato && notEditing && propsotaInCorso && !propostaRidotta;
+            Enabled = enabilitato && notEditing && propostaInCorso && !propostaRidotta;
         }
     }
 }
