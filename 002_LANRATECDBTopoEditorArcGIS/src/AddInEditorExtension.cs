@@ -670,7 +670,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             // Deletion classes are always created inside the DM_EC_FD feature dataset of the
             // workspace, so that dataset must exist.
             IFeatureDataset feature_ds = pFeatureWS.OpenFeatureDataset("DM_EC_FD");
-            pOutputFC = feature_ds.CreateFeatureClass(sNewFCName, pValidatedFields, (UID)pCLSID, null, esriFeatureType.esriFTSimple, shapefield, "");
+            pOutputFC = feature_ds.CreateFeatureClass(sNewFCName, pValidatedFields, pCLSID, null, esriFeatureType.esriFTSimple, shapefield, "");
 
             return pOutputFC;
         }
@@ -695,7 +695,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 if (pFCPadre != null)
                 {
                     // L'oggetto padre viene identificato tramite il valore dell'attributo ID_E
-                    string id = ((object)feature.get_Value(feature.Fields.FindField("ID_E"))).ToString();
+                    string id = feature.get_Value(feature.Fields.FindField("ID_E")).ToString();
 
                     IQueryFilter queryFilter = new QueryFilter();
                     queryFilter.WhereClause = string.Format("{0} = '{1}'", "ID_E", QuotaSql(id));
