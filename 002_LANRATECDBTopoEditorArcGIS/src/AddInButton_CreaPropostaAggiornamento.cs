@@ -129,13 +129,13 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             {
                 // EPSGDefault is first tried as a projected system; an ArgumentException means the
                 // code is not a projected one, so it is retried as geographic.
-                spRef = (ESRI.ArcGIS.Geometry.ISpatialReference)spRefFact.CreateProjectedCoordinateSystem((int)LANRATEC.DBTopo.EditorArcGIS.Properties.Settings.Default.EPSGDefault);
+                spRef = (ESRI.ArcGIS.Geometry.ISpatialReference)spRefFact.CreateProjectedCoordinateSystem(LANRATEC.DBTopo.EditorArcGIS.Properties.Settings.Default.EPSGDefault);
             }
             catch (System.ArgumentException)
             {
                 try
                 {
-                    spRef = (ESRI.ArcGIS.Geometry.ISpatialReference)spRefFact.CreateGeographicCoordinateSystem((int)LANRATEC.DBTopo.EditorArcGIS.Properties.Settings.Default.EPSGDefault);
+                    spRef = (ESRI.ArcGIS.Geometry.ISpatialReference)spRefFact.CreateGeographicCoordinateSystem(LANRATEC.DBTopo.EditorArcGIS.Properties.Settings.Default.EPSGDefault);
                 }
                 catch (System.Exception)
                 {
