@@ -779,17 +779,17 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
                     IMap map = ArcMap.Document.FocusMap;
                     pRelClassColEdit.RemoveRelationshipClass(pRelation);
                     IObjectClass originClass = (IObjectClass)table.Table;
-                    IObjectClass destinationClass = ((IRelationshipClass)pRelation).DestinationClass as IObjectClass;
+                    IObjectClass destinationClass = pRelation.DestinationClass;
                     IObjectClass destinationClass2 = null;
 
                     if (destinationClass is ITable)
                     {
-                        destinationClass2 = (IObjectClass)UiUtils.get_standalone_table(ref map, ((IDataset)((IRelationshipClass)pRelation).DestinationClass).Name);
+                        destinationClass2 = (IObjectClass)UiUtils.get_standalone_table(ref map, ((IDataset)pRelation.DestinationClass).Name);
                     }
 
                     if (destinationClass is IFeatureClass)
                     {
-                        destinationClass2 = UiUtils.get_feature_class(map, ((IDataset)((IRelationshipClass)pRelation).DestinationClass).Name);
+                        destinationClass2 = UiUtils.get_feature_class(map, ((IDataset)pRelation.DestinationClass).Name);
                     }
 
                     IMemoryRelationshipClassFactory pMemClassFacto = new MemoryRelationshipClassFactoryClass();
