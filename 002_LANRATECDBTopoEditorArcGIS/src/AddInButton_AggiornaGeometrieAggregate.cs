@@ -593,8 +593,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 var fs = layerElementiAggreganti as IFeatureSelection;
                 // The return value is the size of the layer selection just built with
                 // esriSelectionResultNew, so it counts only this aggregate's parts.
-                var x = fs.SelectionSet.Count;
-                return x;
+                return fs.SelectionSet.Count;
             }
             finally
             {
@@ -921,9 +920,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 aggiornamenti.Append($"{count} {nomeAggregante} {nomeAggregata}\n");
             }
 
-            var msg = aggiornamenti.ToString();
-
-            return msg;
+            return aggiornamenti.ToString();
         }
 
         /// <summary>
