@@ -1515,16 +1515,14 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         {
             string tooln = string.Empty;
             if (ArcMap.Application.CurrentTool != null) tooln = ArcMap.Application.CurrentTool.Name;
-            bool split = tooln.ToLower().IndexOf("split") >= 0;
-            return split;
+            return tooln.ToLower().IndexOf("split") >= 0;
         }
 
         bool IsCustomSplitTool()
         {
             string tooln = string.Empty;
             if (ArcMap.Application.CurrentTool != null) tooln = ArcMap.Application.CurrentTool.Name;
-            bool split = tooln.ToLower() == ThisAddIn.IDs.AddInTool_Split.ToLower();
-            return split;
+            return tooln.ToLower() == ThisAddIn.IDs.AddInTool_Split.ToLower();
         }
 
         private bool Boundary(Create relazione)

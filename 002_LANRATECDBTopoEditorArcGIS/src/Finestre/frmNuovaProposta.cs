@@ -545,9 +545,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
             {
                 //Prendo la sola geometria selezionata
                 IElement geom = elementSelect.SelectedElement(0);
-                IGeometry tmp = geom.Geometry;
-
-                return tmp;
+                return geom.Geometry;
             }
             else
             {
