@@ -69,7 +69,7 @@ namespace LANRATEC.DBTopo.GPTools
                 IGPParameterEdit pClassiFunzionali = new GPParameterClass() as IGPParameterEdit;
                 IGPParameterEdit pQueryClausePro = new GPParameterClass() as IGPParameterEdit;
                 IGPParameterEdit pQueryClauseError = new GPParameterClass() as IGPParameterEdit;
-                IGPParameterEdit pFeatWorkSpace = new GPParameterClass() as IGPParameterEdit;
+                IGPParameterEdit pFeatErrori = new GPParameterClass() as IGPParameterEdit;
 
                 pAcc.DataType = new GPFeatureLayerTypeClass();
                 pAcc.Value = new GPFeatureLayerClass();
@@ -101,12 +101,12 @@ namespace LANRATEC.DBTopo.GPTools
                 pQueryClausePro.Name = "clausola_where";
                 pQueryClausePro.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
 
-                pFeatWorkSpace.DataType = new GPFeatureLayerTypeClass();
-                pFeatWorkSpace.Value = new GPFeatureLayerClass();
-                pFeatWorkSpace.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
-                pFeatWorkSpace.DisplayName = "Input Features Error";
-                pFeatWorkSpace.Name = "input_features_error";
-                pFeatWorkSpace.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
+                pFeatErrori.DataType = new GPFeatureLayerTypeClass();
+                pFeatErrori.Value = new GPFeatureLayerClass();
+                pFeatErrori.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
+                pFeatErrori.DisplayName = "Input Features Error";
+                pFeatErrori.Name = "input_features_error";
+                pFeatErrori.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
                 
 
                 pQueryClauseError.DataType = new GPStringTypeClass();
@@ -133,7 +133,7 @@ namespace LANRATEC.DBTopo.GPTools
                 parameters.Add(pAccPro);
                 parameters.Add(pClassiFunzionali);
                 parameters.Add(pQueryClausePro);
-                parameters.Add(pFeatWorkSpace);
+                parameters.Add(pFeatErrori);
                 parameters.Add(pQueryClauseError);
               
                 parameters.Add(pFeatOut);
@@ -271,7 +271,7 @@ namespace LANRATEC.DBTopo.GPTools
                     #region Clausola where 1
                     param = (IGPParameter)paramvalues.get_Element(3);
                     // Optional parameter, so the text may be empty.
-                    string strWhedreP2= param.Value.GetAsText();
+                    string strWhereP2= param.Value.GetAsText();
                     #endregion
 
                     #region Vettoriale error 
@@ -301,7 +301,7 @@ namespace LANRATEC.DBTopo.GPTools
 
                     // Only the projections filter is rebuilt from the optional where clause. The
                     // filters decoded from the layers are not applied to the searches below.
-                    qryFilterInput2 = new QueryFilterClass { WhereClause = strWhedreP2 };
+                    qryFilterInput2 = new QueryFilterClass { WhereClause = strWhereP2 };
 
 
                
@@ -321,8 +321,8 @@ namespace LANRATEC.DBTopo.GPTools
                     
                     //MakeFeatureLayer
                     MakeFeatureLayer sourceLayer = new MakeFeatureLayer(iFeatureClass2, inputLayerName);
-                    if (!string.IsNullOrEmpty(strWhedreP2))
-                        sourceLayer.where_clause = strWhedreP2;
+                    if (!string.IsNullOrEmpty(strWhereP2))
+                        sourceLayer.where_clause = strWhereP2;
                     // If the layer cannot be made, the road check is skipped and only the parent
                     // check runs.
                     if (gp.Execute(sourceLayer, null) != null)
@@ -335,23 +335,23 @@ namespace LANRATEC.DBTopo.GPTools
                         sourceIntersect.overlap_type = "INTERSECT";
                         sourceIntersect.select_features = iFeatureClass3;
                         sourceIntersect.selection_type = "NEW_SELECTION";
-                        var intRresult = gp.Execute(sourceIntersect, null) as IGeoProcessorResult;
-                        if (intRresult != null)
+                        var intResult = gp.Execute(sourceIntersect, null) as IGeoProcessorResult;
+                        if (intResult != null)
                         {
                             //SelectLayerByAttribute
                             SelectLayerByAttribute selLayByAttCua1 = new SelectLayerByAttribute(sourceLayer.out_layer.ToString());
                             // Inverting the selection leaves exactly the projections that touch no
                             // road element. These are the ones reported as errors.
                             selLayByAttCua1.selection_type = "SWITCH_SELECTION";
-                            intRresult = gp.Execute(selLayByAttCua1, null) as IGeoProcessorResult;
-                            if (intRresult != null)
+                            intResult = gp.Execute(selLayByAttCua1, null) as IGeoProcessorResult;
+                            if (intResult != null)
                             {
                                 string codiceErrore = "ACC";
                                 IGPUtilities3 pGpUtilities3 = new GPUtilitiesClass();
                                 // The selection is read from the layer returned by the last tool.
                                 // It is not read from the feature class, which carries no
                                 // selection.
-                                IFeatureLayer pfeatureLayer = pGpUtilities3.DecodeLayer(intRresult.GetOutput(0)) as IFeatureLayer;
+                                IFeatureLayer pfeatureLayer = pGpUtilities3.DecodeLayer(intResult.GetOutput(0)) as IFeatureLayer;
                                 IFeatureSelection pSelectionSet = pfeatureLayer as IFeatureSelection;
                                 IEnumIDs enumIdsSelect = pSelectionSet.SelectionSet.IDs;
                                 int id = enumIdsSelect.Next();
@@ -362,13 +362,13 @@ namespace LANRATEC.DBTopo.GPTools
                                     // Each selected ID is an ObjectID in the projections class, so
                                     // the feature is fetched from that class and not from the
                                     // layer.
-                                    IFeature iFeatureErroe = iFeatureClass2.GetFeature(id);
+                                    IFeature iFeatureErrore = iFeatureClass2.GetFeature(id);
                                     string idError=string.Empty;
                                     // If ID_E is missing or null, the cast or lookup throws. The
                                     // error is still recorded, with an empty ID.
                                     try
                                     {
-                                        idError = (string)iFeatureErroe.get_Value(iFeatureErroe.Fields.FindField("ID_E"));
+                                        idError = (string)iFeatureErrore.get_Value(iFeatureErrore.Fields.FindField("ID_E"));
                                     }
                                     catch (Exception)
                                     {
@@ -376,7 +376,7 @@ namespace LANRATEC.DBTopo.GPTools
                                     string desc = "Errata proiezione accesso sulla feature class "+ ((IDataset)iFeatureClass3).Name;
                                     // Gives "0301".
                                     string codice = codeTool + "01";
-                                    errori.Add(new FeatureError(idError, codiceErrore, desc, codice, iFeatureErroe.ShapeCopy));
+                                    errori.Add(new FeatureError(idError, codiceErrore, desc, codice, iFeatureErrore.ShapeCopy));
                                     queryCount++;
                                     id = enumIdsSelect.Next();
                                 }
@@ -390,7 +390,7 @@ namespace LANRATEC.DBTopo.GPTools
                         }
                         sourceLayer = null;
                         sourceIntersect = null;
-                        intRresult = null;
+                        intResult = null;
 
                     }
                    
