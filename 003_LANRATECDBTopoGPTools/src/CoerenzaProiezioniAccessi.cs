@@ -203,7 +203,7 @@ namespace LANRATEC.DBTopo.GPTools
             if (m_Parameters == null)
                 m_Parameters = ParameterInfo;
 
-            IGPMessages gpMessages = m_GPUtilities.InternalValidate(m_Parameters, paramvalues, updateValues, true, envMgr) as IGPMessages;
+            IGPMessages gpMessages = m_GPUtilities.InternalValidate(m_Parameters, paramvalues, updateValues, true, envMgr);
             IGPMessage pmessage = gpMessages as IGPMessage;
             if (pmessage.IsError()) return gpMessages;
 
@@ -219,7 +219,7 @@ namespace LANRATEC.DBTopo.GPTools
                 int queryCount = 0;
                 // This uses m_Parameters, which is filled in Validate, so Validate has to run
                 // before Execute.
-                IGPMessages gpMessages = m_GPUtilities.InternalValidate(m_Parameters, paramvalues, false, false, envMgr) as IGPMessages;
+                IGPMessages gpMessages = m_GPUtilities.InternalValidate(m_Parameters, paramvalues, false, false, envMgr);
                 IGPMessage pmessage = gpMessages as IGPMessage;
                 if (!pmessage.IsError())
                 {
