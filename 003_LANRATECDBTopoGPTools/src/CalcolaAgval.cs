@@ -236,7 +236,7 @@ namespace LANRATEC.DBTopo.GPTools
 
             // The error and non-error paths both return the same messages. The branch only
             // separates them and does not change the result.
-            IGPMessages messageOut = m_GPUtilities.InternalValidate(m_Parameters, paramvalues, updateValues, true, envMgr) as IGPMessages;
+            IGPMessages messageOut = m_GPUtilities.InternalValidate(m_Parameters, paramvalues, updateValues, true, envMgr);
 
             IGPMessage message = messageOut as IGPMessage;
 
@@ -260,7 +260,7 @@ namespace LANRATEC.DBTopo.GPTools
             {
                 // Unlike Validate, this check does not update values (false, false), so the
                 // parameters reach Execute exactly as the user submitted them.
-                IGPMessages messageOut = m_GPUtilities.InternalValidate(m_Parameters, paramvalues, false, false, envMgr) as IGPMessages;
+                IGPMessages messageOut = m_GPUtilities.InternalValidate(m_Parameters, paramvalues, false, false, envMgr);
 
                 IGPMessage msg = messageOut as IGPMessage;
                 if (!msg.IsError())
