@@ -266,7 +266,7 @@ namespace LANRATEC.DBTopo.GPTools
                     Dictionary<string, Int16> tabellaFeatureEsistenti = new Dictionary<string, short>();
 
                     // ricavo i primi 3 caratteri del nome della feature class degli pseudonodi
-                    var worldFileName = ((IDataset)valuesPseudonodi).Name.Substring(0, 3);
+                    var prefissoIdCv = ((IDataset)valuesPseudonodi).Name.Substring(0, 3);
                     
                     // In the pseudo-node class, an empty ID_E marks a pseudo-node and a non-empty
                     // ID_E marks an existing node. Both loops below depend on this split.
@@ -376,7 +376,7 @@ namespace LANRATEC.DBTopo.GPTools
 
                                 //Fino qua ho tutti i dati per inserire il nuovo Feature di output
                                 IFeature outFeature = valuesPseudonodi.CreateFeature();
-                                outFeature.set_Value(iFieldIdCv, worldFileName);
+                                outFeature.set_Value(iFieldIdCv, prefissoIdCv);
                                 outFeature.set_Value(iFieldIdF, idF);
                                 // Every created pseudo-node gets CODCS 11.
                                 outFeature.set_Value(codCsFieldIndex, 11);
@@ -405,7 +405,7 @@ namespace LANRATEC.DBTopo.GPTools
 
                                 //Fino qua ho tutti i dati per inserire il nuovo Feature di output
                                 IFeature outFeature = valuesPseudonodi.CreateFeature();
-                                outFeature.set_Value(iFieldIdCv, worldFileName);
+                                outFeature.set_Value(iFieldIdCv, prefissoIdCv);
                                 outFeature.set_Value(iFieldIdF, idF.ToString());
                                 outFeature.set_Value(codCsFieldIndex, 11);
                                 outFeature.Shape = valuesFromPoint;
