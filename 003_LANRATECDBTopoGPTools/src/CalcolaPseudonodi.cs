@@ -206,7 +206,7 @@ namespace LANRATEC.DBTopo.GPTools
             if (m_Parameters == null)
                 m_Parameters = ParameterInfo;
 
-            IGPMessages messageOut = m_GPUtilities.InternalValidate(m_Parameters, paramvalues, updateValues, true, envMgr) as IGPMessages;
+            IGPMessages messageOut = m_GPUtilities.InternalValidate(m_Parameters, paramvalues, updateValues, true, envMgr);
 
             IGPMessage message = messageOut as IGPMessage;
 
@@ -230,7 +230,7 @@ namespace LANRATEC.DBTopo.GPTools
             {
                 // Validation without updating values, so the parameters are checked exactly as
                 // submitted.
-                IGPMessages messageOut = m_GPUtilities.InternalValidate(m_Parameters, paramvalues, false, false, envMgr) as IGPMessages;
+                IGPMessages messageOut = m_GPUtilities.InternalValidate(m_Parameters, paramvalues, false, false, envMgr);
 
                 IGPMessage msg = messageOut as IGPMessage;
                 
@@ -406,7 +406,7 @@ namespace LANRATEC.DBTopo.GPTools
                                 //Fino qua ho tutti i dati per inserire il nuovo Feature di output
                                 IFeature outFeature = valuesPseudonodi.CreateFeature();
                                 outFeature.set_Value(iFieldIdCv, prefissoIdCv);
-                                outFeature.set_Value(iFieldIdF, idF.ToString());
+                                outFeature.set_Value(iFieldIdF, idF);
                                 outFeature.set_Value(codCsFieldIndex, 11);
                                 outFeature.Shape = valuesFromPoint;
                                 outFeature.Store();
