@@ -238,7 +238,7 @@ namespace LANRATEC.DBTopo.GPTools
                     p1 = (IGPParameter)paramvalues.get_Element(2);
                     // This clause is applied to the merged class, so every field it names must be
                     // present in the merge output.
-                    String outValue1 = p1.Value.GetAsText();
+                    String clausolaWhere = p1.Value.GetAsText();
 
                     ///////////////////////////////Quarto Parametro Input Features Errori // /////////////////////
 
@@ -258,7 +258,7 @@ namespace LANRATEC.DBTopo.GPTools
                     ///////////////////////////////Quinto Paramtero Clausola Where livello Errori //////
 
                     p1 = (IGPParameter)paramvalues.get_Element(4);
-                    String outValue2 = p1.Value.GetAsText();
+                    String livelloErrore = p1.Value.GetAsText();
 
 
                     ////////////////////////////
@@ -287,7 +287,7 @@ namespace LANRATEC.DBTopo.GPTools
                     ////////////////////////////
                     ////// Controllo Intersezpioni Topologiche ///
 
-                    IQueryFilter qfGeoprocesso = new QueryFilterClass() { WhereClause = outValue1 };
+                    IQueryFilter qfGeoprocesso = new QueryFilterClass() { WhereClause = clausolaWhere };
 
                     
                    
@@ -297,42 +297,42 @@ namespace LANRATEC.DBTopo.GPTools
 
                         // The ends of the arc. Only its first and last points are checked; inner
                         // vertices are not.
-                        IPoint polylineTo = (feat.ShapeCopy as IPolyline).ToPoint;
-                        IPoint polylineStart = (feat.ShapeCopy as IPolyline).FromPoint;
+                        IPoint puntoTo = (feat.ShapeCopy as IPolyline).ToPoint;
+                        IPoint puntoFrom = (feat.ShapeCopy as IPolyline).FromPoint;
 
                         // A 0.5 buffer limits the vertex search to points near the arc before the
                         // exact end test.
                         IGeometry geom = GetBuffer(feat.Shape,0.5);
                         SpatialFilter spatFilter = GetSpatialFilter(geom,esriSpatialRelEnum.esriSpatialRelIntersects, inFeatureClassVertici.ShapeFieldName);
-                        Boolean m_IntervieneStart=false;
-                        Boolean m_IntervieneEnd = false;
+                        Boolean intervieneTo=false;
+                        Boolean intervieneFrom = false;
 
                         //Ciclo features vertici
                         foreach(IFeature featVertici in ((IFeatureClass)inFeatureClassVertici).SearchIter(spatFilter,false).ToList())
                         {
                             
-                            // coincidenzaStart holds the ToPoint result and corincidenzaEnd holds
+                            // coincidenzaTo holds the ToPoint result and coincidenzaFrom holds
                             // the FromPoint result. Compare returning 0 is the only case counted
                             // as a match.
-                            int coincidenzaStart = polylineTo.Compare(featVertici.ShapeCopy as IPoint);
-                            int corincidenzaEnd = polylineStart.Compare(featVertici.ShapeCopy as IPoint);
+                            int coincidenzaTo = puntoTo.Compare(featVertici.ShapeCopy as IPoint);
+                            int coincidenzaFrom = puntoFrom.Compare(featVertici.ShapeCopy as IPoint);
 
 
-                            if (corincidenzaEnd == 0)
+                            if (coincidenzaFrom == 0)
                             {
-                                m_IntervieneEnd = true;
+                                intervieneFrom = true;
                                 // Stops as soon as both ends are matched. The order in which
                                 // vertices arrive does not matter, because each end sets its flag
                                 // separately.
-                                if (m_IntervieneStart)
+                                if (intervieneTo)
                                 {
                                     break;
                                 }
                             }
-                            if (coincidenzaStart == 0)
+                            if (coincidenzaTo == 0)
                             {
-                                m_IntervieneStart = true;
-                                if (m_IntervieneEnd)
+                                intervieneTo = true;
+                                if (intervieneFrom)
                                 {
                                     break;
                                 }
@@ -342,7 +342,7 @@ namespace LANRATEC.DBTopo.GPTools
 
                         // One missing end is enough. An arc with both ends unmatched still gives a
                         // single error, code "1301".
-                        if (!m_IntervieneStart || !m_IntervieneEnd)
+                        if (!intervieneTo || !intervieneFrom)
                         {
                             // There is no guard here, unlike the other tool. If ID_E or TY_E is
                             // missing, get_Value throws and the outer catch stops the whole run.
@@ -350,9 +350,9 @@ namespace LANRATEC.DBTopo.GPTools
                             string Id_Segmento = feat.get_Value(feat.Fields.FindField("ID_E")) as string ?? string.Empty;
                             string Tipo_Segmento = feat.get_Value(feat.Fields.FindField("TY_E")) as string ?? string.Empty;
                             string Error_code = codeTool+ "01";
-                            string Exception = "Vertici mancanti o non corrispondenti";
+                            string descrizione = "Vertici mancanti o non corrispondenti";
                             Contatore++;
-                            ListaErrori.Add(new FeatureError(Id_Segmento, Tipo_Segmento,Exception, Error_code, feat.ShapeCopy));
+                            ListaErrori.Add(new FeatureError(Id_Segmento, Tipo_Segmento,descrizione, Error_code, feat.ShapeCopy));
                         }
                     }
 
@@ -360,7 +360,7 @@ namespace LANRATEC.DBTopo.GPTools
 
                     foreach (IFeature feat in inFeatureClassVertici.SearchIter(null, false))
                     {
-                        bool m_Intervine = false;
+                        bool intervieneArco = false;
                         // The 0.5 radius circle around the vertex selects nearby arcs as
                         // candidates before the exact end comparison.
                         IGeometry geom = GetBuffer(feat.Shape, 0.5);
@@ -369,33 +369,33 @@ namespace LANRATEC.DBTopo.GPTools
                         foreach (IFeature featLines in inputFeatures.SearchIter(spatFilter, false).ToList())
                         {
 
-                            IPoint polylineTo = (featLines.ShapeCopy as IPolyline).ToPoint;
-                            IPoint polylineStart = (featLines.ShapeCopy as IPolyline).FromPoint;
+                            IPoint puntoTo = (featLines.ShapeCopy as IPolyline).ToPoint;
+                            IPoint puntoFrom = (featLines.ShapeCopy as IPolyline).FromPoint;
 
-                            int coincidenzaStart = polylineTo.Compare(feat.ShapeCopy as IPoint);
-                            int corincidenzaEnd = polylineStart.Compare(feat.ShapeCopy as IPoint);
+                            int coincidenzaTo = puntoTo.Compare(feat.ShapeCopy as IPoint);
+                            int coincidenzaFrom = puntoFrom.Compare(feat.ShapeCopy as IPoint);
                             // Touching either end of any arc is enough. A vertex lying only on the
                             // middle of an arc is still reported.
-                            if (coincidenzaStart == 0 || corincidenzaEnd == 0)
+                            if (coincidenzaTo == 0 || coincidenzaFrom == 0)
                             {
-                                m_Intervine = true;
+                                intervieneArco = true;
                                 break;
                             }
                         }
 
                         spatFilter = null;
 
-                        if (!m_Intervine)
+                        if (!intervieneArco)
                         {
                             string Id_Segmento = feat.get_Value(feat.Fields.FindField("ID_E")) as string ?? string.Empty;
                             string Tipo_Segmento= feat.get_Value(feat.Fields.FindField("TY_E")) as string ?? string.Empty;
                             // The error code is "1302", for a vertex with no arc end.
                             string Error_code = codeTool + "02";
-                            string Exception = "Nessuna corrispondenza trovata";
+                            string descrizione = "Nessuna corrispondenza trovata";
                            
                             Contatore++;
 
-                            ListaErrori.Add(new FeatureError(Id_Segmento, Tipo_Segmento, Exception, Error_code, feat.ShapeCopy));
+                            ListaErrori.Add(new FeatureError(Id_Segmento, Tipo_Segmento, descrizione, Error_code, feat.ShapeCopy));
                         }
 
                     }
@@ -406,7 +406,7 @@ namespace LANRATEC.DBTopo.GPTools
                     // written in one call.
                     if (ListaErrori.Count>0)
                     {
-                        UiUtils.InserisciFeatureErroreClassi(ListaErrori, outValue2, inFeatureClassErrori);
+                        UiUtils.InserisciFeatureErroreClassi(ListaErrori, livelloErrore, inFeatureClassErrori);
 
                     }
 
@@ -431,14 +431,14 @@ namespace LANRATEC.DBTopo.GPTools
         /// Creazione di una geometria buffer da utilizzare per la spatial selection
         /// </summary>
         /// <param name="shape">Geometria di riferimento</param>
-        /// <param name="lenght">lunghezza del buffer</param>
+        /// <param name="length">lunghezza del buffer</param>
         /// <returns>Oggetto IGeometry</returns>
-        private IGeometry GetBuffer(IGeometry shape, double lenght)
+        private IGeometry GetBuffer(IGeometry shape, double length)
         {
             // Requires a geometry that supports ITopologicalOperator. Distance is in the units of
             // the geometry's spatial reference.
             ITopologicalOperator to = shape as ITopologicalOperator;
-            IGeometry oBufferGeom = to.Buffer(lenght);
+            IGeometry oBufferGeom = to.Buffer(length);
             to = null;
 
             return oBufferGeom;
