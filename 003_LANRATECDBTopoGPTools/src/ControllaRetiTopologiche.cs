@@ -308,7 +308,7 @@ namespace LANRATEC.DBTopo.GPTools
                         Boolean intervieneFrom = false;
 
                         //Ciclo features vertici
-                        foreach(IFeature featVertici in ((IFeatureClass)inFeatureClassVertici).SearchIter(spatFilter,false).ToList())
+                        foreach(IFeature featVertici in inFeatureClassVertici.SearchIter(spatFilter,false).ToList())
                         {
                             
                             // coincidenzaTo holds the ToPoint result and coincidenzaFrom holds
@@ -452,7 +452,7 @@ namespace LANRATEC.DBTopo.GPTools
         {
             SpatialFilter oSpatFilter = new SpatialFilterClass();
 
-            oSpatFilter.Geometry = shape as IGeometry;
+            oSpatFilter.Geometry = shape;
             oSpatFilter.GeometryField = shapeFieldName;
             oSpatFilter.SpatialRel = spatialRelationship;
 
