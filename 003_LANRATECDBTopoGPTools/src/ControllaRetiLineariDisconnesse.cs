@@ -198,7 +198,7 @@ namespace LANRATEC.DBTopo.GPTools
                     //////////////////////////////Secondo Parametro Clausola Where Parameter 1  //////////////////////
                     p1 = (IGPParameter)paramvalues.get_Element(1);
                     // Filters the input features. An empty clause selects every feature.
-                    String outValue1 = p1.Value.GetAsText();
+                    String clausolaWhere = p1.Value.GetAsText();
 
                     ///////////////////////////////Terzo Parametro Input Features Error 2 /////////////////////
 
@@ -218,25 +218,25 @@ namespace LANRATEC.DBTopo.GPTools
                     //////////////////////////////Quarto Parametro Clausola Where Parameter 3  //////////////////////
                     p1 = (IGPParameter)paramvalues.get_Element(3);
                     // Passed unchanged to the error writer as the level for every error record.
-                    String outValue2 = p1.Value.GetAsText();
+                    String livelloErrore = p1.Value.GetAsText();
 
 
                     ////////////////////////////
                     ////// Controllo discontinuità Intra feature class ///
                     ////////////////////////////
 
-                    IQueryFilter qfGeoprocesso = new QueryFilterClass() { WhereClause = outValue1 };
+                    IQueryFilter qfGeoprocesso = new QueryFilterClass() { WhereClause = clausolaWhere };
                     // Atrray Features
-                    List<IFeature> ListaFeatures = new List<IFeature>();
+                    List<IFeature> featureDisconnesse = new List<IFeature>();
                     // Reads all matching features up front, so the buffer loop below does not hold
                     // a cursor open.
-                    List<IFeature> ListaFeatures1 = inFeatureClass.SearchIter(qfGeoprocesso, false).ToList();
+                    List<IFeature> featureFiltrate = inFeatureClass.SearchIter(qfGeoprocesso, false).ToList();
 
-                    foreach (IFeature feat in ListaFeatures1)
+                    foreach (IFeature feat in featureFiltrate)
                     {
                         // Each input shape is buffered on its own. A connected line gives one
                         // polygon; separate pieces give one polygon each.
-                        IGeometryCollection outGeom1 = new GeometryBagClass();
+                        IGeometryCollection buffers = new GeometryBagClass();
                         IGeometryCollection outGeomBag = new GeometryBagClass();
                         IGeometryBag geomBag = outGeomBag as IGeometryBag;
                         object missing = Type.Missing;
@@ -253,16 +253,16 @@ namespace LANRATEC.DBTopo.GPTools
                         // closer than 0.2 have overlapping buffers and merge into one polygon, so
                         // they are not flagged. For example, a gap of 0.15 gives one polygon and a
                         // gap of 0.3 gives two.
-                        bufferConstruction.ConstructBuffers(outGeomBag as IEnumGeometry, 0.1, outGeom1);
+                        bufferConstruction.ConstructBuffers(outGeomBag as IEnumGeometry, 0.1, buffers);
                         // Two or more polygons means the feature has separate pieces. A feature
                         // whose buffer is empty gives 0 and is never flagged.
-                        if (outGeom1.GeometryCount > 1)
+                        if (buffers.GeometryCount > 1)
                         {
-                            ListaFeatures.Add(feat);
+                            featureDisconnesse.Add(feat);
                         }
                     }
 
-                    foreach (IFeature f in ListaFeatures)
+                    foreach (IFeature f in featureDisconnesse)
                     {
                         string Id_Segmento = string.Empty;
                         string Tipo_Segmento = string.Empty;
@@ -278,10 +278,10 @@ namespace LANRATEC.DBTopo.GPTools
                         {
 
                         }
-                        String Exception = String.Format("La feature nella feature class {0} presenta delle discontinuità ", ((IDataset)inFeatureClass).Name);                        
+                        String descrizione = String.Format("La feature nella feature class {0} presenta delle discontinuità ", ((IDataset)inFeatureClass).Name);                        
                         // The error code is the tool code followed by "01", giving "1801".
                         String Error_code = codeTool+"01";
-                        ListaErrori.Add(new FeatureError(Id_Segmento,Tipo_Segmento, Exception, Error_code, f.ShapeCopy));
+                        ListaErrori.Add(new FeatureError(Id_Segmento,Tipo_Segmento, descrizione, Error_code, f.ShapeCopy));
                         Contatore++;
                     }
 
@@ -289,7 +289,7 @@ namespace LANRATEC.DBTopo.GPTools
                     // The error layer is written only when there is at least one error.
                     if (ListaErrori.Count>0)
                     {
-                        UiUtils.InserisciFeatureErroreClassi(ListaErrori, outValue2, inFeatureClassErrori);
+                        UiUtils.InserisciFeatureErroreClassi(ListaErrori, livelloErrore, inFeatureClassErrori);
 
                     }
 
