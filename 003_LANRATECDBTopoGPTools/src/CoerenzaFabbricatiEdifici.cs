@@ -275,16 +275,16 @@ namespace LANRATEC.DBTopo.GPTools
                             string messaggio = " Mancata coerenza topologica fabbricati con edifici ";
                             string codice = this.codeTool + "01";
                             contErr++;
-                            string tipo_civico = "FAB";
+                            string tipoEntita = "FAB";
 
                             // Areas covered by one layer but not the other; each connected
                             // component becomes its own error.
-                            IGeometry intersect = unionFabbricati.SymmetricDifference((IGeometry)unionEdifici);
+                            IGeometry differenza = unionFabbricati.SymmetricDifference((IGeometry)unionEdifici);
 
-                            IGeometryCollection intersectgeometryCollection = intersect as IGeometryCollection;
+                            IGeometryCollection differenzaCollection = differenza as IGeometryCollection;
                             // Assumes the difference is a polygon; a null from this cast throws
                             // and is reported through the catch.
-                            IPolygon4 polygon = intersect as IPolygon4;
+                            IPolygon4 polygon = differenza as IPolygon4;
                             IGeometryBag geometryIndividual = polygon.ConnectedComponentBag;
                             IEnumGeometry ienumGeometry = geometryIndividual as IEnumGeometry;
                             ienumGeometry.Reset();
@@ -318,7 +318,7 @@ namespace LANRATEC.DBTopo.GPTools
                                     ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(aFeatCurs);
                                     aFeatCurs = null;
                                 }
-                                UiUtils.InserisciFeatureErroreClassi(id_e, tipo_civico, messaggio, codice, clausola_error, pOutputFeatureClassErr, element as IGeometry);
+                                UiUtils.InserisciFeatureErroreClassi(id_e, tipoEntita, messaggio, codice, clausola_error, pOutputFeatureClassErr, element as IGeometry);
                                 element = (IPolygon)ienumGeometry.Next();
 
                             }
