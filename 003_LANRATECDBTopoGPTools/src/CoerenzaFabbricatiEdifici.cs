@@ -261,7 +261,7 @@ namespace LANRATEC.DBTopo.GPTools
 
 
                         //Workspace per la feature class
-                        IWorkspaceEdit pWorkspaceEdit = (IWorkspaceEdit)((IDataset)(IDataset)pOutputFeatureClassErr).Workspace;
+                        IWorkspaceEdit pWorkspaceEdit = (IWorkspaceEdit)((IDataset)pOutputFeatureClassErr).Workspace;
 
                         ITopologicalOperator unionFabbricati = this.UnionFeature(pInputFeatureClass);
                         ITopologicalOperator unionEdifici = this.UnionFeature(pInputFeatureClassEd);
