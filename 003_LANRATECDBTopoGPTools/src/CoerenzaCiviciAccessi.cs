@@ -314,8 +314,7 @@ namespace LANRATEC.DBTopo.GPTools
                     // house number layer is ignored in favour of paramWhere.
                     pQueryFilter0 = new QueryFilterClass(){WhereClause = paramWhere};
 
-                    // Despite its name, this maps access ID_E to the access feature.
-                    Dictionary<string, IFeature> civicoFcRows = new Dictionary<string, IFeature>();
+                    Dictionary<string, IFeature> accessiPerIdE = new Dictionary<string, IFeature>();
                     List<KeyValuePair<string, string>> relAccessi = new List<KeyValuePair<string,string>>();
 
 
@@ -324,9 +323,9 @@ namespace LANRATEC.DBTopo.GPTools
                     foreach (IFeature feature in pInputFeatureClassAcc.SearchIter(null,false))
 	                {
                      //chiave: ID_E dell'accesso, valore: feature dell'accesso. n.b. Presenti delle stringhe vuote nella geodatabase!!!!
-                     string id_e_civico = feature.Value[feature.Fields.FindField("ID_E")] as string;
-                     if (id_e_civico != null && !id_e_civico.Trim().Equals(string.Empty) && !civicoFcRows.ContainsKey(id_e_civico))
-                           civicoFcRows.Add(id_e_civico,feature);                       
+                     string id_e_accesso = feature.Value[feature.Fields.FindField("ID_E")] as string;
+                     if (id_e_accesso != null && !id_e_accesso.Trim().Equals(string.Empty) && !accessiPerIdE.ContainsKey(id_e_accesso))
+                           accessiPerIdE.Add(id_e_accesso,feature);                       
 	                }
 
                     foreach (IRow featureRel in pInputRelation.SearchIter())
@@ -376,10 +375,10 @@ namespace LANRATEC.DBTopo.GPTools
                         {                           
                             string id_acc_rel = rel.Value;
                            //prendo l'accesso dal dizionario delle key
-                            if (civicoFcRows.ContainsKey(id_acc_rel))
+                            if (accessiPerIdE.ContainsKey(id_acc_rel))
                             {
                                 IFeature feature_acc = null;
-                                civicoFcRows.TryGetValue(id_acc_rel,out feature_acc);
+                                accessiPerIdE.TryGetValue(id_acc_rel,out feature_acc);
 
                                 // The access field is read as Int16. Any other stored type makes
                                 // the cast throw, and the catch then aborts the whole run.
