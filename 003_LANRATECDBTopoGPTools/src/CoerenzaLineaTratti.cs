@@ -210,8 +210,8 @@ namespace LANRATEC.DBTopo.GPTools
 
 
 
-                IGPUtilities3 gpUlities3 = new GPUtilitiesClass();
-                IGPMessages validateMessages = gpUlities3.InternalValidate(this.m_Parameters, paramvalues, false, false, envMgr);
+                IGPUtilities3 gpUtilities3 = new GPUtilitiesClass();
+                IGPMessages validateMessages = gpUtilities3.InternalValidate(this.m_Parameters, paramvalues, false, false, envMgr);
                 IGPMessage validateMessage = validateMessages as IGPMessage;
                 if (!validateMessage.IsError())
                 {
@@ -328,8 +328,8 @@ namespace LANRATEC.DBTopo.GPTools
 
                                 // The result is a single polyline made from the union of all
                                 // matching segment shapes.
-                                ITopologicalOperator unionedPolygon = new PolylineClass();
-                                unionedPolygon.ConstructUnion(geometryBag as IEnumGeometry);
+                                ITopologicalOperator unioneTratti = new PolylineClass();
+                                unioneTratti.ConstructUnion(geometryBag as IEnumGeometry);
 
                                 // ShapeCopy is used so the comparison never alters the line
                                 // feature's own geometry.
@@ -338,7 +338,7 @@ namespace LANRATEC.DBTopo.GPTools
                                 // This is spatial equality from IRelationalOperator, not reference
                                 // equality. Any difference between the line and the merged
                                 // segments is a finding.
-                                if (!ro.Equals((IGeometry)unionedPolygon))
+                                if (!ro.Equals((IGeometry)unioneTratti))
                                 {
                                     string id = string.Empty;
                                     string tipo = string.Empty;
@@ -389,25 +389,25 @@ namespace LANRATEC.DBTopo.GPTools
                     // This duplicate check runs after the first pass has already collected
                     // findings. A duplicate line key returns immediately, so nothing is written to
                     // the error layer and neither count message is sent.
-                    Dictionary<string, int> listaChiaviTratti = new Dictionary<string, int>();
-                    string tipo3 = string.Empty;
+                    Dictionary<string, int> chiaviLinee = new Dictionary<string, int>();
+                    string tipoUltimaLinea = string.Empty;
                     // This index comes from the line class. The segment fallback below borrows the
                     // line's type through it.
-                    int campoTipo3 = featureclassLinea.Fields.FindField("TY_E");
-                    foreach (IFeature featureTratti in featureclassLinea.SearchIter(null, false))
+                    int campoTipoLinea = featureclassLinea.Fields.FindField("TY_E");
+                    foreach (IFeature featureLinea in featureclassLinea.SearchIter(null, false))
                     {
-                        string chiave = featureTratti.Value[campoChiaveLinea] as string;
-                        // tipo3 ends up holding the type of the last line read. Segments lacking
+                        string chiave = featureLinea.Value[campoChiaveLinea] as string;
+                        // tipoUltimaLinea ends up holding the type of the last line read. Segments lacking
                         // TY_E receive that value, whichever line it came from.
-                        tipo3 = campoTipo3 == -1 ? string.Empty : (featureTratti.Value[campoTipo3] as string ?? string.Empty);
+                        tipoUltimaLinea = campoTipoLinea == -1 ? string.Empty : (featureLinea.Value[campoTipoLinea] as string ?? string.Empty);
                         if (chiave == null)
                             continue;
-                        if (listaChiaviTratti.ContainsKey(chiave))
+                        if (chiaviLinee.ContainsKey(chiave))
                         {
                             message.AddError(2, "La chiave '" + chiave + "' risulta duplicata all'interno della classe principale " + ((IDataset)featureclassLinea).Name);
                             return;
                         }
-                        listaChiaviTratti.Add(chiave, 1);
+                        chiaviLinee.Add(chiave, 1);
                     }
 
                     // Every segment is checked, ignoring the where clause. Segments with a null
@@ -415,7 +415,7 @@ namespace LANRATEC.DBTopo.GPTools
                     foreach (IFeature featTratti in featureclassTratti.SearchIter(null, false))
                     {
                         string valore = featTratti.Value[campoChiaveTratti] as string;
-                        if (valore != null && !listaChiaviTratti.ContainsKey(valore))
+                        if (valore != null && !chiaviLinee.ContainsKey(valore))
                         {
                             countErrori++;
                             
@@ -426,7 +426,7 @@ namespace LANRATEC.DBTopo.GPTools
                                 id = (string)featTratti.Value[featTratti.Fields.FindField("ID_E")];
                                 int index = featTratti.Fields.FindField("TY_E");
                                 if (index == -1)
-                                    tipo = tipo3;
+                                    tipo = tipoUltimaLinea;
                                 else
                                     tipo = (string)featTratti.Value[index];
 
