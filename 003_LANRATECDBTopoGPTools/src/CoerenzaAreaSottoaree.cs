@@ -267,14 +267,13 @@ namespace LANRATEC.DBTopo.GPTools
                 param = paramvalues.get_Element(4) as IGPParameter;
                 string chiave_sottoarea = param.Value.GetAsText();
 
-                // The index is looked up in the sub-area class, not the error class. Both indexes
-                // stay fixed for every feature read below.
+                // Both indexes stay fixed for every feature read below.
                 int FCAreaIdx = inFeatureClass.Fields.FindField(chiave_area);
-                int FCErrIdx = subAreaFeatureClass.Fields.FindField(chiave_sottoarea);
+                int sottoareaIdx = subAreaFeatureClass.Fields.FindField(chiave_sottoarea);
 
                 // This throw goes to the outer catch, which reports it with error code 1 and
                 // "Impossibile avviare il tool".
-                if (FCAreaIdx == -1 || FCErrIdx == -1)
+                if (FCAreaIdx == -1 || sottoareaIdx == -1)
                     throw new Exception("Campi di ricerca non presenti");
 
 
@@ -313,9 +312,9 @@ namespace LANRATEC.DBTopo.GPTools
                 // The same where clause is applied to the sub-area class. Sub-area keys that pass
                 // it are added too, so an area is also checked when a matching sub-area passes the
                 // filter. Keys can appear more than once, and Contains walks the whole list.
-                foreach (IFeature efFeature in subAreaFeatureClass.SearchIter(qfArea))
+                foreach (IFeature subAreaFeature in subAreaFeatureClass.SearchIter(qfArea))
                 {
-                    string chiave = efFeature.Value[FCErrIdx] as string;
+                    string chiave = subAreaFeature.Value[sottoareaIdx] as string;
                     if (chiave != null)
                         chiaviId.Add(chiave);
                 }
@@ -328,22 +327,22 @@ namespace LANRATEC.DBTopo.GPTools
                     string chiaveFeature = inFeature.Value[FCAreaIdx] as string;
                     if (chiaviId.Contains(chiaveFeature))
                     {
-                        IQueryFilter efQuery = new QueryFilterClass()
+                        IQueryFilter subAreaQuery = new QueryFilterClass()
                         {
                             WhereClause = chiave_sottoarea + " = '" + chiaveFeature.Replace("'", "''") + "'"
                         };
                         // Select children features
-                        if (subAreaFeatureClass.SearchIter(efQuery).Count() != 0)
+                        if (subAreaFeatureClass.SearchIter(subAreaQuery).Count() != 0)
                         {
                             // Create child union polygons
                             IGeometry childUnion = new GeometryBagClass();
 
                             ((IGeometryBag)childUnion).SpatialReference = ((IGeoDataset)subAreaFeatureClass).SpatialReference;
                             IGeometryCollection geometryCollection = childUnion as IGeometryCollection;
-                            foreach (IFeature efFeature in subAreaFeatureClass.SearchIter(efQuery))
+                            foreach (IFeature subAreaFeature in subAreaFeatureClass.SearchIter(subAreaQuery))
                             {
                                 object missing = Type.Missing;
-                                geometryCollection.AddGeometry(efFeature.Shape, ref missing, ref missing);
+                                geometryCollection.AddGeometry(subAreaFeature.Shape, ref missing, ref missing);
                             }
 
                             // ConstructUnion replaces the contents of this empty polygon with the
@@ -436,7 +435,7 @@ namespace LANRATEC.DBTopo.GPTools
 
                 foreach (IFeature childFeature in subAreaFeatureClass.SearchIter())
                 {
-                    string cKeyId = childFeature.Value[FCErrIdx] as string;
+                    string cKeyId = childFeature.Value[sottoareaIdx] as string;
                     // Sub-areas with a null key are skipped, so they are never reported as
                     // orphans.
                     if (cKeyId == null) continue;
