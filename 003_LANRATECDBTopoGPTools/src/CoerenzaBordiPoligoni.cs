@@ -293,7 +293,7 @@ namespace LANRATEC.DBTopo.GPTools
                     featureFilterP.WhereClause = queryClause;
 
                     //Lista delle chiavi delle feature che soddisfano la clausola where
-                    List<string> idLineIntersections = new List<string>();
+                    List<string> chiaviFiltrate = new List<string>();
 
                     foreach (IFeature f in featurePoligoni.SearchIter(featureFilterP, false))
                     {
@@ -301,7 +301,7 @@ namespace LANRATEC.DBTopo.GPTools
                         // those are left out of the key list.
                         string id = f.get_Value(f.Fields.FindField(chiaveRicercaP)) as string;
                         if (id != null)
-                            idLineIntersections.Add(id);
+                            chiaviFiltrate.Add(id);
                     }
 
                     // The where clause from parameter 2 is applied here to the boundary class as
@@ -311,7 +311,7 @@ namespace LANRATEC.DBTopo.GPTools
                     {
                         string id = f.get_Value(f.Fields.FindField(chiaveRicercaE)) as string;
                         if (id != null)
-                            idLineIntersections.Add(id);
+                            chiaviFiltrate.Add(id);
                     }
 
                     foreach (IFeature featurePoligono in featurePoligoni.SearchIter(null, false))
@@ -322,10 +322,10 @@ namespace LANRATEC.DBTopo.GPTools
                         string id = featurePoligono.get_Value(index) as string;
 
                         // Only polygons whose key appeared in either filtered search are checked.
-                        // Null keys are never added to idLineIntersections, so polygons with a
+                        // Null keys are never added to chiaviFiltrate, so polygons with a
                         // null key are skipped. List.Contains is a linear scan, so this step grows
                         // as polygons times keys.
-                        if (idLineIntersections.Contains(id))
+                        if (chiaviFiltrate.Contains(id))
                         {
                             // piece together our where clause
                             filterBordi = new QueryFilterClass
