@@ -253,7 +253,7 @@ namespace LANRATEC.DBTopo.GPTools
                         return;
                     }
                     param0 = (IGPParameter)paramvalues.get_Element(2);
-                    string input = param0.Value.GetAsText();
+                    string clausolaWhereArchi = param0.Value.GetAsText();
                     param0 = (IGPParameter)paramvalues.get_Element(3);
                     string chiave_ricerca_from = param0.Value.GetAsText();
                     param0 = (IGPParameter)paramvalues.get_Element(4);
@@ -269,10 +269,10 @@ namespace LANRATEC.DBTopo.GPTools
 
                     param0 = (IGPParameter)paramvalues.get_Element(5);
                     gpvalue = m_GPUtilities.UnpackGPValue(param0);
-                    IFeatureClass outputDataset3;
+                    IFeatureClass featureErrori;
                     IQueryFilter queryOutputFeatureClass3;
-                    m_GPUtilities.DecodeFeatureLayer(gpvalue, out outputDataset3, out queryOutputFeatureClass3);
-                    if (outputDataset3 == null)
+                    m_GPUtilities.DecodeFeatureLayer(gpvalue, out featureErrori, out queryOutputFeatureClass3);
+                    if (featureErrori == null)
                     {
                         message.AddError(2, "Impossibile aprire il dataset.");
                         return;
@@ -283,13 +283,13 @@ namespace LANRATEC.DBTopo.GPTools
 
                     //fine params
                     IQueryFilter queryArchiPrm = new QueryFilterClass();
-                    queryArchiPrm.WhereClause = input;
+                    queryArchiPrm.WhereClause = clausolaWhereArchi;
 
                     // Maps each node's ID_E to the node; the line checks use it to confirm a node
                     // exists and to get its geometry.
                     Dictionary<string, IFeature> dizionarioVertici = new Dictionary<string, IFeature>();
                     //Dizionario di vertici: id vertice, Lista(Feature Archi Associati)
-                    Dictionary<string, List<IFeature>> dizionarioVerticeErrato = new Dictionary<string, List<IFeature>>();
+                    Dictionary<string, List<IFeature>> dizionarioVerticeArchi = new Dictionary<string, List<IFeature>>();
 
                     /*FEATURE VERTICI*/
                     foreach (IFeature featureVertice in featureVertici.SearchIter(null, false))
@@ -320,8 +320,8 @@ namespace LANRATEC.DBTopo.GPTools
 
                             // Each line is listed under both of its end-node codes; a blank or
                             // null code is skipped by InsertDizionarioVerticeArchi.
-                            InsertDizionarioVerticeArchi(id_e_from, featureArco, dizionarioVerticeErrato);
-                            InsertDizionarioVerticeArchi(id_e_to, featureArco, dizionarioVerticeErrato);
+                            InsertDizionarioVerticeArchi(id_e_from, featureArco, dizionarioVerticeArchi);
+                            InsertDizionarioVerticeArchi(id_e_to, featureArco, dizionarioVerticeArchi);
                         }
                         catch (Exception ex) { 
                         }
@@ -434,12 +434,12 @@ namespace LANRATEC.DBTopo.GPTools
 
                         // Nodes missing from this dictionary are referenced by no line's From or
                         // To code and fall through to 1208.
-                        if (id_e_vert != null && dizionarioVerticeErrato.ContainsKey(id_e_vert))
+                        if (id_e_vert != null && dizionarioVerticeArchi.ContainsKey(id_e_vert))
                         {
-                            List<IFeature> verticiAssociati = null;
-                            dizionarioVerticeErrato.TryGetValue(id_e_vert, out verticiAssociati);
+                            List<IFeature> archiAssociati = null;
+                            dizionarioVerticeArchi.TryGetValue(id_e_vert, out archiAssociati);
 
-                            foreach (IFeature featDaCong in verticiAssociati)
+                            foreach (IFeature featDaCong in archiAssociati)
                             {
                                 int indexFrom = featDaCong.Fields.FindField(chiave_ricerca_from);
                                 string id_v_from = featDaCong.get_Value(indexFrom) as string;
@@ -536,7 +536,7 @@ namespace LANRATEC.DBTopo.GPTools
                     // Records are written only when at least one error was found; clausola_error
                     // is passed along to the writer.
                     if (listErrori.Count > 0 ) {
-                        UiUtils.InserisciFeatureErroreClassi (listErrori, clausola_error, outputDataset3);
+                        UiUtils.InserisciFeatureErroreClassi (listErrori, clausola_error, featureErrori);
                     }
 
                 }
