@@ -245,7 +245,7 @@ namespace LANRATEC.DBTopo.GPTools
         }
         
         IGPParameter3 param = (IGPParameter3)paramvalues.get_Element(0);
-        IGPValue gpFeatureClass = m_GPUtilities.UnpackGPValue(param);
+        IGPValue gpValue = m_GPUtilities.UnpackGPValue(param);
         IFeatureClass featFeaturesClass = null;
         ITable tableClass = null;
         IClass InputIClass = null;  // this means that parameter 0 will be compared to this.
@@ -254,28 +254,28 @@ namespace LANRATEC.DBTopo.GPTools
         {
           // DecodeFeatureLayer throws or leaves the class null for a table view. The exception is
           // ignored and the table decoding below is tried instead.
-          m_GPUtilities.DecodeFeatureLayer(gpFeatureClass, out featFeaturesClass, out inputQF);
+          m_GPUtilities.DecodeFeatureLayer(gpValue, out featFeaturesClass, out inputQF);
           InputIClass = featFeaturesClass;
         }
         catch { }
 
         if (featFeaturesClass == null)
         {
-          m_GPUtilities.DecodeTableView(gpFeatureClass, out tableClass, out inputQF);
+          m_GPUtilities.DecodeTableView(gpValue, out tableClass, out inputQF);
           InputIClass = tableClass;
         }
                 
         if (featFeaturesClass == null && tableClass == null)
         {
-          message.AddError(2, string.Format("Impossibile aprire il dataset {0}.", gpFeatureClass.GetAsText()));
+          message.AddError(2, string.Format("Impossibile aprire il dataset {0}.", gpValue.GetAsText()));
           return;
         }
         
         param = (IGPParameter3)paramvalues.get_Element(1);
-        gpFeatureClass = m_GPUtilities.UnpackGPValue(param);
+        gpValue = m_GPUtilities.UnpackGPValue(param);
         // Each listed field name must exist on the input. One unknown name aborts the run through
         // the outer catch before any record is checked.
-        IGPMultiValue ChiaviInput = (IGPMultiValue)gpFeatureClass;
+        IGPMultiValue ChiaviInput = (IGPMultiValue)gpValue;
         List<string> campiChiave = new List<string>();
 
         for (int i = 0; i < ChiaviInput.Count; i++)
@@ -288,8 +288,8 @@ namespace LANRATEC.DBTopo.GPTools
         
 
         param = (IGPParameter3)paramvalues.get_Element(2);
-        gpFeatureClass = m_GPUtilities.UnpackGPValue(param);
-        IGPMultiValue campiUUIDInput = (IGPMultiValue)gpFeatureClass;
+        gpValue = m_GPUtilities.UnpackGPValue(param);
+        IGPMultiValue campiUUIDInput = (IGPMultiValue)gpValue;
         List<string> campiUUID =new List<string>();
 
         for (int i = 0; i < campiUUIDInput.Count; i++)
@@ -302,8 +302,8 @@ namespace LANRATEC.DBTopo.GPTools
            
         
         param = (IGPParameter3)paramvalues.get_Element(3);
-        gpFeatureClass = m_GPUtilities.UnpackGPValue(param);
-        IGPMultiValue campi_aggiuntiviInput = (IGPMultiValue)gpFeatureClass;
+        gpValue = m_GPUtilities.UnpackGPValue(param);
+        IGPMultiValue campi_aggiuntiviInput = (IGPMultiValue)gpValue;
         List<string> campi_aggiuntivi = new List<string>();
 
         for (int i = 0; i < campi_aggiuntiviInput.Count; i++)
@@ -320,11 +320,11 @@ namespace LANRATEC.DBTopo.GPTools
         List<FeatureError> listaErrori = new List<FeatureError>();
 
         param = (IGPParameter3)paramvalues.get_Element(5);
-        gpFeatureClass = m_GPUtilities.UnpackGPValue(param);
+        gpValue = m_GPUtilities.UnpackGPValue(param);
         IFeatureClass errori;
         IQueryFilter fl;
          
-        m_GPUtilities.DecodeFeatureLayer(gpFeatureClass , out errori, out fl);
+        m_GPUtilities.DecodeFeatureLayer(gpValue , out errori, out fl);
         if (errori == null)
         {
             message.AddError(2, "Impossibile aprire il dataset.");
@@ -342,10 +342,10 @@ namespace LANRATEC.DBTopo.GPTools
         {
             // Non-recycling cursor, so each feature is a distinct object and ShapeCopy taken in
             // the checks stays valid after the cursor moves on.
-            foreach (ESRI.ArcGIS.Geodatabase.IFeature featuer in featFeaturesClass.SearchIter(filtro,false))
+            foreach (ESRI.ArcGIS.Geodatabase.IFeature feature in featFeaturesClass.SearchIter(filtro,false))
                 {
-                    VerificaCampiObbligatori(ref NumeroErrori, ref blocking, listaErrori, campiChiave, campi_aggiuntivi, featuer);
-                    VerificaCampiUUID(ref NumeroErrori, ref blocking, listaErrori, campiUUID, featuer);
+                    VerificaCampiObbligatori(ref NumeroErrori, ref blocking, listaErrori, campiChiave, campi_aggiuntivi, feature);
+                    VerificaCampiUUID(ref NumeroErrori, ref blocking, listaErrori, campiUUID, feature);
                 }
 
         }
