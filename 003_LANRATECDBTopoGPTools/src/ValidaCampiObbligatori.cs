@@ -62,14 +62,14 @@ namespace LANRATEC.DBTopo.GPTools
         IArray parameters = new ArrayClass();
 
         //Input Feature Class
-          IGPDataType ifcDitype = new GPFeatureLayerTypeClass();
+          IGPDataType featureLayerType = new GPFeatureLayerTypeClass();
           // The input accepts either a table view or a feature layer. Execute decodes it as a
           // layer first and falls back to a table.
-          IGPDataType ftDitype = new GPTableViewTypeClass(); 
+          IGPDataType tableViewType = new GPTableViewTypeClass(); 
 
           IGPCompositeDataType comp = new GPCompositeDataTypeClass();
-          comp.AddDataType(ftDitype);
-          comp.AddDataType(ifcDitype);    
+          comp.AddDataType(tableViewType);
+          comp.AddDataType(featureLayerType);    
 
         IGPParameterEdit3 param = new GPParameterClass();
         param.DataType = comp;
@@ -82,48 +82,49 @@ namespace LANRATEC.DBTopo.GPTools
 
         //Campi Chiave Primaria
         param = new GPParameterClass();
-        IGPMultiValueType mvt3 = new GPMultiValueTypeClass();
-        IGPDataType name3Ditype = new GPStringTypeClass();
-        mvt3.MemberDataType = name3Ditype;
-        IGPMultiValue mv3 = new GPMultiValueClass();
-        mv3.MemberDataType = name3Ditype;
+        IGPMultiValueType chiaviMultiValueType = new GPMultiValueTypeClass();
+        IGPDataType chiaviStringType = new GPStringTypeClass();
+        chiaviMultiValueType.MemberDataType = chiaviStringType;
+        IGPMultiValue chiaviMultiValue = new GPMultiValueClass();
+        chiaviMultiValue.MemberDataType = chiaviStringType;
         param.Name = "campi_chiave";
         param.DisplayName = "Campi chiave";
         param.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
         param.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
-        param.DataType = mvt3;
-        param.Value = mv3;
+        param.DataType = chiaviMultiValueType;
+        param.Value = chiaviMultiValue;
         parameters.Add(param);
 
         //Campi UUID
         param = new GPParameterClass();
-        IGPMultiValueType mvt4 = new GPMultiValueTypeClass();
-        IGPDataType name4Ditype = new GPStringTypeClass();
-        mvt4.MemberDataType = name4Ditype;
-        IGPMultiValue mv4 = new GPMultiValueClass();
-        // This uses the string type created for the key fields parameter. Both are string types.
-        mv4.MemberDataType = name3Ditype;
+        IGPMultiValueType uuidMultiValueType = new GPMultiValueTypeClass();
+        IGPDataType uuidStringType = new GPStringTypeClass();
+        uuidMultiValueType.MemberDataType = uuidStringType;
+        IGPMultiValue uuidMultiValue = new GPMultiValueClass();
+        // This uses chiaviStringType, created for the key fields parameter, not uuidStringType.
+        // Both are string types.
+        uuidMultiValue.MemberDataType = chiaviStringType;
         param.Name = "campi_uuid";
         param.DisplayName = "Campi UUID";
         param.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
         param.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
-        param.DataType = mvt4;
-        param.Value = mv4;
+        param.DataType = uuidMultiValueType;
+        param.Value = uuidMultiValue;
         parameters.Add(param);
 
         //Campi da validare
         param = new GPParameterClass();
-        IGPMultiValueType mvt2 = new GPMultiValueTypeClass();
-        IGPDataType name2Ditype = new GPStringTypeClass();
-        mvt2.MemberDataType = name2Ditype;
-        IGPMultiValue mv2 = new GPMultiValueClass();
-        mv2.MemberDataType = name2Ditype;
+        IGPMultiValueType aggiuntiviMultiValueType = new GPMultiValueTypeClass();
+        IGPDataType aggiuntiviStringType = new GPStringTypeClass();
+        aggiuntiviMultiValueType.MemberDataType = aggiuntiviStringType;
+        IGPMultiValue aggiuntiviMultiValue = new GPMultiValueClass();
+        aggiuntiviMultiValue.MemberDataType = aggiuntiviStringType;
         param.Name = "campi_forced";
         param.DisplayName = "Campi obbligatori aggiuntivi";
         param.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
         param.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
-        param.DataType = mvt2;
-        param.Value = mv2;
+        param.DataType = aggiuntiviMultiValueType;
+        param.Value = aggiuntiviMultiValue;
         parameters.Add(param);
 
           //se definito, clausola where
