@@ -284,16 +284,16 @@ namespace LANRATEC.DBTopo.GPTools
                     parameter = (IGPParameter)paramvalues.get_Element(6);
 
                     gpValue = m_GPUtilities.UnpackGPValue(parameter);
-                    IFeatureClass inFeatureClass;
+                    IFeatureClass featureClassErrori;
                     IQueryFilter qFilter;
-                    m_GPUtilities.DecodeFeatureLayer(gpValue, out inFeatureClass, out qFilter);
-                    if (inFeatureClass == null)
+                    m_GPUtilities.DecodeFeatureLayer(gpValue, out featureClassErrori, out qFilter);
+                    if (featureClassErrori == null)
                     {
                         message.AddError(2, "Impossibile aprire il dataset.");
                         return;
                     }
                     parameter = (IGPParameter)paramvalues.get_Element(7);
-                    string fc_errors = parameter.Value.GetAsText();
+                    string livelloErrore = parameter.Value.GetAsText();
 
                     #endregion get parameters
                     string svalPadre = string.Empty;
@@ -493,11 +493,11 @@ namespace LANRATEC.DBTopo.GPTools
                         }
 
                     }
-                    // Errors are written only when something was found; inFeatureClass supplies
-                    // the structure for the error output named by fc_errors.
+                    // Errors are written only when something was found, into featureClassErrori,
+                    // with livelloErrore as the level of each error that has none of its own.
                     if (errorList.Count > 0)
                     {
-                        UiUtils.InserisciFeatureErroreClassi(errorList, fc_errors, inFeatureClass);
+                        UiUtils.InserisciFeatureErroreClassi(errorList, livelloErrore, featureClassErrori);
                     }
 
                 }
