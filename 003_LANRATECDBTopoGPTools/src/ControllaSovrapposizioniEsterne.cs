@@ -108,14 +108,14 @@ namespace LANRATEC.DBTopo.GPTools
 
 
                 // Create output parameter Features 
-                IGPParameterEdit3 aoi = new GPParameterClass ();
-                aoi.DataType = new GPFeatureLayerTypeClass ();
-                aoi.Value = new GPFeatureLayerClass ();
-                aoi.Direction = esriGPParameterDirection.esriGPParameterDirectionOutput;
-                aoi.DisplayName = "Output FeatureClassErrori";
-                aoi.Name = "out_featureclasserrori";
-                aoi.ParameterType = esriGPParameterType.esriGPParameterTypeDerived;
-                parameters.Add (aoi);
+                IGPParameterEdit3 outputParam = new GPParameterClass ();
+                outputParam.DataType = new GPFeatureLayerTypeClass ();
+                outputParam.Value = new GPFeatureLayerClass ();
+                outputParam.Direction = esriGPParameterDirection.esriGPParameterDirectionOutput;
+                outputParam.DisplayName = "Output FeatureClassErrori";
+                outputParam.Name = "out_featureclasserrori";
+                outputParam.ParameterType = esriGPParameterType.esriGPParameterTypeDerived;
+                parameters.Add (outputParam);
 
                 return parameters;
             }
@@ -187,34 +187,34 @@ namespace LANRATEC.DBTopo.GPTools
 
                     {
                         IGPParameter pInParam;
-                        IGPValue gpArray, gpvalue;
+                        IGPValue gpValueLayers, gpvalue;
 
                         // input feature
                         pInParam = (IGPParameter) paramvalues.get_Element (0);
-                        gpArray = m_GPUtilities.UnpackGPValue (pInParam);
+                        gpValueLayers = m_GPUtilities.UnpackGPValue (pInParam);
 
-                        IGPMultiValue IGPList = gpArray as IGPMultiValue;
+                        IGPMultiValue multiValue = gpValueLayers as IGPMultiValue;
                         // The selected layers are copied into a value table because Intersect
                         // takes a single input that lists all the classes. SetColumns receives the
                         // number of columns per row: each row holds one layer.
                         IGpValueTableObject tableObject = new GpValueTableObjectClass ();
                         tableObject.SetColumns (1);
 
-                        for (int i = 0; i < IGPList.Count; i++) {
-                            object pValue = IGPList.get_Value (i);
+                        for (int i = 0; i < multiValue.Count; i++) {
+                            object pValue = multiValue.get_Value (i);
                             tableObject.AddRow (ref pValue);
 
                         }
 
-                        IFeatureClass inFeatureClass;
+                        IFeatureClass featureClassErrori;
                         IQueryFilter inFilter;
-                        // Get the input feature class to be validated 
+                        // Get the feature class the errors are written to
                         pInParam = (IGPParameter) paramvalues.get_Element (1);
                         gpvalue = m_GPUtilities.UnpackGPValue (pInParam);
-                        m_GPUtilities.DecodeFeatureLayer (gpvalue, out inFeatureClass, out inFilter);
+                        m_GPUtilities.DecodeFeatureLayer (gpvalue, out featureClassErrori, out inFilter);
 
 
-                        if (inFeatureClass == null) {
+                        if (featureClassErrori == null) {
                             message.AddError (2, "Impossibile aprire il dataset.");
                             return;
                         }
@@ -270,7 +270,7 @@ namespace LANRATEC.DBTopo.GPTools
 
                             }
                             if (listaFeatureError.Count > 0) {
-                                UiUtils.InserisciFeatureErroreClassi (listaFeatureError, level, inFeatureClass);
+                                UiUtils.InserisciFeatureErroreClassi (listaFeatureError, level, featureClassErrori);
 
                             }
                         }
