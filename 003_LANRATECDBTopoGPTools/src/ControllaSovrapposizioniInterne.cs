@@ -105,14 +105,14 @@ namespace LANRATEC.DBTopo.GPTools
 
 
                 // Create output parameter Features 
-                IGPParameterEdit3 aoi = new GPParameterClass ();
-                aoi.DataType = new GPFeatureLayerTypeClass ();
-                aoi.Value = new GPFeatureLayerClass ();
-                aoi.Direction = esriGPParameterDirection.esriGPParameterDirectionOutput;
-                aoi.DisplayName = "Output FeatureClassErrori";
-                aoi.Name = "out_featureclasserrori";
-                aoi.ParameterType = esriGPParameterType.esriGPParameterTypeDerived;
-                parameters.Add (aoi);
+                IGPParameterEdit3 outputParam = new GPParameterClass ();
+                outputParam.DataType = new GPFeatureLayerTypeClass ();
+                outputParam.Value = new GPFeatureLayerClass ();
+                outputParam.Direction = esriGPParameterDirection.esriGPParameterDirectionOutput;
+                outputParam.DisplayName = "Output FeatureClassErrori";
+                outputParam.Name = "out_featureclasserrori";
+                outputParam.ParameterType = esriGPParameterType.esriGPParameterTypeDerived;
+                parameters.Add (outputParam);
 
                 return parameters;
             }
