@@ -52,7 +52,7 @@ namespace LANRATEC.DBTopo.GPTools
         {
             get
             {
-                IArray paramaters = new ArrayClass();
+                IArray parameters = new ArrayClass();
                 IGPParameterEdit gpParameter = new GPParameterClass();
 
                 gpParameter.DataType = new GPFeatureLayerTypeClass();
@@ -61,7 +61,7 @@ namespace LANRATEC.DBTopo.GPTools
                 gpParameter.DisplayName = "Input Features Entita A";
                 gpParameter.Name = "input_features_a";
                 gpParameter.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
-                paramaters.Add(gpParameter);
+                parameters.Add(gpParameter);
 
 
                 gpParameter = new GPParameterClass();
@@ -71,7 +71,7 @@ namespace LANRATEC.DBTopo.GPTools
                 gpParameter.DisplayName = "Input Features Entita B";
                 gpParameter.Name = "input_features_B";
                 gpParameter.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
-                paramaters.Add(gpParameter);
+                parameters.Add(gpParameter);
 
 
                 gpParameter = new GPParameterClass();
@@ -81,7 +81,7 @@ namespace LANRATEC.DBTopo.GPTools
                 gpParameter.DisplayName = "Input Tabella relazioni"; 
                 gpParameter.Name = "input_table_relazionic";
                 gpParameter.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
-                paramaters.Add(gpParameter);
+                parameters.Add(gpParameter);
 
                 gpParameter = new GPParameterClass();
                 gpParameter.DataType = new GPStringTypeClass();
@@ -90,7 +90,7 @@ namespace LANRATEC.DBTopo.GPTools
                 gpParameter.DisplayName = "Clausola Where feature class A ";
                 gpParameter.Name = "clausola_where_A";
                 gpParameter.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
-                paramaters.Add(gpParameter);
+                parameters.Add(gpParameter);
 
                 gpParameter = new GPParameterClass();
                 gpParameter.DataType = new GPStringTypeClass();
@@ -99,7 +99,7 @@ namespace LANRATEC.DBTopo.GPTools
                 gpParameter.DisplayName = "Campo chiave entita A ";
                 gpParameter.Name = "chiave_ricerca_A";
                 gpParameter.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
-                paramaters.Add(gpParameter);
+                parameters.Add(gpParameter);
 
 
                 gpParameter = new GPParameterClass();
@@ -109,7 +109,7 @@ namespace LANRATEC.DBTopo.GPTools
                 gpParameter.DisplayName = "Campo chiave Entita B ";
                 gpParameter.Name = "chiave_ricerca_B";
                 gpParameter.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
-                paramaters.Add(gpParameter);
+                parameters.Add(gpParameter);
 
                 gpParameter = new GPParameterClass();
                 gpParameter.DataType = new GPFeatureLayerTypeClass();
@@ -118,7 +118,7 @@ namespace LANRATEC.DBTopo.GPTools
                 gpParameter.DisplayName = "Input Features Error";
                 gpParameter.Name = "input_features_error";
                 gpParameter.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
-                paramaters.Add(gpParameter);
+                parameters.Add(gpParameter);
 
                 gpParameter = new GPParameterClass();
                 gpParameter.DataType = new GPStringTypeClass();
@@ -127,7 +127,7 @@ namespace LANRATEC.DBTopo.GPTools
                 gpParameter.DisplayName = "Livello errore ";
                 gpParameter.Name = "clausola_error";
                 gpParameter.ParameterType = esriGPParameterType.esriGPParameterTypeOptional;
-                paramaters.Add(gpParameter);
+                parameters.Add(gpParameter);
 
 
                 IGPParameterEdit outputParam = new GPParameterClass();
@@ -137,11 +137,11 @@ namespace LANRATEC.DBTopo.GPTools
                 outputParam.DisplayName = "Output FeatureClassErrori";
                 outputParam.Name = "out_featureclasserrori";
                 outputParam.ParameterType = esriGPParameterType.esriGPParameterTypeDerived;
-                paramaters.Add(outputParam);
+                parameters.Add(outputParam);
 
 
 
-                return paramaters;
+                return parameters;
             }
         }
       
@@ -210,7 +210,7 @@ namespace LANRATEC.DBTopo.GPTools
                 IGPMessage msg = (IGPMessage)validateMessages;
                 if (!(msg.IsError()))
                 {
-                    Dictionary<string, IFeature> dictionnaryFeatureBase = new Dictionary<string, IFeature>();
+                    Dictionary<string, IFeature> featureBasePerIdE = new Dictionary<string, IFeature>();
                     List<FeatureError> listFeatureError = new List<FeatureError>();
 
                     //RECUPERO PARAMETRI CONTROLLO COERENZA
@@ -246,7 +246,7 @@ namespace LANRATEC.DBTopo.GPTools
 
 
                     param = (IGPParameter)paramvalues.get_Element(3);
-                    var workspaceInputString = param.Value.GetAsText();
+                    var clausolaWhereA = param.Value.GetAsText();
 
 
                     param = (IGPParameter)paramvalues.get_Element(4);
@@ -282,7 +282,7 @@ namespace LANRATEC.DBTopo.GPTools
                     IQueryFilter queryFilter4 = new QueryFilterClass();
                     // Parameter 3 is the optional where clause that restricts which A features are
                     // checked. An empty value lets every A feature through.
-                    queryFilter4.WhereClause = workspaceInputString;
+                    queryFilter4.WhereClause = clausolaWhereA;
                     // All B features are indexed by ID_E before the A loop, so each relation row
                     // costs only a dictionary lookup. A null or repeated ID_E makes Add throw, and
                     // that feature is skipped. For a repeated ID_E, only the first feature read is
@@ -292,7 +292,7 @@ namespace LANRATEC.DBTopo.GPTools
                         try
                         {
                             string idBase = fBase.Value[fBase.Fields.FindField("ID_E")] as string;
-                            dictionnaryFeatureBase.Add(idBase, fBase);
+                            featureBasePerIdE.Add(idBase, fBase);
                         }
                         catch (Exception ex)
                         {
@@ -336,7 +336,7 @@ namespace LANRATEC.DBTopo.GPTools
                                     // Relation rows pointing to a B ID_E that is not in the
                                     // dictionary add nothing to the union. A null B key makes
                                     // TryGetValue throw, and the catch below handles that row.
-                                    bool base_find = dictionnaryFeatureBase.TryGetValue(idBase, out fBase);
+                                    bool base_find = featureBasePerIdE.TryGetValue(idBase, out fBase);
                                     if (base_find)
                                     {
                                         object missing = Type.Missing;
