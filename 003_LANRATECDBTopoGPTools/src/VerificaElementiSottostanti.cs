@@ -201,7 +201,7 @@ namespace LANRATEC.DBTopo.GPTools
             {
                 // Number of flagged features; sent back as the last message so the caller can read
                 // the count.
-                Int32 index_errore = 0;
+                Int32 contaErrori = 0;
                 IGPMessages envMessages = GPUtilities.InternalValidate(parameters, paramvalues, false, false, envMgr);
                 IGPMessage iGPMessage = envMessages as IGPMessage;
                 if (!iGPMessage.IsError())
@@ -301,14 +301,14 @@ namespace LANRATEC.DBTopo.GPTools
                     GPUtilities.DecodeFeatureLayer(igpresultclasses.GetOutput(0), out outputfeatureclass, out outputqueryfilter);
                     // List of the ID_E values that have some underlying element; one feature can
                     // appear several times, once for each underlying element it touches.
-                    var geom_sottostanti = new List<string>();
+                    var idConSottostanti = new List<string>();
                     List<IFeature> elements = outputfeatureclass.SearchIter(null, false).ToList();
                     foreach (IFeature outFeature in elements)
                     {
                         int i = outFeature.Fields.FindField("ID_E");
                         // If the output has no ID_E field, FindField returns -1 and get_Value
                         // throws, which stops the whole tool in the outer catch.
-                        geom_sottostanti.Add(outFeature.get_Value(i) as string);
+                        idConSottostanti.Add(outFeature.get_Value(i) as string);
                     }
 
                     foreach (IFeature feat_sopra in selectfeatureclass.SearchIter(null, false))
@@ -321,14 +321,14 @@ namespace LANRATEC.DBTopo.GPTools
                             typename_errore = (string)feat_sopra.get_Value(feat_sopra.Fields.FindField("TY_E"));
                             // List.Contains is a linear scan, so this check costs the number of
                             // selected features times the number of intersection rows.
-                            if (!geom_sottostanti.Contains(id_oggetto))
+                            if (!idConSottostanti.Contains(id_oggetto))
                             {
                                 string descrizione_errore = "Nessun elemento sottostante per la feature di tipo " + ((IDataset)inputFeatureClass_Sopra).Name;
                                 // The tool code followed by "01" gives the error code, here
                                 // "1701".
                                 string code_error = codeTool + "01";
                                 lista_errori.Add(new FeatureError(id_oggetto, typename_errore, descrizione_errore, code_error, feat_sopra.ShapeCopy));
-                                index_errore++;
+                                contaErrori++;
 
                             }
                         }
@@ -354,7 +354,7 @@ namespace LANRATEC.DBTopo.GPTools
                 message.AddMessage("false");
                 // Messages go out in a fixed order, "false" first and then the count; the reader
                 // of the messages depends on this order.
-                message.AddMessage(index_errore.ToString());
+                message.AddMessage(contaErrori.ToString());
             }
             catch (Exception e)
             {
