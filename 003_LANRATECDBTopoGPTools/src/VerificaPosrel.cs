@@ -214,7 +214,7 @@ namespace LANRATEC.DBTopo.GPTools
         {
             try
             {
-                Int32 index_errore = 0;
+                Int32 contaErrori = 0;
                 IGPMessages envMessages = m_GPUtilities.InternalValidate(m_Parameters, paramvalues, false, false, envMgr);
                 IGPMessage iGPMessage = envMessages as IGPMessage;
                 if (!iGPMessage.IsError())
@@ -353,7 +353,7 @@ namespace LANRATEC.DBTopo.GPTools
                                     string id = f.get_Value(f.Fields.FindField("ID_F")) as string;
                                     string cid = f.get_Value(f.Fields.FindField("ID_CV")) as string;
                                     lista_errori.Add(new FeatureError(id, cid, "Uno o più elementi collegati hanno lo stesso POSREL", codeTool + "01", f.ShapeCopy));
-                                    index_errore++;
+                                    contaErrori++;
 
                                 }
                                 catch (Exception)
@@ -374,7 +374,7 @@ namespace LANRATEC.DBTopo.GPTools
                 //finished with the tool
                 message.AddMessage("false");
                 // Messages go out in a fixed order, "false" first and then the number of errors.
-                message.AddMessage(index_errore.ToString());
+                message.AddMessage(contaErrori.ToString());
             }
             catch (Exception e)
             {
