@@ -291,10 +291,10 @@ namespace LANRATEC.DBTopo.GPTools
                     // cardinalità
                     gpParam = ((IGPParameter)paramvalues.get_Element(7));
                     int cardinalita;
-                    bool reEs = int.TryParse(gpParam.Value.GetAsText(), out cardinalita);
+                    bool cardinalitaValida = int.TryParse(gpParam.Value.GetAsText(), out cardinalita);
                     // Negative numbers pass this test and then match no branch below, so they
                     // check nothing, just like 3.
-                    if (cardinalita > 3 || !reEs)
+                    if (cardinalita > 3 || !cardinalitaValida)
                         throw new Exception("Valore cardinalità non corretto, inserire un valore compreso tra 0 e 3");
 
                     // feature di errore obbligatoria
