@@ -324,8 +324,8 @@ namespace LANRATEC.DBTopo.GPTools
                         {
                             // Key values are read with "as string", so non-string key fields give
                             // null, and null keys are skipped.
-                            string chiave_a = ((irow as IRow).get_Value(irow.Fields.FindField(chiave_rel_a))) as string;
-                            string chiave_b = ((irow as IRow).get_Value(irow.Fields.FindField(chiave_rel_b))) as string;
+                            string chiave_a = (irow.get_Value(irow.Fields.FindField(chiave_rel_a))) as string;
+                            string chiave_b = (irow.get_Value(irow.Fields.FindField(chiave_rel_b))) as string;
                             // The dictionaries act only as sets of the distinct keys present on
                             // each side; the value equals the key and is never read.
                             if (chiave_a != null && !relazionia.ContainsKey(chiave_a))
