@@ -212,7 +212,7 @@ namespace LANRATEC.DBTopo.GPTools
                 IGPMessage valueMessage = (IGPMessage)validateMessages;
                 if (!valueMessage.IsError())
                 { 
-                    List<FeatureError> feClassi = new List<FeatureError>();
+                    List<FeatureError> listaErrori = new List<FeatureError>();
                     int index_param;
                     // Parametro FeatureClass da controllare
 
@@ -335,7 +335,7 @@ namespace LANRATEC.DBTopo.GPTools
                             // Codes are built as tool code plus suffix, e.g. "15" + "01" = "1501".
                             string error_code = String.Concat(codeTool, "01");
                             conta++;
-                            feClassi.Add(new FeatureError(id_e_feature, ty_e, error_message , error_code, f.ShapeCopy));
+                            listaErrori.Add(new FeatureError(id_e_feature, ty_e, error_message , error_code, f.ShapeCopy));
                         }
                       
                     }
@@ -404,7 +404,7 @@ namespace LANRATEC.DBTopo.GPTools
                                     conta++;
                                     // The error gets the input class's ty_e rather than the row's
                                     // TY_E value.
-                                    feClassi.Add(new FeatureError(id_e, ty_e, error_message, error_code, f_Classe.ShapeCopy));
+                                    listaErrori.Add(new FeatureError(id_e, ty_e, error_message, error_code, f_Classe.ShapeCopy));
                                 }
                                 f_Classe = null;
                                 qfId_e = null;
@@ -420,9 +420,9 @@ namespace LANRATEC.DBTopo.GPTools
 
                     // The error class is written only when at least one error was found, so a
                     // clean run leaves it unchanged.
-                    if (feClassi.Count > 0)
+                    if (listaErrori.Count > 0)
                     {
-                        UiUtils.InserisciFeatureErroreClassi(feClassi, clausola_error_level, errori);
+                        UiUtils.InserisciFeatureErroreClassi(listaErrori, clausola_error_level, errori);
                     }
                 }
                 // Result protocol read by the caller: the literal "false" first, then the error
