@@ -449,8 +449,7 @@ namespace LANRATEC.DBTopo.GPTools
             // The folder itself is the shapefile workspace, and each shapefile in it opens as a
             // feature class.
             IWorkspace workspace = workspaceFactory.OpenFromFile(percorsoClassiOriginali, 0);
-            IFeatureWorkspace featureWorkspace = workspace as IFeatureWorkspace;
-            return featureWorkspace ;
+            return workspace as IFeatureWorkspace;
         }
 
         /*
