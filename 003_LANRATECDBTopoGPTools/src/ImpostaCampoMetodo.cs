@@ -215,7 +215,7 @@ namespace LANRATEC.DBTopo.GPTools
                         }
 
                         parameter = paramvalues.get_Element(1) as IGPParameter;
-                        string whereClausole = parameter.Value.GetAsText() as string;                        
+                        string whereClausole = parameter.Value.GetAsText();                        
                         // Replaces the filter decoded from the layer, so only the where-clause
                         // parameter selects features.
                         qfClass = new QueryFilterClass();
@@ -224,7 +224,7 @@ namespace LANRATEC.DBTopo.GPTools
                         parameter = paramvalues.get_Element(2) as IGPParameter;
                         IGPValue inputFeaturesAttributi = m_GPUtilities.UnpackGPValue(parameter);
                         parameter = paramvalues.get_Element(3) as IGPParameter;
-                        string hasVirtualGeometry = parameter.Value.GetAsText() as string;
+                        string hasVirtualGeometry = parameter.Value.GetAsText();
 
 
                         // With no attribute layer, METODO is copied from the feature's own
