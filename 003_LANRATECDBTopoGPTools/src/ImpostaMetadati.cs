@@ -242,16 +242,16 @@ namespace LANRATEC.DBTopo.GPTools
 
                     parameter = paramvalues.get_Element(1) as IGPParameter;
                     // The repository path is read but nothing below uses it.
-                    string repository_locale = parameter.Value.GetAsText() as string;
+                    string repository_locale = parameter.Value.GetAsText();
                     parameter = paramvalues.get_Element(2) as IGPParameter;
-                    string idProposta = parameter.Value.GetAsText() as string;
+                    string idProposta = parameter.Value.GetAsText();
                     parameter = paramvalues.get_Element(3) as IGPParameter;
-                    string whereClausole = parameter.Value.GetAsText() as string;
+                    string whereClausole = parameter.Value.GetAsText();
                     parameter = paramvalues.get_Element(4) as IGPParameter;
                     // An optional parameter left blank may come back as an empty string. ToLower
                     // is applied to it later in the loop, so a null here would throw, and the
                     // outer catch would report it.
-                    string hasVirtualGeometry = parameter.Value.GetAsText() as string;
+                    string hasVirtualGeometry = parameter.Value.GetAsText();
                     // gestione query con la clausoleWhere
                     qfClass = new QueryFilterClass();
                     qfClass.WhereClause = whereClausole;
