@@ -531,10 +531,10 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
                         foreach (var record in records)
                         {
-                            var valoreFKDestinazione = record.getValue<string>(nomeCampoAggregato);
+                            var valoreAggregato = record.getValue<string>(nomeCampoAggregato);
                             // Every link row yields one aggregate. Duplicates are collapsed later
                             // by the caller.
-                            var elementoAggregato = new ElementoAggregato(valoreFKDestinazione, aggregazione.ClasseAggregata, nomeCampoPK, aggregazione);
+                            var elementoAggregato = new ElementoAggregato(valoreAggregato, aggregazione.ClasseAggregata, nomeCampoPK, aggregazione);
 
 
                             elementiAggregati.Add(elementoAggregato);

@@ -532,8 +532,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 string ValoreReperitoDaNuovaLinea = nuovaLinea.getValue<string>(PKAggregato);
 
                 // vado ad assegnare questo pk alla riga
-                int iPKAggregato = riga.Fields.FindField(FKAggregante);
-                riga.set_Value(iPKAggregato, ValoreReperitoDaNuovaLinea);
+                int iFKAggregante = riga.Fields.FindField(FKAggregante);
+                riga.set_Value(iFKAggregante, ValoreReperitoDaNuovaLinea);
                 riga.Store();
 
             }
