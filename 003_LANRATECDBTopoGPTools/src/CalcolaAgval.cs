@@ -322,16 +322,10 @@ namespace LANRATEC.DBTopo.GPTools
 
                     // creazione dell'editor di sessione
                     IWorkspaceEdit wkEdit = ((IDataset)valuesClass).Workspace as IWorkspaceEdit;
-                    // A session already open is used, and left open, as it is.
-                    bool avviaEdit = wkEdit != null && !wkEdit.IsBeingEdited();
+                    bool avviaEdit = UiUtils.AvviaOperazione(wkEdit);
 
                     try
                     {
-                        if (avviaEdit)
-                            wkEdit.StartEditing(false);
-                        if (wkEdit != null)
-                            wkEdit.StartEditOperation();
-
                         // ciclo sulle feature filtrate dalla clausola where
                         foreach (IFeature valuesFeature in valuesClass.SearchIter(queryFilter, false))
                         {
@@ -419,12 +413,7 @@ namespace LANRATEC.DBTopo.GPTools
                     }
                     finally
                     {
-                        if (wkEdit != null && wkEdit.IsBeingEdited())
-                        {
-                            wkEdit.StopEditOperation();
-                            if (avviaEdit)
-                                wkEdit.StopEditing(true);
-                        }
+                        UiUtils.ChiudiOperazione(wkEdit, avviaEdit);
 
                         // Forces collection of the COM wrappers left by the feature iteration,
                         // even when the loop throws.

@@ -262,14 +262,9 @@ namespace LANRATEC.DBTopo.GPTools
 
                             // Current workspace
                             IWorkspaceEdit currentWorkspace = ((IDataset)featureClass).Workspace as IWorkspaceEdit;
-                            // A session already open is used, and left open, as it is.
-                            bool avviaEdit = currentWorkspace != null && !currentWorkspace.IsBeingEdited();
+                            bool avviaEdit = UiUtils.AvviaOperazione(currentWorkspace);
                             try
                             {
-                                if (avviaEdit)
-                                    currentWorkspace.StartEditing(false);
-                                if (currentWorkspace != null)
-                                    currentWorkspace.StartEditOperation();
                                 Dictionary<string, List<int>> dizValori = null;
                                 int idEField = featureClass.FindField("ID_E");
                                 foreach (IFeature laFeature in featureClass.SearchIter(qfClass, false))
@@ -295,12 +290,7 @@ namespace LANRATEC.DBTopo.GPTools
                             }
                             finally
                             {
-                                if (currentWorkspace != null && currentWorkspace.IsBeingEdited())
-                                {
-                                    currentWorkspace.StopEditOperation();
-                                    if (avviaEdit)
-                                        currentWorkspace.StopEditing(true);
-                                }
+                                UiUtils.ChiudiOperazione(currentWorkspace, avviaEdit);
                             }
                         }
                     }
@@ -367,15 +357,10 @@ namespace LANRATEC.DBTopo.GPTools
         {
             // Current workspace
             IWorkspaceEdit currentWorkspace = ((IDataset)featureClass).Workspace as IWorkspaceEdit;
-            // A session already open is used, and left open, as it is.
-            bool avviaEdit = currentWorkspace != null && !currentWorkspace.IsBeingEdited();
+            bool avviaEdit = UiUtils.AvviaOperazione(currentWorkspace);
 
             try
             {
-                if (avviaEdit)
-                    currentWorkspace.StartEditing(false);
-                if (currentWorkspace != null)
-                    currentWorkspace.StartEditOperation();
                 int tpModifField = featureClass.Fields.FindField("TP_MODIF");
                 int metodoField = featureClass.Fields.FindField("METODO");
 
@@ -408,12 +393,7 @@ namespace LANRATEC.DBTopo.GPTools
              }
             finally
             {
-                if (currentWorkspace != null && currentWorkspace.IsBeingEdited())
-                {
-                    currentWorkspace.StopEditOperation();
-                    if (avviaEdit)
-                        currentWorkspace.StopEditing(true);
-                }
+                UiUtils.ChiudiOperazione(currentWorkspace, avviaEdit);
             }
         }
 

@@ -17,6 +17,33 @@ namespace LANRATEC.DBTopo.GPTools
     public class UiUtils
     {      
         /// <summary>
+        /// Starts an edit operation on the workspace of the data a tool updates. A session already
+        /// open is used, and left open, as it is; otherwise one is opened here. Returns whether it
+        /// was opened here, for ChiudiOperazione.
+        /// </summary>
+        public static bool AvviaOperazione(IWorkspaceEdit workspace)
+        {
+            if (workspace == null) return false;
+            bool avviaEdit = !workspace.IsBeingEdited();
+            if (avviaEdit)
+                workspace.StartEditing(false);
+            workspace.StartEditOperation();
+            return avviaEdit;
+        }
+
+        /// <summary>
+        /// Stops the operation that AvviaOperazione started, and saves and closes the session only
+        /// if AvviaOperazione opened it.
+        /// </summary>
+        public static void ChiudiOperazione(IWorkspaceEdit workspace, bool avviaEdit)
+        {
+            if (workspace == null || !workspace.IsBeingEdited()) return;
+            workspace.StopEditOperation();
+            if (avviaEdit)
+                workspace.StopEditing(true);
+        }
+
+        /// <summary>
         /// Writes one error feature directly with CreateFeature and Store, so each call is a
         /// separate write. Any failure, including a null geometry or a missing error feature class,
         /// surfaces as the same generic exception and the original cause is lost.

@@ -239,10 +239,7 @@ namespace LANRATEC.DBTopo.GPTools
                     // Taken from the workspace of the features being updated. Stores below are
                     // wrapped in an edit operation.
                     IWorkspaceEdit workspaceEdit = (IWorkspaceEdit)((IDataset)fcInputFC).Workspace;
-                    bool avviaEdit = !workspaceEdit.IsBeingEdited();
-                    if (avviaEdit)
-                        workspaceEdit.StartEditing(false);
-                    workspaceEdit.StartEditOperation();
+                    bool avviaEdit = UiUtils.AvviaOperazione(workspaceEdit);
                     try
                     {
                         Dictionary<String, List<DateAggiornamento>> dictDate = null;
@@ -308,9 +305,7 @@ namespace LANRATEC.DBTopo.GPTools
                     }
                     finally
                     {
-                        workspaceEdit.StopEditOperation();
-                        if (avviaEdit)
-                            workspaceEdit.StopEditing(true);
+                        UiUtils.ChiudiOperazione(workspaceEdit, avviaEdit);
                     }
                 }
             }
