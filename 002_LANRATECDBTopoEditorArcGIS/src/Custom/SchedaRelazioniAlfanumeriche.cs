@@ -212,6 +212,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Custom
                         catch (Exception errCellaDataGrid)
                         {
                             UiUtils.log_error("Errore caricamento attributo nella DataGridView", errCellaDataGrid);
+                            icell += 1;//la cella resta vuota, i campi seguenti restano nelle loro colonne
                         }
                     }
 
