@@ -9,8 +9,8 @@ namespace LANRATEC.DBTopo
     {
         #region metodi di search modificati
         /// <summary>
-        /// Lazy wrapper over a search cursor. The cursor is released only when enumeration runs to
-        /// the end. A consumer that stops early, with break or an exception, leaves it open.
+        /// Lazy wrapper over a search cursor. The cursor is released when enumeration ends, also
+        /// when a consumer stops early, with break or an exception.
         /// </summary>
         public static IEnumerable<IFeature> SearchIter(this IFeatureClass featureClass, IQueryFilter queryFilter = null, bool recycling = false)
         {
@@ -27,9 +27,15 @@ namespace LANRATEC.DBTopo
             }
             
             IFeature feat;
-            while ((feat = cursor.NextFeature()) != null)
-                yield return feat;
-            ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursor);
+            try
+            {
+                while ((feat = cursor.NextFeature()) != null)
+                    yield return feat;
+            }
+            finally
+            {
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursor);
+            }
             // A full collection after each search, so tight loops of searches pay its cost every
             // time.
             GC.Collect();
@@ -48,9 +54,15 @@ namespace LANRATEC.DBTopo
             }
 
             IRow row;
-            while ((row = cursor.NextRow()) != null)
-                yield return row;
-            ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursor);
+            try
+            {
+                while ((row = cursor.NextRow()) != null)
+                    yield return row;
+            }
+            finally
+            {
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(cursor);
+            }
             GC.Collect();
 
         }
