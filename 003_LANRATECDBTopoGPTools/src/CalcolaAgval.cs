@@ -350,10 +350,9 @@ namespace LANRATEC.DBTopo.GPTools
                                 }
                                 else
                                 {
-                                    // The unboxing cast needs the field to hold an Int32. Any
-                                    // other stored type throws and ends the whole run through the
-                                    // outer catch. Features already stored keep their new AGVAL.
-                                    campo.Valore = (int)valoreCampo;
+                                    // Short integer, integer, double and numeric text values
+                                    // are all converted to the integer used in the clause.
+                                    campo.Valore = Convert.ToInt32(valoreCampo);
                                     if (i == 0)
                                         whereClauseCampi = campo.Campo + " = " + campo.Valore.ToString();
                                     else

@@ -234,10 +234,10 @@ namespace DBTopo.Tests.GPTools
             return new Caso(g, g["FABBRICATI"], g["EDIFICI"], g["ERRORI"], "E");
         }
 
-        public static Caso CalcolaAgval()
+        public static Caso CalcolaAgval(string tipoCampi = "int")
         {
             var g = new Gdb();
-            IFeatureClass c = g.Classe("SCARPATE", Linea_, "ID_E", "TY_E", "F:int", "G:int", "AGVAL");
+            IFeatureClass c = g.Classe("SCARPATE", Linea_, "ID_E", "TY_E", "F:" + tipoCampi, "G:" + tipoCampi, "AGVAL");
             ITable decodifica = g.Tabella("DECODIFICA_AGVAL", "F:int", "G:int", "AGVAL");
             Feature(c, Linea(0, 0, 5, 0), "ID_E", "S1", "TY_E", "SCA", "F", 1, "G", 2);
             Feature(c, Linea(0, 5, 5, 5), "ID_E", "S2", "TY_E", "SCA", "F", 1);

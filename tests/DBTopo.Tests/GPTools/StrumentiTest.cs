@@ -148,10 +148,12 @@ namespace DBTopo.Tests.GPTools
             Assert.Equal(new[] { "1401 FAB F2" }, caso.Gdb.ErroriScritti());
         }
 
-        [Fact]
-        public void CalcolaAgval_ScriveAGVALDallaTabellaDiDecodifica()
+        [Theory]
+        [InlineData("int")]
+        [InlineData("short")]   // a short integer code field is read as the integer it holds
+        public void CalcolaAgval_ScriveAGVALDallaTabellaDiDecodifica(string tipoCampi)
         {
-            Caso caso = Casi.CalcolaAgval();
+            Caso caso = Casi.CalcolaAgval(tipoCampi);
             IGPMessages messaggi = Strumento.Esegui("CalcolaAgval", caso.Valori);
             Assert.Equal(new[] { "AVVISO: Valore AGVAL non trovato nella tabella DECODIFICA_AGVAL per la feature S3 nella feature class SCARPATE" }, Strumento.Testi(messaggi));
             Assert.Equal(new[] { "A12", "A1", "" }, new[] { "S1", "S2", "S3" }.Select(id => Valore(caso, "SCARPATE", id, "AGVAL")));
