@@ -370,9 +370,9 @@ namespace LANRATEC.DBTopo.GPTools
                     string tpModif = ((laFeature.get_Value(tpModifField))).ToString();
                     if (!string.IsNullOrEmpty(tpModif))
                     {
-                        // Only an exact case-insensitive "false" takes this branch. An empty flag
-                        // falls through to the virtual-geometry rules.
-                        if (hasVirtualGeometry.ToLower() == "false")
+                        // Anything but a case-insensitive "true" takes this branch, so an empty
+                        // flag means no virtual geometry, as in AnalizzaPadreEFigli.
+                        if (hasVirtualGeometry.ToLower() != "true")
                         {
                             laFeature.set_Value(metodoField, tpModif);
                             laFeature.Store();

@@ -177,6 +177,9 @@ namespace DBTopo.Tests.GPTools
             Caso caso = Casi.ImpostaCampoMetodo();
             Assert.Empty(Strumento.Testi(Strumento.Esegui("ImpostaCampoMetodo", caso.Valori)));
             Assert.Equal(new object[] { 4, 1, 4, 3 }, new[] { "P0", "P1", "P2", "P3" }.Select(id => Valore(caso, "PADRI", id, "METODO")));
+            // with no attribute class METODO is copied from TP_MODIF, and a blank flag is no virtual geometry there too
+            Assert.Empty(Strumento.Testi(Strumento.Esegui("ImpostaCampoMetodo", caso.Valori[0], "", "", "")));
+            Assert.Equal(new object[] { 0, 1, 2, 3 }, new[] { "P0", "P1", "P2", "P3" }.Select(id => Valore(caso, "PADRI", id, "METODO")));
         }
 
         [Fact]
