@@ -468,9 +468,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             {
                 string id_e = string.Empty;
                 int indexIDE = feature.Fields.FindField("ID_E");
-                // The direct cast assumes ID_E holds a string. A null value gives null, and
-                // another type throws.
-                id_e = indexIDE != -1 ? (string)feature.get_Value(indexIDE) : string.Empty;
+                // A null ID_E gives null, and the dialog shows it empty.
+                id_e = indexIDE != -1 ? feature.get_Value(indexIDE) as string : string.Empty;
                 using (Finestre.frmDataFineValProposta dataFinVal = new Finestre.frmDataFineValProposta(estensione.PropostaCorrente, nomeClasse, id_e))
                 {
                     UiUtils.SettaFinestra(dataFinVal, ArcMap.Application);

@@ -143,6 +143,7 @@ namespace DBTopo.Tests.Editing
             {
                 p.Carica("EDI", Quadrato(10, 50, 5), "ID_E", "E1", "TY_E", "EDI");
                 p.Carica("FAB", Quadrato(30, 50, 5), "ID_E", "F1", "TY_E", "FAB");
+                IFeature senzaId = p.Carica("FAB", Quadrato(70, 50, 5), "TY_E", "FAB");
                 // the proposal's default values (as its properties dock saves them): the buildings' end of validity
                 object proposta = p.PropostaCorrente;
                 object valore = Activator.CreateInstance(proposta.GetType().Assembly.GetType("LANRATEC.DBTopo.EditorArcGIS.Utils.ValoreDefaultCampo"));
@@ -151,15 +152,17 @@ namespace DBTopo.Tests.Editing
                 proposta.GetType().GetMethod("SalvaSingoloValoreDefaultProposta").Invoke(proposta, new[] { "EDI", valore });
                 p.AvviaModifiche();
                 string nuovo = null;
-                using (var utente = new Dialoghi(Premi("Annulla")))
+                using (var utente = new Dialoghi(Premi("Annulla"), Premi("Annulla")))
                 {
                     p.Modifica(() => p.Elemento("EDI", "E1").Delete());
                     p.Modifica(() => p.Elemento("FAB", "F1").Delete());
                     p.Modifica(() => nuovo = Id(Feature(p.Classe("FAB"), Quadrato(50, 50, 5))));
                     p.Modifica(() => p.Elemento("FAB", nuovo).Delete());
-                    Assert.Equal(new[] { "Data fine validità" }, utente.Titoli);
+                    // an element with no ID_E is asked for too
+                    p.Modifica(() => p.Classe("FAB").GetFeature(senzaId.OID).Delete());
+                    Assert.Equal(new[] { "Data fine validità", "Data fine validità" }, utente.Titoli);
                 }
-                Assert.Equal(new[] { "E1 " + new DateTime(2025, 6, 30), "F1 ", nuovo + " " }.OrderBy(r => r),
+                Assert.Equal(new[] { "E1 " + new DateTime(2025, 6, 30), "F1 ", nuovo + " ", " " }.OrderBy(r => r),
                              p.Righe("OPERAZIONI_PROPOSTE", "ID_E", "DT_FIN_VAL", "AZIONE").Where(r => r.EndsWith(" C")).Select(r => r.Substring(0, r.Length - 2)));
                 Assert.Empty(p.ErroriLog);
             }
