@@ -405,19 +405,25 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 LogAggiornamenti(obj, 'C', dataFineValidita, esterna);
                 bool precAutomaticMode = automaticMode;
                 automaticMode = true;
-                // inCancellazione is saved and restored around the cascade. While it is set,
-                // ModificaFeature does not create network junctions for features changed by the
-                // deletion cascade.
+                // inCancellazione is saved and restored around the cascade, also when it throws.
+                // While it is set, ModificaFeature does not create network junctions for features
+                // changed by the deletion cascade.
                 bool precInCancellazione = inCancellazione;
                 inCancellazione = true;
-                if (obj is IFeature)
+                try
                 {
-                    CancellaFeature(obj as IFeature, esterna);
+                    if (obj is IFeature)
+                    {
+                        CancellaFeature(obj as IFeature, esterna);
 
+                    }
+                    else if (obj != null) CancellaRiga(obj);
                 }
-                else if (obj != null) CancellaRiga(obj);
-                automaticMode = precAutomaticMode;
-                inCancellazione = precInCancellazione;
+                finally
+                {
+                    automaticMode = precAutomaticMode;
+                    inCancellazione = precInCancellazione;
+                }
             }
             #endregion
         }
