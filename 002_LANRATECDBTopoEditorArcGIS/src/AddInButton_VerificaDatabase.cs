@@ -107,8 +107,8 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
                             if (proseguo)
                             {
-                                // VerificaDatabase returns true even when adding a field fails for
-                                // one class, because AggiungiCampi catches its own errors.
+                                // VerificaDatabase returns false when adding a field fails for
+                                // any class, as AggiungiCampi logs its error and passes it on.
                                 string esito = (VerificaDatabase(workspaces[0]) ? "OK" : "KO");
 
                                 try
@@ -223,6 +223,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             catch (Exception ex)
             {
                 UiUtils.log_error("Errore aggiunta campi data", ex);
+                throw;
             }
         }
 
