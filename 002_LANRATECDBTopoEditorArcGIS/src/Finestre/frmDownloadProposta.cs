@@ -370,13 +370,15 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
                         using (Stream output = new FileStream(savePath, FileMode.Create, FileAccess.Write, FileShare.None))
                         {
                             int bytesRead = 0;
-                            byte[] buffer = new byte[fileSize];
+                            // A response with no length (-1, chunked) or a zero one is read through a
+                            // buffer of its own size, and the bar then shows what has arrived.
+                            byte[] buffer = new byte[fileSize > 0 ? fileSize : 65536];
                             while ((bytesRead = input.Read(buffer, 0, buffer.Length)) > 0)
                             {
                                 output.Write(buffer, 0, bytesRead);
                                 totalRead += bytesRead;
                                 double dTotalRead = totalRead;
-                                double dFileSize = buffer.Length;
+                                double dFileSize = Math.Max(fileSize, totalRead);
                                 double percentDone = dTotalRead / dFileSize;
                                 int perc = (int)(percentDone * 100);
                                 progressBar1.Value = perc;

@@ -107,6 +107,11 @@ namespace DBTopo.Tests.Proposta
                 Assert.Contains("Classi/DBTR_Classi.mdb", File.ReadAllText(proposta.ProgettoMXD));
                 Assert.Equal(new[] { "backup_iniziale_proposta.zip", "backup_precaricamento.zip" },
                     Directory.GetFiles(proposta.CartellaBackup).Select(Path.GetFileName).OrderBy(n => n));
+
+                // a package sent in chunks, with no length, is loaded the same
+                CreaProposta(arcMap, "APezzi");
+                Scarica(arcMap, "APezzi", server.UrlZonaAPezzi(Id("APezzi")));
+                Assert.Equal((int)StatoProposta.Dati_Scaricati, Valore(Repository("APezzi"), "Stato"));
             }
         }
 

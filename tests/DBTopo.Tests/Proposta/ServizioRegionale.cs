@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using ArcMap;
 using DBTopo.Tests.ACI;
@@ -76,8 +79,42 @@ namespace DBTopo.Tests.Proposta
         /// <summary>The address of a booked zone's data package, as the server gives it.</summary>
         public string UrlZona(string id) => "http://localhost:" + Porta + "/zona/" + id + ".zip";
 
+        HttpListener aPezzi;
+
+        /// <summary>The same package relayed in chunks, with no Content-Length, as a server may send it.</summary>
+        public string UrlZonaAPezzi(string id)
+        {
+            if (aPezzi == null)
+            {
+                var libera = new TcpListener(IPAddress.Loopback, 0);
+                libera.Start();
+                int porta = ((IPEndPoint)libera.LocalEndpoint).Port;
+                libera.Stop();
+                aPezzi = new HttpListener();
+                aPezzi.Prefixes.Add("http://localhost:" + porta + "/");
+                aPezzi.Start();
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            HttpListenerContext richiesta = aPezzi.GetContext();
+                            byte[] corpo = new WebClient().DownloadData("http://localhost:" + Porta + richiesta.Request.Url.AbsolutePath);
+                            richiesta.Response.SendChunked = true;
+                            richiesta.Response.OutputStream.Write(corpo, 0, corpo.Length);
+                            richiesta.Response.Close();
+                        }
+                    }
+                    catch (Exception) { }   // the relay stopped
+                }) { IsBackground = true }.Start();
+            }
+            return aPezzi.Prefixes.Single() + "zona/" + id + ".zip";
+        }
+
         public void Dispose()
         {
+            aPezzi?.Close();
             if (!server.HasExited) server.Kill();
             server.WaitForExit();
             server.Dispose();
