@@ -771,7 +771,10 @@ namespace LANRATEC.DBTopo.EditorArcGIS.WPF
                         while (pRowFrom != null)
                         {
                             pRowTo = pTableTo.CreateRow();
-                            CopiaRelazione(pRowFrom, pFldsFrom, pRowTo, pFldsTo);
+                            // A row that can't be copied aborts the class's operation, which
+                            // brings back the rows deleted above and drops the created one.
+                            if (!CopiaRelazione(pRowFrom, pFldsFrom, pRowTo, pFldsTo))
+                                throw new Exception("Errore copia riga della tabella " + tabella.TabellaSelezionata);
                             pRowFrom = pcursoreFrom.NextRow();
                         }
 						ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(pcursoreFrom);
@@ -786,7 +789,7 @@ namespace LANRATEC.DBTopo.EditorArcGIS.WPF
 				pSelFrom = null;
 				layerSource = null;
             }
-            catch (Exception ex) { logger.Logga("Errore copia relazione"); UiUtils.log_error("Errore copia relazione", ex); }
+            catch (Exception ex) { logger.Logga("Errore copia relazione"); UiUtils.log_error("Errore copia relazione", ex); throw; }
         }
 
         /// <summary>
