@@ -24,11 +24,11 @@ namespace LANRATEC.DBTopo.EditorArcGIS
                 // Any lookup failure is only logged, so OnClick checks the window for null before
                 // use.
                 estensione = FromID<AddInExtension_EditorDBTopo>(ThisAddIn.IDs.AddInExtension_EditorDBTopo);
-                dockableWindow = AddIn.FromID<AddInDock_AttributeEditor.AddinImpl>(ThisAddIn.IDs.AddInDock_AttributeEditor);
 
                 UID windowID = new UIDClass();
                 windowID.Value = ThisAddIn.IDs.AddInDock_AttributeEditor;
                 _DockWindow = ArcMap.DockableWindowManager.GetDockableWindow(windowID);
+                dockableWindow = AddIn.FromID<AddInDock_AttributeEditor.AddinImpl>(ThisAddIn.IDs.AddInDock_AttributeEditor);
             }
             catch (Exception exc)
             {

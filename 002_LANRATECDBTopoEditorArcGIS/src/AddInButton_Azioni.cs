@@ -23,12 +23,12 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             try
             {
                 estensione = FromID<AddInExtension_EditorDBTopo>(ThisAddIn.IDs.AddInExtension_EditorDBTopo);
-                azioniWindow = AddIn.FromID<AddInDock_AzioniEditor.AddinImpl>(ThisAddIn.IDs.AddInDock_AzioniEditor);
                 editor = (IEditor)ArcMap.Application.FindExtensionByName("ESRI Object Editor");
 
                 UID windowID = new UIDClass();
                 windowID.Value = ThisAddIn.IDs.AddInDock_AzioniEditor;
                 dockWindow = ArcMap.DockableWindowManager.GetDockableWindow(windowID);
+                azioniWindow = AddIn.FromID<AddInDock_AzioniEditor.AddinImpl>(ThisAddIn.IDs.AddInDock_AzioniEditor);
                 // Forces the window hidden at startup so its visibility matches the unchecked
                 // button.
                 dockWindow.Show(false);

@@ -25,11 +25,11 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             try
             {
                 estensione = FromID<AddInExtension_EditorDBTopo>(ThisAddIn.IDs.AddInExtension_EditorDBTopo);
-                dockableWindow = AddIn.FromID<AddInDock_WmsWfsList.AddinImpl>(ThisAddIn.IDs.AddInDock_WmsWfsList);
 
                 UID windowID = new UIDClass();
                 windowID.Value = ThisAddIn.IDs.AddInDock_WmsWfsList;
                 _DockWindow = ArcMap.DockableWindowManager.GetDockableWindow(windowID);
+                dockableWindow = AddIn.FromID<AddInDock_WmsWfsList.AddinImpl>(ThisAddIn.IDs.AddInDock_WmsWfsList);
 
                 // il pannello mostra la mappa attiva: quella di un nuovo documento o di uno aperto
                 ArcMap.Events.NewDocument += SeguiMappa;

@@ -30,10 +30,10 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             estensione = AddIn.FromID<AddInExtension_EditorDBTopo>(ThisAddIn.IDs.AddInExtension_EditorDBTopo);
             estensioneStatica = estensione;
 
-            dockableWindow = AddIn.FromID<AddInDock_CopiaSostituisci.AddinImpl>(ThisAddIn.IDs.AddInDock_CopiaSostituisci);
             UID dockWindowID = new UIDClass();
             dockWindowID.Value = ThisAddIn.IDs.AddInDock_CopiaSostituisci;
             _DockWindow = ArcMap.DockableWindowManager.GetDockableWindow(dockWindowID);
+            dockableWindow = AddIn.FromID<AddInDock_CopiaSostituisci.AddinImpl>(ThisAddIn.IDs.AddInDock_CopiaSostituisci);
             // If the dockable window cannot be found, the button keeps a null handle and OnClick
             // does nothing.
             if (_DockWindow == null)

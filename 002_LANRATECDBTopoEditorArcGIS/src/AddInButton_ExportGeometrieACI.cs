@@ -42,11 +42,11 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 		{
 			estensione = AddIn.FromID<AddInExtension_EditorDBTopo>(ThisAddIn.IDs.AddInExtension_EditorDBTopo);
 			editor = (IEditor)ArcMap.Application.FindExtensionByName("ESRI Object Editor");
-			dockableWindow = AddIn.FromID<AddInDock_ExportACI.AddinImpl>(ThisAddIn.IDs.AddInDock_ExportACI);
 
 			UID dockWinID = new UIDClass();
 			dockWinID.Value = ThisAddIn.IDs.AddInDock_ExportACI;
 			_DockWindow = ArcMap.DockableWindowManager.GetDockableWindow(dockWinID);
+			dockableWindow = AddIn.FromID<AddInDock_ExportACI.AddinImpl>(ThisAddIn.IDs.AddInDock_ExportACI);
 			try
 			{
 				UtilsACI.CaricaConfigurazione(configACI);

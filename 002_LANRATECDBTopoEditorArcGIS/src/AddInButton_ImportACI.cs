@@ -43,11 +43,11 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 		{
 			estensione = AddIn.FromID<AddInExtension_EditorDBTopo>(ThisAddIn.IDs.AddInExtension_EditorDBTopo);
 			editor = (IEditor)ArcMap.Application.FindExtensionByName("ESRI Object Editor");
-			dockableWindow = AddIn.FromID<AddInDock_ImportACI.AddinImpl>(ThisAddIn.IDs.AddInDock_ImportACI);
 
 			UID dockWinID = new UIDClass();
 			dockWinID.Value = ThisAddIn.IDs.AddInDock_ImportACI;
 			_DockWindow = ArcMap.DockableWindowManager.GetDockableWindow(dockWinID);
+			dockableWindow = AddIn.FromID<AddInDock_ImportACI.AddinImpl>(ThisAddIn.IDs.AddInDock_ImportACI);
 			dockableWindow.setDockableWindow(_DockWindow);
 
 			try

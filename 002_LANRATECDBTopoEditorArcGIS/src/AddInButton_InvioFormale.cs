@@ -42,11 +42,10 @@ namespace LANRATEC.DBTopo.EditorArcGIS
 
 			 editor = (IEditor)ArcMap.Application.FindExtensionByName("ESRI Object Editor");
 			 
-			 dockableWindow = AddIn.FromID<AddInDock_ModificaProposta.AddinImpl>(ThisAddIn.IDs.AddInDock_ModificaProposta);
-
 			 UID dockWinID = new UIDClass();
 			 dockWinID.Value = ThisAddIn.IDs.AddInDock_ModificaProposta;
 			 _DockWindow = ArcMap.DockableWindowManager.GetDockableWindow(dockWinID);
+			 dockableWindow = AddIn.FromID<AddInDock_ModificaProposta.AddinImpl>(ThisAddIn.IDs.AddInDock_ModificaProposta);
 		 }
 
 		 /// <summary>

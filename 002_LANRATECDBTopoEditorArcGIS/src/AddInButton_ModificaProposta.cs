@@ -30,12 +30,12 @@ namespace LANRATEC.DBTopo.EditorArcGIS
         public AddInButton_ModificaProposta()
         {
             estensione = AddIn.FromID<AddInExtension_EditorDBTopo>(ThisAddIn.IDs.AddInExtension_EditorDBTopo);
-            dockableWindow = AddIn.FromID<AddInDock_ModificaProposta.AddinImpl>(ThisAddIn.IDs.AddInDock_ModificaProposta);
             ESRI.ArcGIS.esriSystem.UID uid = new ESRI.ArcGIS.esriSystem.UIDClass();
             uid.Value = ThisAddIn.IDs.AddInDock_ModificaProposta;
             // The dockable window is looked up by the same add-in ID used for dockableWindow, so
             // _DockWindow and dockableWindow refer to one panel seen through two interfaces.
             _DockWindow = ArcMap.DockableWindowManager.GetDockableWindow(uid);
+            dockableWindow = AddIn.FromID<AddInDock_ModificaProposta.AddinImpl>(ThisAddIn.IDs.AddInDock_ModificaProposta);
         }
 
         #endregion

@@ -43,13 +43,13 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             // assume they are not null.
             estensione = ESRI.ArcGIS.Desktop.AddIns.AddIn.FromID<AddInExtension_EditorDBTopo>(ThisAddIn.IDs.AddInExtension_EditorDBTopo);
             editor = (IEditor)ArcMap.Application.FindExtensionByName("ESRI Object Editor");
-            dockableWindow = ESRI.ArcGIS.Desktop.AddIns.AddIn.FromID<AddInDock_ModificaProposta.AddinImpl>(ThisAddIn.IDs.AddInDock_ModificaProposta);
 
             ESRI.ArcGIS.esriSystem.UID pID = new ESRI.ArcGIS.esriSystem.UIDClass();
             pID.Value = ThisAddIn.IDs.AddInDock_ModificaProposta;
             // The framework handle is kept apart from the add-in implementation: one shows and
             // hides the window, the other fills and clears its fields.
             _DockWindow = ArcMap.DockableWindowManager.GetDockableWindow(pID);
+            dockableWindow = ESRI.ArcGIS.Desktop.AddIns.AddIn.FromID<AddInDock_ModificaProposta.AddinImpl>(ThisAddIn.IDs.AddInDock_ModificaProposta);
         }
 
         protected override void OnClick()

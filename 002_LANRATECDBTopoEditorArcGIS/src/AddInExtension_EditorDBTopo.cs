@@ -357,10 +357,10 @@ namespace LANRATEC.DBTopo.EditorArcGIS
             CaricaTipiProposta();
             CaricaParenteleClassi();
 
-            dockableWindow = AddIn.FromID<AddInDock_AttributeEditor.AddinImpl>(ThisAddIn.IDs.AddInDock_AttributeEditor);
             UID dockWinID = new UIDClass();
             dockWinID.Value = ThisAddIn.IDs.AddInDock_AttributeEditor;
             _DockWindow = ArcMap.DockableWindowManager.GetDockableWindow(dockWinID);
+            dockableWindow = AddIn.FromID<AddInDock_AttributeEditor.AddinImpl>(ThisAddIn.IDs.AddInDock_AttributeEditor);
 
             SetUpDocumentEvent(ArcMap.Application.Document);
         }
