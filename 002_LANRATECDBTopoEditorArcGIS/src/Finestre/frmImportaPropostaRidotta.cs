@@ -349,9 +349,9 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
                         {
                             int bytesRead = 0;
                             // The buffer is sized to ContentLength. That value is -1 when the
-                            // server sends no length, and the allocation then throws and is caught
-                            // by the general catch.
-                            byte[] buffer = new byte[lengthFile];
+                            // server sends no length (chunked), and a buffer of its own size is
+                            // used then, as for a zero length.
+                            byte[] buffer = new byte[lengthFile > 0 ? lengthFile : 65536];
 
                             while ((bytesRead = input.Read(buffer, 0, buffer.Length)) > 0)
                             {
@@ -360,8 +360,9 @@ namespace LANRATEC.DBTopo.EditorArcGIS.Finestre
                                 totBytesRead += bytesRead;
                                 double dIndex = (double)totBytesRead;
                                 // Progress is bytes read over the expected length. For example,
-                                // 500,000 of 2,000,000 bytes reports (int)(0.25 × 100) = 25.
-                                double dTotal = (double)buffer.Length;
+                                // 500,000 of 2,000,000 bytes reports (int)(0.25 × 100) = 25. With
+                                // no length it is what has arrived.
+                                double dTotal = (double)Math.Max(lengthFile, totBytesRead);
                                 double dProgressPercentage = (dIndex / dTotal);
                                 int iProgressPercentage = (int)(dProgressPercentage * 100);
 
