@@ -80,13 +80,20 @@ namespace DBTopo.Tests
             return prima;
         }
 
-        /// <summary>The services' stand-in started on a free loopback port with the given data, once it says it listens.</summary>
-        public static Process AvviaServizi(string dati, out int porta)
+        /// <summary>A loopback port that nothing listens on now.</summary>
+        public static int PortaLibera()
         {
             var libera = new TcpListener(IPAddress.Loopback, 0);
             libera.Start();
-            porta = ((IPEndPoint)libera.LocalEndpoint).Port;
+            int porta = ((IPEndPoint)libera.LocalEndpoint).Port;
             libera.Stop();
+            return porta;
+        }
+
+        /// <summary>The services' stand-in started on a free loopback port with the given data, once it says it listens.</summary>
+        public static Process AvviaServizi(string dati, out int porta)
+        {
+            porta = PortaLibera();
 
             var pronto = new ManualResetEventSlim();
             var servizi = new Process { StartInfo = new ProcessStartInfo(Path.Combine(CartellaTest, "Services.exe"), porta + " \"" + dati + "\"") { UseShellExecute = false, RedirectStandardOutput = true } };

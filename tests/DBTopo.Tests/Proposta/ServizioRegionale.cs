@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -86,12 +85,8 @@ namespace DBTopo.Tests.Proposta
         {
             if (aPezzi == null)
             {
-                var libera = new TcpListener(IPAddress.Loopback, 0);
-                libera.Start();
-                int porta = ((IPEndPoint)libera.LocalEndpoint).Port;
-                libera.Stop();
                 aPezzi = new HttpListener();
-                aPezzi.Prefixes.Add("http://localhost:" + porta + "/");
+                aPezzi.Prefixes.Add("http://localhost:" + Ambiente.PortaLibera() + "/");
                 aPezzi.Start();
                 new Thread(() =>
                 {
